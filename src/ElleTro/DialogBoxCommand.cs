@@ -1,0 +1,28 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System.Windows;
+
+namespace ElleTro
+{
+    /// <summary>
+    /// Manual transaction mode means Revit opens no transaction for this command, so any model
+    /// change made from the form must start its own.
+    /// </summary>
+    [Transaction(TransactionMode.Manual)]
+    [Regeneration(RegenerationOption.Manual)]
+    internal class DialogBoxCommand : IExternalCommand
+    {
+        public Result Execute(
+          ExternalCommandData commandData,
+          ref string message,
+          Autodesk.Revit.DB.ElementSet elements)
+        {
+            ElleTro.Graphics.SettingsForm revitDataForm = new ElleTro.Graphics.SettingsForm();
+            // Show is modeless, so Execute returns Succeeded at once, before the user touches the
+            // form.
+            revitDataForm.Show();
+            return Result.Succeeded;
+        }
+    }
+}

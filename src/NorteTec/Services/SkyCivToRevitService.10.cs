@@ -1,0 +1,6 @@
+namespace NorteTec.Services
+{
+    public partial class SkyCivToRevitService
+    {
+    }
+}

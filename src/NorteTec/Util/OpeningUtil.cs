@@ -1,0 +1,103 @@
+using Autodesk.Revit.DB;
+using NorteTec.Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace NorteTec.Util
+{
+  public class OpeningUtil
+  {
+    /// <summary>
+    /// Tests which coordinate is constant across the wall points, then keeps the opening points on
+    /// that plane or projects them onto it.
+    /// </summary>
+    public static List<XYZ> GetCenterlinesPoints(List<XYZ> wall_points, List<XYZ> openingPoints)
+    {
+      // Throws if wall_points is empty; the first point defines the reference plane.
+      XYZ first_point = wall_points.ToArray()[0];
+      double firstX = first_point.X;
+      double firstY = first_point.Y;
+      double firstZ = first_point.Z;
+
+      bool isSameX = true;
+      bool isSameY = true;
+      bool isSameZ = true;
+
+      for (int i = 1; i < wall_points.Count; i++)
+      {
+        // Exact floating-point comparison, so a wall point off by any rounding error makes that
+        // axis count as not constant.
+        if (wall_points[i].X != firstX)
+        {
+          isSameX = false;
+        }
+        if (wall_points[i].Y != firstY)
+        {
+          isSameY = false;
+        }
+        if (wall_points[i].Z != firstZ)
+        {
+          isSameZ = false;
+        }
+      }
+      Console.WriteLine(isSameX.ToString() +"," + isSameY.ToString()+","+ isSameZ.ToString());
+      List<XYZ> centeredPoints = new List<XYZ>();
+      if (isSameY){
+        // x-z constant
+        List<XYZ> sameY = openingPoints.Where(p => p.Y == firstY).ToList();
+        if (sameY.Count==0)
+        {
+          // calculate 
+          IEnumerable<IGrouping<(double X, double Z), XYZ>> group2 = openingPoints.GroupBy(x => (x.X, x.Z));
+          foreach (IGrouping<(double X, double Z), XYZ> xZ in group2)
+          {
+            centeredPoints.Add(new XYZ(xZ.Key.X, wall_points[0].Y, xZ.Key.Z));
+          }
+        } else
+        {
+          centeredPoints = sameY;
+        }
+      }
+      // Later constant axes overwrite or extend the result, so when several axes are constant the
+      // result mixes or replaces earlier ones.
+      if (isSameX)
+      {
+        List<XYZ> sameX = openingPoints.Where(p => p.X == firstX).ToList();
+        if (sameX.Count == 0)
+        {
+          // calculate 
+          IEnumerable<IGrouping<(double Y, double Z), XYZ>> group2 = openingPoints.GroupBy(x => (x.Y, x.Z));
+          foreach (IGrouping<(double Y, double Z), XYZ> y in group2)
+          {
+            centeredPoints.Add(new XYZ(wall_points[0].X, y.Key.Y, y.Key.Z));
+          }
+        }
+        else
+        {
+          centeredPoints = sameX;
+        }
+      }
+      if (isSameZ)
+      {
+        // X-Y constant
+        List<XYZ> sameZ = openingPoints.Where(p => p.Z == firstZ).ToList();
+        if (sameZ.Count == 0)
+        {
+          // calculate 
+          IEnumerable<IGrouping<(double X, double Y), XYZ>> group2 = openingPoints.GroupBy(x => (x.X, x.Y));
+          foreach (IGrouping<(double X, double Y), XYZ> xy in group2)
+          {
+            centeredPoints.Add(new XYZ(xy.Key.X, xy.Key.Y, wall_points[0].Z));
+          }
+        }
+        else
+        {
+          centeredPoints = sameZ;
+        }
+      }
+
+      return centeredPoints;
+    }
+  }
+}

@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+using SeldeZaAPI;
+using NorteTec.Models;
+using NorteTec.Views;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace NorteTec.Util
+{
+    /// <summary>
+    /// Has no members beyond the default constructor.
+    /// </summary>
+    public class SessionUtil
+    {
+        public SessionUtil()
+        {
+
+        }
+    }
+}
