@@ -1,6 +1,3 @@
-using Autodesk.Revit.DB;
-using System.Windows;
-
 namespace ElleTro
 {
     public class DialogSettings

@@ -1,7 +1,5 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
-using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using NorteTec.Commands.design;
 using System;
@@ -13,7 +11,6 @@ using System.Reflection;
 using System.Windows.Media.Imaging;
 using NorteTec.Commands;
 using NorteTec.Commands.double_link;
-using static Autodesk.Revit.DB.SpecTypeId;
 using ElleTro;
 
 namespace ElleTro
@@ -52,6 +49,8 @@ namespace ElleTro
         public static string FAMILY_COLUMN_TEMPLATE = "family_column_template";
         public static string FAMILY_BEAM_TEMPLATE = "family_beam_template";
         public static string REVIT_FILE_TEMPLATE = "revit_file_template";
+
+        public const string SUPPORT_URL = "https://support.example/docs/plugins/revit/";
 
         public static string FAMILY_METRIC_COLUMN_TEMPLATE;
         public static string FAMILY_METRIC_BEAM_TEMPLATE;

@@ -1,0 +1,32 @@
+// Plain stand-in for Revit's API: the element base class and element types. An element belongs to
+// one document; changing it needs a started transaction there.
+using Newtonsoft.Json;
+
+namespace Autodesk.Revit.DB
+{
+    public class Element
+    {
+        private string name;
+
+        [JsonProperty(Order = -2)]
+        public ElementId Id { get; internal set; }
+
+        [JsonIgnore]
+        public Document Document { get; internal set; }
+
+        [JsonProperty(Order = -1)]
+        public virtual string Name
+        {
+            get => name;
+            set
+            {
+                Document?.AssertModifiable();
+                name = value;
+            }
+        }
+    }
+
+    public class ElementType : Element
+    {
+    }
+}
