@@ -1,5 +1,6 @@
 // Plain stand-in for Revit's API: a 3D point or vector with real vector maths.
 using System;
+using Newtonsoft.Json;
 
 namespace Autodesk.Revit.DB
 {
@@ -9,6 +10,7 @@ namespace Autodesk.Revit.DB
         {
         }
 
+        [JsonConstructor]
         public XYZ(double x, double y, double z)
         {
             X = x;

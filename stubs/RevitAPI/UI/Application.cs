@@ -112,6 +112,8 @@ namespace Autodesk.Revit.UI
 
         public Application Application => Document.Application;
 
+        public Selection.Selection Selection => new Selection.Selection(Document);
+
         public void Dispose()
         {
         }
