@@ -25,9 +25,9 @@ namespace NorteTec.Services
             // The count of created shapes is tallied but never returned.
             int k = 0;
             string nameSubString = doc.Title;
-            // Bounds are appended rather than overwritten, so repeated runs on a document with the
-            // same title add to one file.
-            string jsonPath = "D:\\jdoe\\" + nameSubString + ".txt";
+            // Bounds are appended rather than overwritten, so repeated runs on the document add to
+            // one file beside it.
+            string jsonPath = Path.Combine(Path.GetDirectoryName(doc.PathName), nameSubString + ".txt");
             string folder = jsonPath;
             string fullJsonFileName = folder;
             foreach (Element element in elementsSelected)
