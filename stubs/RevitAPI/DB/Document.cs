@@ -15,6 +15,7 @@ namespace Autodesk.Revit.DB
         {
             TypeNameHandling = TypeNameHandling.Auto,
             ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
             Formatting = Formatting.Indented
         };
 
