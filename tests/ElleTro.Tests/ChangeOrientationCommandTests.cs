@@ -43,6 +43,7 @@ namespace ElleTro.Tests
             Assert.Equal(expected.Length, bounds.Length);
             for (int i = 0; i < expected.Length; i++)
                 Assert.True(new XYZ(bounds[i][0], bounds[i][1], bounds[i][2]).IsAlmostEqualTo(new XYZ(expected[i][0], expected[i][1], expected[i][2])), "bounds line " + i);
+            Directory.Delete(folder, true);
         }
 
         private static void AssertLine(Line line, XYZ a, XYZ b)
