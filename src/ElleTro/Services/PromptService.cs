@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
 
@@ -25,7 +26,8 @@ namespace ElleTro.Services
         }
 
         /// <summary>
-        /// A null or empty url (an unknown report link, for one) opens nothing.
+        /// A null or empty url (an unknown report link, for one) opens nothing. Where the system
+        /// has no shell handler for links (Mono on Linux), xdg-open opens it.
         /// </summary>
         public static void OpenTheLink(string url)
         {
@@ -33,7 +35,14 @@ namespace ElleTro.Services
                 return;
             try
             {
-                Process.Start(url);
+                try
+                {
+                    Process.Start(url);
+                }
+                catch (Win32Exception)
+                {
+                    Process.Start("xdg-open", "\"" + url + "\"");
+                }
             }
             catch (Exception ex)
             {
