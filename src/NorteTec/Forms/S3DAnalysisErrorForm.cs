@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
-using StringExtensions = SeldeZaAPI.Common.StringExtensions;
 using Binding = System.Windows.Forms.Binding;
 
 namespace NorteTec.Forms

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SeldeZaAPI.Common;
 using NorteTec.Models;
 using NorteTec.Services;
 using NorteTec.Util;

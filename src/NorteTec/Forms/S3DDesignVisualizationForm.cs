@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using NorteTec.Util;
-using StringExtensions = SeldeZaAPI.Common.StringExtensions;
 using Binding = System.Windows.Forms.Binding;
 using NorteTec.Models;
 

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
-using StringExtensions = SeldeZaAPI.Common.StringExtensions;
 using Binding = System.Windows.Forms.Binding;
 
 namespace NorteTec.Forms

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Newtonsoft.Json;
-using SeldeZaAPI;
 using NorteTec.DBUtil;
 using NorteTec.Util;
 using NorteTec.Views;

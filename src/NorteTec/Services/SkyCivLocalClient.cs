@@ -28,6 +28,16 @@ namespace NorteTec.Services
             _apiUrl = apiUrl;
 		}
 
+        /// <summary>
+        /// The client the commands use: the API URL comes from S3D_API_URL when it is set, else the
+        /// client's default.
+        /// </summary>
+        public static SkyCivLocalClient Create()
+        {
+            string apiUrl = Environment.GetEnvironmentVariable("S3D_API_URL");
+            return string.IsNullOrEmpty(apiUrl) ? new SkyCivLocalClient() : new SkyCivLocalClient(apiUrl);
+        }
+
 		
 		public SkyCivRequestObject GenerateRequestObject(APIInputData inputData, List<Function> functions = null)
 		{

@@ -1,4 +1,3 @@
-using SeldeZaAPI.Models;
 using Constants = ElleTro.Constant.Constants;
 using System;
 using System.Collections.Generic;
@@ -12,7 +11,7 @@ namespace NorteTec.Util
 {
     public class MaterialUtil
     {
-        public static SeldeZaAPI.Models.Material GetMaterial(Document doc, int materialIndex, ElementId materialId)
+        public static SkyCivAPI.Models.Material GetMaterial(Document doc, int materialIndex, ElementId materialId)
         {
             // The density factor is never applied; density comes from the formatted display string
             // instead.
@@ -34,12 +33,12 @@ namespace NorteTec.Util
                 factorFromYieldStrength = BaseUtil.GetConversionUnit("KipsPerSquareInch", "from");
             }
 
-            SeldeZaAPI.Models.Material SeldeZaMaterial = null;
+            SkyCivAPI.Models.Material SeldeZaMaterial = null;
             // With no material assigned, an "Unknown" material is returned with no class or
             // properties set.
             if (materialId == ElementId.InvalidElementId)
             {
-                SeldeZaMaterial = new SeldeZaAPI.Models.Material(materialIndex, "Unknown");
+                SeldeZaMaterial = new SkyCivAPI.Models.Material(materialIndex, "Unknown");
             }
             else
             {
@@ -49,7 +48,7 @@ namespace NorteTec.Util
                 // uses the raw Revit name.
                 materialNameCheck = materialNameCheck.Replace("\"", "");
                 materialNameCheck = materialNameCheck.Replace("'", "");
-                SeldeZaMaterial = new SeldeZaAPI.Models.Material(materialIndex, materialNameCheck);
+                SeldeZaMaterial = new SkyCivAPI.Models.Material(materialIndex, materialNameCheck);
 
                 var propElem = doc.GetElement(material.StructuralAssetId) as PropertySetElement;
                 var materialName = GetMaterialClass(material.MaterialClass, material.Name);

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SeldeZaAPI;
 using NorteTec.Models;
 using NorteTec.Views;
 using System.Windows;
