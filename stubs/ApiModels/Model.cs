@@ -13,6 +13,39 @@ namespace SkyCivAPI.Models
 
         [JsonProperty("settings")]
         public ModelSettings Settings { get; set; } = new ModelSettings();
+
+        [JsonProperty("nodes")]
+        public Dictionary<string, Node> Nodes { get; set; } = new Dictionary<string, Node>();
+
+        [JsonProperty("members")]
+        public Dictionary<string, Member> Members { get; set; } = new Dictionary<string, Member>();
+
+        [JsonProperty("sections")]
+        public Dictionary<string, Section> Sections { get; set; } = new Dictionary<string, Section>();
+
+        [JsonProperty("materials")]
+        public Dictionary<string, Material> Materials { get; set; } = new Dictionary<string, Material>();
+
+        [JsonProperty("supports")]
+        public Dictionary<string, Support> Supports { get; set; } = new Dictionary<string, Support>();
+
+        [JsonProperty("plates")]
+        public Dictionary<string, Plate> Plates { get; set; } = new Dictionary<string, Plate>();
+
+        [JsonProperty("point_loads")]
+        public Dictionary<string, PL> PointLoads { get; set; } = new Dictionary<string, PL>();
+
+        [JsonProperty("moments")]
+        public Dictionary<string, Moment> Moments { get; set; } = new Dictionary<string, Moment>();
+
+        [JsonProperty("distributed_loads")]
+        public Dictionary<string, DL> DistributedLoads { get; set; } = new Dictionary<string, DL>();
+
+        [JsonProperty("pressures")]
+        public Dictionary<string, PlatePressure> Pressures { get; set; } = new Dictionary<string, PlatePressure>();
+
+        [JsonProperty("self_weight")]
+        public Dictionary<string, SelfWeight> SelfWeight { get; set; } = new Dictionary<string, SelfWeight>();
     }
 
     public class ModelSettings
@@ -104,6 +137,24 @@ namespace SkyCivAPI.Models
 
         [JsonProperty("fixity_B")]
         public string FixityB { get; set; }
+
+        [JsonProperty("offset_Ax")]
+        public double Offset_Ax { get; set; }
+
+        [JsonProperty("offset_Ay")]
+        public double Offset_Ay { get; set; }
+
+        [JsonProperty("offset_Az")]
+        public double Offset_Az { get; set; }
+
+        [JsonProperty("offset_Bx")]
+        public double Offset_Bx { get; set; }
+
+        [JsonProperty("offset_By")]
+        public double Offset_By { get; set; }
+
+        [JsonProperty("offset_Bz")]
+        public double Offset_Bz { get; set; }
     }
 
     public class Section

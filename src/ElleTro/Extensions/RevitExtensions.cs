@@ -269,13 +269,12 @@ namespace ElleTro.Extensions
 
                 string CommandExportText;
 
-                // When the family has a structural section, its area and section-wise dimensions
-                // replace the values computed above. Otherwise no sub-item is sent and the section
-                // is referred to by name through LoadSection.
+                // When the family has a structural section, its section-wise dimensions replace the
+                // values computed above. Otherwise no sub-item is sent and the section is referred
+                // to by name through LoadSection.
                 if (ss != null)
                 {
                     //Get Section properties for composite sections.
-                    section.Area = ss.SectionArea;
                     DimensionInfo dim_info = SectionUtil.GetSectionWiseDims(fi, ss, sectionProps);
                     sectionSubItem.Dimensions = dim_info.DimsDict;
                     sectionSubItem.Shape = dim_info.Shape;
@@ -413,10 +412,9 @@ namespace ElleTro.Extensions
                         plate.MaterialId = material_.Index;
                     }
 
-                    // In imperial units, unit_conv is 1, so a wall width of 0.5 ft times 12 gives
-                    // a thickness of 6 in. In metric units, the millimetre factor is applied as
-                    // well.
-                    var thickness = wall.WallType.Width * unit_conv;
+                    // The width is in feet: a wall width of 0.5 ft times 12 gives a thickness of
+                    // 6 in, and the millimetre factor gives millimetres.
+                    var thickness = wall.WallType.Width;
                     if (RevitCommandExport.unit_system == "IMPERIAL")
                     {
                         thickness *= 12;
@@ -494,7 +492,7 @@ namespace ElleTro.Extensions
 
                     // A plate is returned only when all its outline nodes lie in one plane.
                     // Otherwise it is logged and dropped with a null result.
-                    if (FloorExtensions.IsPlatePointsInSamePlane(nodePointIndices, nodes) == true)
+                    if (PlateUtil.IsPlatePointsInSamePlane(nodePointIndices, nodes) == true)
                     {
                         plate.nodesStr = nodePointIndices;
                         return new KeyValuePair<string, Plate>(Convert.ToString(plateIndex), plate);
@@ -653,7 +651,7 @@ namespace ElleTro.Extensions
                 }
 
                 // An empty outline string is also rejected, before the plane check runs.
-                if (nodePointIndices != null && nodePointIndices != "" && FloorExtensions.IsPlatePointsInSamePlane(nodePointIndices, nodes) == true)
+                if (nodePointIndices != null && nodePointIndices != "" && PlateUtil.IsPlatePointsInSamePlane(nodePointIndices, nodes) == true)
                 {
                     plate.nodesStr = nodePointIndices;
                     return new KeyValuePair<string, Plate>(Convert.ToString(plateIndex), plate);

@@ -6,7 +6,6 @@ using NorteTec.Models;
 using SkyCivAPI.Models;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.DB.IFC;
 using static ElleTro.RevitCommandExport;
 
 namespace NorteTec.Util
@@ -20,8 +19,8 @@ namespace NorteTec.Util
         public static int SplitMembers(XYZ startPoint, XYZ endPoint, List<Node> nodes, List<Member> members)
         {
             // These ids are worked out but not used below.
-            int startNodeID = NodeUtil.findID(startPoint.X, startPoint.Y, startPoint.Z, nodes, isAddingSupport: true);
-            int endNodeID = NodeUtil.findID(endPoint.X, endPoint.Y, endPoint.Z, nodes, isAddingSupport: true);
+            int startNodeID = NodeUtil.findID(startPoint.X, startPoint.Y, startPoint.Z, nodes, doConversion: true);
+            int endNodeID = NodeUtil.findID(endPoint.X, endPoint.Y, endPoint.Z, nodes, doConversion: true);
             int memberID = -1;
             bool pointIsOnLine = false;
             double unit_factor = 1;
@@ -158,8 +157,8 @@ namespace NorteTec.Util
             var memberIDs = new List<int>();
 
             // These ids are computed but not used below.
-            int startNodeID = NodeUtil.findID(startPoint.X, startPoint.Y, startPoint.Z, nodes, isAddingSupport: true);
-            int endNodeID = NodeUtil.findID(endPoint.X, endPoint.Y, endPoint.Z, nodes, isAddingSupport: true);
+            int startNodeID = NodeUtil.findID(startPoint.X, startPoint.Y, startPoint.Z, nodes, doConversion: true);
+            int endNodeID = NodeUtil.findID(endPoint.X, endPoint.Y, endPoint.Z, nodes, doConversion: true);
 
             if (intermediateNodes != null && intermediateNodes.Count > 0)
             {

@@ -2,6 +2,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure.StructuralSections;
 using Newtonsoft.Json;
 using SkyCivAPI.Models;
+using Material = SkyCivAPI.Models.Material;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -296,7 +297,7 @@ namespace NorteTec.Util
             double inertia_unit_factor;
             if (ElleTro.RevitCommandExport.unit_system == "METRIC")
             {
-                section_unit_factor = BaseUtil.GetConversionUnit("Milimeters", "from");
+                section_unit_factor = BaseUtil.GetConversionUnit("Millimeters", "from");
                 section_area_unit_factor = BaseUtil.GetConversionUnit("SquareMillimeters", "from");
                 inertia_unit_factor = BaseUtil.GetConversionUnit("MillimetersToTheFourthPower", "from");
             } else
@@ -406,6 +407,36 @@ namespace NorteTec.Util
                 dims.Add("depth", dim_arr.ElementAt(1));
             }
             return dims;
+        }
+
+        /// <summary>
+        /// The shape of a structural section and its dimensions under the names the shape uses
+        /// (ibeam: h, TFw, TFt, BFw, BFt, Wt; rectangle: b, h; circles: D, t; else depth and width),
+        /// in millimetres or inches.
+        /// </summary>
+        public static DimensionInfo GetSectionWiseDims(FamilyInstance fi, StructuralSection ss, SectionProperties props)
+        {
+            double unit_factor = BaseUtil.GetConversionUnit(ElleTro.RevitCommandExport.unit_system == "METRIC" ? "Millimeters" : "Inches", "from");
+            Type type = ss.GetType();
+            string shape = GetShape(ss);
+            var names = new Dictionary<string, string> { { "depth", "Height" }, { "width", "Width" } };
+            if (shape == "ibeam")
+            {
+                names = new Dictionary<string, string> { { "h", "Height" }, { "TFw", "Width" }, { "TFt", "FlangeThickness" }, { "BFw", "Width" }, { "BFt", "FlangeThickness" }, { "Wt", "WebThickness" } };
+            }
+            else if (shape == "rectangle")
+            {
+                names = new Dictionary<string, string> { { "b", "Width" }, { "h", "Height" } };
+            }
+            else if (shape == "circle" || shape == "hollow circle")
+            {
+                names = new Dictionary<string, string> { { "D", "Diameter" }, { "t", "WallNominalThickness" } };
+            }
+            return new DimensionInfo
+            {
+                Shape = shape,
+                DimsDict = names.ToDictionary(n => n.Key, n => GetPropertyValue(ss, type, n.Value, unit_factor))
+            };
         }
 
         private static List<double> SplitDimensions(string true_name)

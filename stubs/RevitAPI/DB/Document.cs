@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public class Document : IDisposable
+    public partial class Document : IDisposable
     {
         internal static readonly JsonSerializerSettings FileSettings = new JsonSerializerSettings
         {
@@ -94,13 +94,14 @@ namespace Autodesk.Revit.DB
 
         internal string Snapshot()
         {
-            return JsonConvert.SerializeObject(new DocumentFile { IsFamilyDocument = IsFamilyDocument, Elements = Elements.ToList() }, FileSettings);
+            return JsonConvert.SerializeObject(new DocumentFile { IsFamilyDocument = IsFamilyDocument, DisplayUnitSystem = DisplayUnitSystem, Elements = Elements.ToList() }, FileSettings);
         }
 
         internal void Restore(string snapshot)
         {
             DocumentFile file = JsonConvert.DeserializeObject<DocumentFile>(snapshot, FileSettings);
             IsFamilyDocument = file.IsFamilyDocument;
+            DisplayUnitSystem = file.DisplayUnitSystem;
             elements = new Dictionary<int, Element>();
             nextId = 1;
             foreach (Element element in file.Elements)
@@ -129,6 +130,7 @@ namespace Autodesk.Revit.DB
         private class DocumentFile
         {
             public bool IsFamilyDocument;
+            public UnitSystem DisplayUnitSystem;
             public List<Element> Elements = new List<Element>();
         }
     }

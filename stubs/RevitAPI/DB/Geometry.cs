@@ -18,7 +18,7 @@ namespace Autodesk.Revit.DB
         internal abstract IEnumerable<XYZ> BoundingPoints();
     }
 
-    public abstract class Curve : GeometryObject
+    public abstract partial class Curve : GeometryObject
     {
         public abstract double Length { get; }
 
@@ -28,7 +28,7 @@ namespace Autodesk.Revit.DB
         public abstract XYZ Evaluate(double parameter, bool normalized);
     }
 
-    public class Line : Curve
+    public partial class Line : Curve
     {
         [JsonProperty]
         private XYZ start;

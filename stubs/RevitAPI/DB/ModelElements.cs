@@ -65,7 +65,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FamilyInstance : Instance
+    public partial class FamilyInstance : Instance
     {
         public GeometryElement GetOriginalGeometry(Options options) => Geometry == null ? null : new GeometryElement(Geometry);
 

@@ -1,0 +1,16 @@
+namespace ElleTro.Constant
+{
+    public class Constants
+    {
+        public class Enums
+        {
+            public enum MaterialClass
+            {
+                Concrete,
+                Wood,
+                Steel,
+                Other
+            }
+        }
+    }
+}
