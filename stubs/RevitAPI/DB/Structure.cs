@@ -221,6 +221,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>A closed chain of curves.</summary>
+    [JsonObject(MemberSerialization.OptIn)]
     public partial class CurveLoop : IEnumerable<Curve>
     {
         [JsonProperty]
