@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.UI;
+using ElleTro.Extensions;
+using Newtonsoft.Json.Linq;
+using NorteTec.Models;
+using NorteTec.Services;
+using NorteTec.Util;
+using RevitHost;
+using SkyCivAPI.Models;
+using Xunit;
+
+namespace ElleTro.Tests
+{
+    public class ExportTests : IClassFixture<AnalysisServiceFixture>
+    {
+        private readonly AnalysisServiceFixture fixture;
+
+        public ExportTests(AnalysisServiceFixture fixture)
+        {
+            this.fixture = fixture;
+            Environment.SetEnvironmentVariable("S3D_API_URL", fixture.Server.Url + "v3");
+        }
+
+        private Host StartWithDocument(string name, string username = "tester")
+        {
+            Host host = TestHost.Start();
+            RevitApp.box_settings = new DialogSettings { username = username, token_ID = "key", launch_seldeza = false };
+            SessionContext.lastSessionId = null;
+            string folder = Path.Combine(Path.GetTempPath(), "ElleTroTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, name + ".rvt");
+            File.Copy(Path.Combine(TestHost.BinFolder, "Data", name + ".rvt"), path);
+            host.Open(path);
+            return host;
+        }
+
+        /// <summary>The model the service keeps for the last session.</summary>
+        private JObject PostedModel()
+        {
+            var client = new SkyCivLocalClient(fixture.Server.Url + "v3");
+            var input = new APIInputData { UserName = "tester", Key = "key", SessionId = SessionContext.lastSessionId };
+            var functions = new List<Function> { new Function("S3D.session.start", new Dictionary<string, string>()), new Function("S3D.model.get", new Dictionary<string, string>()) };
+            return (JObject)client.PostRequest(client.GenerateRequestObject(input, functions), 1).Result.RespJsonObject["functions"][1]["data"];
+        }
+
+        private static double D(JToken token) => Math.Round((double)token, 3);
+
+        [Theory]
+        [InlineData("frame_metric", "m", 3.0, 5381.0, 300.0, 200000.0, 7850.0, 200.0, 250.0)]
+        [InlineData("frame_imperial", "ft", 10.0, 8.5, 12.0, 29000.0, 490.0, 6.0, 9.0)]
+        public void ExportPostsTheDocumentInItsUnits(string name, string length, double height, double area, double depth, double modulus, double density, double floorThickness, double wallThickness)
+        {
+            Host host = StartWithDocument(name);
+
+            Assert.Equal(Result.Succeeded, host.Click("Export"));
+
+            JObject model = PostedModel();
+            Assert.Equal(name, (string)model["projectName"]);
+            Assert.Equal(length, (string)model["settings"]["units"]["length"]);
+            Assert.Equal(height, D(model["nodes"]["2"]["z"]));
+            Assert.Equal(new[] { "1-2", "3-4", "2-4" }, model["members"].Values().Select(m => m["node_A"] + "-" + m["node_B"]));
+            Assert.Equal("FFFFRR", (string)model["members"]["3"]["fixity_A"]);
+            Assert.Equal("FFFFFF", (string)model["members"]["3"]["fixity_B"]);
+            var section = model["sections"]["1"];
+            Assert.Equal(area, D(section["area"]));
+            Assert.Equal(depth, D(section["section_sub_item"]["dimensions"]["h"]));
+            Assert.Equal("ibeam", (string)section["section_sub_item"]["shape"]);
+            var steel = model["materials"][(string)section["material_id"]];
+            Assert.Equal("steel", (string)steel["class"]);
+            Assert.Equal(modulus, D(steel["elasticity_modulus"]));
+            Assert.Equal(density, D(steel["density"]));
+            Assert.Equal(new[] { "1:FFFFFF", "3:FFFRRR" }, model["supports"].Values().Select(s => s["node"] + ":" + s["restraint_code"]));
+
+            var floor = model["plates"]["1"];
+            Assert.Equal("2,4,5,6", (string)floor["nodes"]);
+            Assert.Equal(floorThickness, D(floor["thickness"]));
+            Assert.Equal("concrete", (string)model["materials"][(string)floor["material_id"]]["class"]);
+            Assert.Equal(new[] { height, height, height, height }, ((string)floor["holes"].Single()).Split(',').Select(id => D(model["nodes"][id]["z"])));
+            var wall = model["plates"]["2"];
+            Assert.Equal(wallThickness, D(wall["thickness"]));
+            Assert.Equal(4, ((string)wall["nodes"]).Split(',').Length);
+            Assert.Equal(Math.Round(2 * height / 3, 3), ((string)wall["holes"].Single()).Split(',').Max(id => D(model["nodes"][id]["z"])));
+
+            var pointLoad = model["point_loads"]["1"];
+            Assert.Equal("4:10:-20", pointLoad["node"] + ":" + D(pointLoad["x_mag"]) + ":" + D(pointLoad["z_mag"]));
+            Assert.Equal("4:5:LC1", model["moments"]["1"]["node"] + ":" + D(model["moments"]["1"]["z_mag"]) + ":" + model["moments"]["1"]["load_group"]);
+            var lineLoad = model["distributed_loads"]["1"];
+            Assert.Equal("3:16.67:83.33:-5:-3:LC1", lineLoad["member"] + ":" + D(lineLoad["position_A"]) + ":" + D(lineLoad["position_B"]) + ":" + D(lineLoad["z_mag_A"]) + ":" + D(lineLoad["z_mag_B"]) + ":" + lineLoad["load_group"]);
+            Assert.Equal("1:-0.002", model["pressures"]["1"]["plate_id"] + ":" + D(model["pressures"]["1"]["z_mag"]));
+            Assert.Equal("LW1", (string)model["self_weight"]["1"]["load_group"]);
+        }
+
+        [Fact]
+        public void PushPostsTheModelAndKeepsTheSession()
+        {
+            Host host = StartWithDocument("frame_metric");
+
+            Assert.Equal(Result.Succeeded, host.Click("Push to S3D"));
+
+            Assert.NotNull(SessionContext.lastSessionId);
+            JObject model = PostedModel();
+            Assert.Equal(3, model["members"].Count());
+            Assert.Equal(2, model["plates"].Count());
+            Assert.Equal("kN", (string)model["settings"]["units"]["force"]);
+        }
+
+        [Fact]
+        public void RefusedExportShowsTheServiceMessage()
+        {
+            Host host = StartWithDocument("frame_metric", username: "");
+            var texts = new List<string>();
+
+            using (new DialogCloser(form => texts.AddRange(Texts(form))))
+            {
+                Assert.Equal(Result.Failed, host.Click("Export"));
+            }
+
+            Assert.Contains(texts, t => t.Contains("Export has failed"));
+            Assert.Contains(texts, t => t.Contains("a username and an API key are required"));
+        }
+
+        private static IEnumerable<string> Texts(Control control)
+        {
+            return new[] { control.Text }.Concat(control.Controls.Cast<Control>().SelectMany(Texts));
+        }
+
+        [Fact]
+        public void UnitFactorsConvertFromAndToInternalUnits()
+        {
+            Assert.Equal(0.3048, BaseUtil.GetConversionUnit("Meters", "from"), 9);
+            Assert.Equal(1 / 304.8, BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS, "to"), 12);
+            Assert.Equal(0.00006852176585679177, BaseUtil.GetConversionUnit("Kips", "from"), 15);
+            Assert.Equal(0.0003048, BaseUtil.GetConversionUnit("Kilonewtons", "from"), 12);
+            Assert.Equal(8630974841.24, BaseUtil.GetConversionUnit("MillimetersToTheFourthPower", "from"), 1);
+        }
+
+        [Fact]
+        public void LineLoadOnAReversedMemberPutsTheSmallerPositionAtEndA()
+        {
+            Host host = TestHost.Start();
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(TestHost.BinFolder, "Data", "frame_metric.rvt"));
+            RevitCommandExport.unit_system = "METRIC";
+            var nodes = new List<Node> { new Node(1, 6, 0, 3), new Node(2, 0, 0, 3) };
+            var members = new List<Member> { new Member { Index = 1, NodeA = 1, NodeB = 2 } };
+            var load = new FilteredElementCollector(doc).OfClass(typeof(LineLoad)).Cast<LineLoad>().Single();
+
+            DL dl = load.ToDL(nodes, members, doc, 1, new Dictionary<ElementId, SkyCivAPI.Models.Material>()).Single().Value;
+
+            Assert.Equal("16.67:83.33:-3:-5", Math.Round(dl.Position_A, 2) + ":" + Math.Round(dl.Position_B, 2) + ":" + Math.Round(dl.Z_mag_A, 3) + ":" + Math.Round(dl.Z_mag_B, 3));
+        }
+    }
+}
