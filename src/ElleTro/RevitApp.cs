@@ -255,13 +255,7 @@ namespace ElleTro
                 if (File.Exists(text_path))
                 {
                     UIApplication appLocal = new UIApplication(doc.Application);
-                    appLocal.GetRibbonPanels("SeldeZa").ForEach(panel =>
-                    {
-                        panel.GetItems().ToList().ForEach(item =>
-                        {
-                            item.Enabled = true;
-                        });
-                    });
+                    EnableRibbonItems(appLocal);
                 }
 
                 FilteredElementCollector collector_textnote = new FilteredElementCollector(doc);
@@ -276,6 +270,21 @@ namespace ElleTro
                 }
                 transaction.Commit();
             }
+        }
+
+        /// <summary>
+        /// Enables every item on the SeldeZa panels, the Analysis Results pulldown among them; the
+        /// analysis commands call it after a successful run.
+        /// </summary>
+        public static void EnableRibbonItems(UIApplication appLocal)
+        {
+            appLocal.GetRibbonPanels("SeldeZa").ForEach(panel =>
+            {
+                panel.GetItems().ToList().ForEach(item =>
+                {
+                    item.Enabled = true;
+                });
+            });
         }
 
         private void AddAnalysisButtons(RibbonPanel panel)

@@ -4,7 +4,6 @@ using System.Data;
 using System.Windows.Forms;
 using NorteTec.Models;
 using ClosedXML.Excel;
-using System.Windows.Controls;
 
 namespace NorteTec.Services
 {
