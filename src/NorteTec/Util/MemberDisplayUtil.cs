@@ -3,9 +3,7 @@ using Autodesk.Revit.DB.Structure;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SkyCivAPI.Models;
-using NorteTec.Handler;
 using NorteTec.Models;
-using ElleTro.Properties;
 using ElleTro.Services;
 using System;
 using System.Collections.Generic;
@@ -131,7 +129,7 @@ namespace NorteTec.Util
                 string node_a = "";
                 string node_b = "";
                 int nextAxialForceRowIndex = 0;
-                int nextShearYRowIndex = 0, nextShearZRowIndex = 0, nextBendingYRowIndex = 0, nextBendingZRowIndex = 0;
+                int nextShearYRowIndex = 0, nextShearZRowIndex = 0, nextTorsionRowIndex = 0, nextBendingYRowIndex = 0, nextBendingZRowIndex = 0;
                 for (int i = 0; i < loadCases.Length; i++)
                 {
                     string loadCaseName = (string)loadCases[i]["name"];
@@ -178,16 +176,17 @@ namespace NorteTec.Util
                                 nextAxialForceRowIndex++;
                             }
                         }
-                        // Columns 4 to 7 get shear and bending values; column 8 (Torsion) is never
-                        // filled in this method.
+                        // Columns 4 to 8 get shear, torsion and bending values, in header order.
                         nextShearYRowIndex = GetPropertyValues(memberForces, nextShearYRowIndex, memberForceJProp,
                         "shear_force_y", 4);
                         nextShearZRowIndex = GetPropertyValues(memberForces, nextShearZRowIndex, memberForceJProp,
                         "shear_force_z", 5);
+                        nextTorsionRowIndex = GetPropertyValues(memberForces, nextTorsionRowIndex, memberForceJProp,
+                        "torsion", 6);
                         nextBendingYRowIndex = GetPropertyValues(memberForces, nextBendingYRowIndex, memberForceJProp,
-                        "bending_moment_y", 6);
+                        "bending_moment_y", 7);
                         nextBendingZRowIndex = GetPropertyValues(memberForces, nextBendingZRowIndex, memberForceJProp,
-                        "bending_moment_z", 7);
+                        "bending_moment_z", 8);
                     }
                 }
                 List<string[]> loadCasesMemberForcesList = ConvertToList(memberForces, columnNames.Length);
@@ -357,12 +356,12 @@ namespace NorteTec.Util
                             if (minMax != null && minMax.Equals("min"))
                             {
                                 peakResults[nextLoadCaseMaxMinIndex, 0] = "Min";
-                                peakResults[nextLoadCaseMaxMinIndex, 1] = GetStringFormattedValue(minMaxDisplacementX.Value);
+                                peakResults[nextLoadCaseMaxMinIndex, 1] = GetStringFormattedValue(((JProperty)minMaxDisplacementX).Value);
                             }
                             if (minMax != null && minMax.Equals("max"))
                             {
                                 peakResults[nextLoadCaseMaxMinIndex, 0] = "Max";
-                                peakResults[nextLoadCaseMaxMinIndex, 1] = GetStringFormattedValue(minMaxDisplacementX.Value);
+                                peakResults[nextLoadCaseMaxMinIndex, 1] = GetStringFormattedValue(((JProperty)minMaxDisplacementX).Value);
                             }
                             // Advances once for every displacement_x entry, even one named neither
                             // "min" nor "max", which leaves that row without a label.

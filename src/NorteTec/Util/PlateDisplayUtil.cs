@@ -293,11 +293,9 @@ namespace NorteTec.Util
             DataTable objDataTable = null;
 
             var plateJTokens = (analysisResuObject.Values()).ToArray();
-            // Capacity is (headers + 2) * 2 rows per load case and does not depend on the number
-            // of parent plates. Example: 10 headers and 1 load case give 24 rows. That is enough
-            // for at most 11 parent plates, since each needs 2 rows plus the header row, and more
-            // parent plates run past the array.
-            string[,] plateBenShearMinMax2D = new string[(headers.Length+2) * 2 * plateJTokens.Length, headers.Length];
+            // Capacity is (headers + 2) rows per parent plate per load case, as in the principal
+            // stress table; each load case needs 1 + 2 * plates rows.
+            string[,] plateBenShearMinMax2D = new string[(headers.Length+2) * parentChildPltDict.Values.Distinct().Count() * plateJTokens.Length, headers.Length];
             int stressXXTopCounter = 0, stressXXBtmCounter = 0;
             int stressYYTopCounter = 0, stressYYBtmCounter = 0;
             int stressXYTopCounter = 0, stressXYBtmCounter = 0;
@@ -381,9 +379,8 @@ namespace NorteTec.Util
             DataTable objDataTable = null;
 
             var plateJTokens = (analysisResuObject.Values()).ToArray();
-            // Capacity is (7 + 2) * 2 = 18 rows per load case, so at most 8 parent plates fit in
-            // each load case.
-            string[,] plateBenShearMinMax2D = new string[(headers.Length+2) * 2 * plateJTokens.Length, headers.Length];
+            // Capacity is (7 + 2) rows per parent plate per load case.
+            string[,] plateBenShearMinMax2D = new string[(headers.Length+2) * parentChildPltDict.Values.Distinct().Count() * plateJTokens.Length, headers.Length];
             int stressXTopCounter = 0, stressXBtmCounter = 0;
             int stressYTopCounter = 0, stressYBtmCounter = 0;
             int stressXYTopCounter = 0;
@@ -696,8 +693,8 @@ namespace NorteTec.Util
             DataTable objDataTable = null;
 
             var plateJTokens = (analysisResuObject.Values()).ToArray();
-            // Capacity is (5 + 2) * 2 = 14 rows per load case, so at most 6 parent plates fit.
-            string[,] plateMoment2D = new string[(headers.Length + 2) * 2 * plateJTokens.Length, headers.Length];
+            // Capacity is (5 + 2) rows per parent plate per load case.
+            string[,] plateMoment2D = new string[(headers.Length + 2) * parentChildPltDict.Values.Distinct().Count() * plateJTokens.Length, headers.Length];
             int momentXCounter = 0, momentYCounter = 0;
             int momentXYCounter = 0;
             bool containsValues = false;
