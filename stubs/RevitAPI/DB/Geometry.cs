@@ -99,21 +99,32 @@ namespace Autodesk.Revit.DB
 
     public abstract class Face : GeometryObject
     {
+        /// <summary>The corners of the face's outer boundary, in order around it.</summary>
+        internal IList<XYZ> Corners { get; set; } = new List<XYZ>();
+
+        public IList<CurveLoop> GetEdgesAsCurveLoops()
+        {
+            CurveLoop loop = new CurveLoop();
+            for (int i = 0; i < Corners.Count; i++)
+                loop.Append(Line.CreateBound(Corners[i], Corners[(i + 1) % Corners.Count]));
+            return new List<CurveLoop> { loop };
+        }
     }
 
     public class PlanarFace : Face
     {
-        internal PlanarFace(XYZ origin, XYZ normal)
+        internal PlanarFace(XYZ origin, XYZ normal, IEnumerable<XYZ> corners)
         {
             Origin = origin;
             FaceNormal = normal;
+            Corners = corners.ToList();
         }
 
         public XYZ Origin { get; }
 
         public XYZ FaceNormal { get; }
 
-        internal override GeometryObject Transformed(Transform transform) => new PlanarFace(transform.OfPoint(Origin), transform.OfVector(FaceNormal));
+        internal override GeometryObject Transformed(Transform transform) => new PlanarFace(transform.OfPoint(Origin), transform.OfVector(FaceNormal), Corners.Select(transform.OfPoint));
 
         internal override IEnumerable<XYZ> BoundingPoints() => new[] { Origin };
     }
@@ -182,12 +193,12 @@ namespace Autodesk.Revit.DB
                 XYZ up = AreaVector().Normalize();
                 double side = up.DotProduct(extrusion) < 0 ? -1 : 1;
                 up = up * side;
-                List<Face> faces = new List<Face> { new PlanarFace(profile[0], up.Negate()), new PlanarFace(profile[0] + extrusion, up) };
+                List<Face> faces = new List<Face> { new PlanarFace(profile[0], up.Negate(), profile), new PlanarFace(profile[0] + extrusion, up, profile.Select(p => p + extrusion)) };
                 for (int i = 0; i < profile.Count; i++)
                 {
                     XYZ a = profile[i];
                     XYZ b = profile[(i + 1) % profile.Count];
-                    faces.Add(new PlanarFace(a, (b - a).CrossProduct(extrusion).Normalize() * side));
+                    faces.Add(new PlanarFace(a, (b - a).CrossProduct(extrusion).Normalize() * side, new[] { a, b, b + extrusion, a + extrusion }));
                 }
                 return new FaceArray(faces);
             }
