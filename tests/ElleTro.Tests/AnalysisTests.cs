@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using NorteTec.Forms;
 using NorteTec.Models;
@@ -52,6 +54,51 @@ namespace ElleTro.Tests
         private static DataView Table(Form form, string name)
         {
             return ((DataTable)((DataGridView)form.Controls.Find(name, true).Single()).DataSource).DefaultView;
+        }
+
+        private static Host StartWithFrame(string username)
+        {
+            Host host = TestHost.Start();
+            RevitApp.box_settings = new DialogSettings { username = username, token_ID = "key" };
+            string model = Path.Combine(Path.GetDirectoryName(TestHost.SaveBlankDocument(host, "frame_metric")), "frame_metric.rvt");
+            File.Copy(Path.Combine(TestHost.BinFolder, "Data", "frame_metric.rvt"), model, true);
+            host.Open(model);
+            return host;
+        }
+
+        [Theory]
+        [InlineData("Analysis/Linear Static")]
+        [InlineData("Analysis/Linear Static + Buckling")]
+        [InlineData("Analysis/Non-Linear Static")]
+        public void AnalysisButtonWritesTheResultsFileAndEnablesAnalysisResults(string button)
+        {
+            Host host = StartWithFrame("tester");
+            string model = host.UIApplication.ActiveUIDocument.Document.PathName;
+
+            Assert.Equal(Result.Succeeded, host.Click(button));
+
+            AnalysisResultsFile analysis = AnalysisResultsFile.Read(model);
+            Assert.Equal(3, analysis.model["members"].Count());
+            Assert.NotEmpty(analysis.model["meshed_plates"]);
+            Assert.Contains("LC1", analysis.results.Properties().Select(p => (string)p.Value["name"]));
+            Assert.EndsWith(".pdf", (string)analysis.report["download_link"]);
+            Assert.EndsWith("/view/" + SessionContext.lastSessionId, (string)analysis.report["view_link"]);
+            Assert.True(host.Ribbon().First(e => e.Path == "Analysis Results/Tabular").Enabled);
+        }
+
+        [Fact]
+        public void RefusedModelShowsTheAnalysisErrorForm()
+        {
+            Host host = StartWithFrame("");
+            var messages = new List<string>();
+
+            using (new DialogCloser(form => messages.AddRange(form.Controls.OfType<LinkLabel>().Select(l => l.Text))))
+            {
+                Assert.Equal(Result.Failed, host.Click("Analysis/Linear Static"));
+            }
+
+            Assert.StartsWith("Authentication failed", messages.Single());
+            Assert.False(File.Exists(AnalysisResultsFile.GetPath(host.UIApplication.ActiveUIDocument.Document.PathName)));
         }
 
         [Fact]
