@@ -44,11 +44,15 @@ namespace ElleTro.Tests
     internal sealed class DialogCloser : IDisposable
     {
         private readonly Timer timer = new Timer { Interval = 100 };
+        private bool disposed;
 
         public DialogCloser(Action<Form> beforeClose = null)
         {
+            // Mono may still tick a disposed timer; a closer of an earlier test must not take this test's windows.
             timer.Tick += (sender, e) =>
             {
+                if (disposed)
+                    return;
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                 {
                     Texts.Add(MessageText(form));
@@ -57,12 +61,16 @@ namespace ElleTro.Tests
                 }
             };
             timer.Start();
+            // Messages left in this thread's queue by an earlier test's windows would end the next modal loop at once.
+            Application.DoEvents();
         }
 
         public List<string> Texts { get; } = new List<string>();
 
         public void Dispose()
         {
+            disposed = true;
+            timer.Stop();
             timer.Dispose();
         }
 
