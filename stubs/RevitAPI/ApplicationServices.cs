@@ -9,7 +9,7 @@ using Autodesk.Revit.UI;
 
 namespace Autodesk.Revit.ApplicationServices
 {
-    public class Application : IDisposable
+    public partial class Application : IDisposable
     {
         private readonly List<Document> documents = new List<Document>();
 

@@ -4,7 +4,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Creation;
-using System.Windows;
 using Autodesk.Revit.DB.Structure;
 using NorteTec.RvtFamily;
 using CreateRevitFamilies.RvtFamily.Type;

@@ -1,13 +1,8 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
-using ClosedXML.Excel;
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json;
-using Autodesk.Revit.DB.Plumbing;
-using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.Exceptions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +11,6 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using System.Runtime.Serialization.Json;
 using System.Windows.Forms;
-using NorteTec.DockablePanel;
 using NorteTec.Models;
 using Parameter = Autodesk.Revit.DB.Parameter;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
 using Newtonsoft.Json;
 using NorteTec.Models;
 

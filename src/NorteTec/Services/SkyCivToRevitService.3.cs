@@ -3,21 +3,17 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using System.Windows.Forms;
-using System.Windows.Media;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.Structure.StructuralSections;
 using Application = Autodesk.Revit.ApplicationServices.Application;
-using Color = System.Windows.Media.Color;
 using Document = Autodesk.Revit.DB.Document;
 using FileStream = System.IO.FileStream;
 using Line = Autodesk.Revit.DB.Line;
 
-using CreateRevitFamilies.Utils;
 using Autodesk.Revit.Attributes;
 using CreateRevitFamilies.Models;
 using System.Runtime.CompilerServices;

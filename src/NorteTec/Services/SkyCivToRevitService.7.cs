@@ -5,17 +5,10 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.Attributes;
-using Autodesk.Revit.DB.Analysis;
 using System.IO;
 using System.Dynamic;
 using Newtonsoft.Json;
-using Autodesk.Revit.DB.Architecture;
-using ClosedXML.Excel;
-using Autodesk.Revit.UI.Events;
 using System.Net.Http;
-using SkyCiv.Models.Member;
-using Autodesk.Revit.DB.Macros;
-using SkyCiv.API;
 
 namespace NorteTec.Services
 {

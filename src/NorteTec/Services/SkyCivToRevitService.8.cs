@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.Revit;
 using Autodesk.Revit.DB;
 
-using NorteTec.Handlers;
 using NorteTec.Util;
 
 using System.Collections.Concurrent;

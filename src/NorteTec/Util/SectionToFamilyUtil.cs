@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using CreateRevitFamilies.LinearFamily;
 using CreateRevitFamilies.Models;
 using CreateRevitFamilies.RvtFamily;
 using Microsoft.CSharp.RuntimeBinder;

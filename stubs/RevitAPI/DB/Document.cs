@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public class Document : IDisposable
+    public partial class Document : IDisposable
     {
         internal static readonly JsonSerializerSettings FileSettings = new JsonSerializerSettings
         {

@@ -97,11 +97,11 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => edges.GetEnumerator();
     }
 
-    public abstract class Face : GeometryObject
+    public abstract partial class Face : GeometryObject
     {
     }
 
-    public class PlanarFace : Face
+    public partial class PlanarFace : Face
     {
         internal PlanarFace(XYZ origin, XYZ normal)
         {

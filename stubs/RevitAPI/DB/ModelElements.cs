@@ -94,7 +94,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Level : Element
+    public partial class Level : Element
     {
     }
 
@@ -102,7 +102,7 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    public class Reference
+    public partial class Reference
     {
         public Reference(Element element)
         {

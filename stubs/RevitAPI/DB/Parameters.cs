@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
     }
 
     [JsonObject(MemberSerialization.OptIn)]
-    public class Parameter
+    public partial class Parameter
     {
         [JsonProperty]
         private string text;
@@ -62,7 +62,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Category
+    public partial class Category
     {
         private static readonly Dictionary<BuiltInCategory, string> Names = new Dictionary<BuiltInCategory, string>
         {

@@ -5,11 +5,8 @@ using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
-using CreateRevitFamilies.Advanced.Family.Enum;
 using CreateRevitFamilies.Models;
-using CreateRevitFamilies.Advanced.Family.Geometry;
 
 namespace CreateRevitFamilies.RvtFamily.Type
 {
@@ -42,7 +39,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
 		    this._rvtApp = familyCreationModel.RevitApp;
 		    var rvtDoc = familyCreationModel.RevitDoc;
 		    var fDoc = familyCreationModel.FamilyDoc;
-		    var section = familyCreationModel.Section;
+		    dynamic section = familyCreationModel.Section;
 		    this._rvtDoc = rvtDoc;
 		    this._fDoc = fDoc;
 

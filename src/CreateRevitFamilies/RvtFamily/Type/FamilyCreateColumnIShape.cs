@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.DB.Visual;
 using CreateRevitFamilies.Models;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.ApplicationServices;
 using System.IO;
-using CreateRevitFamilies.Dto;
 
 namespace CreateRevitFamilies.RvtFamily.Type
 {
@@ -54,10 +52,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
                 _fDoc = fdoc;
 
-                // The export folder is resolved against the process's current directory, not the
-                // location of the assembly.
-                string path0 = Directory.GetCurrentDirectory();
-                string directoryPath = Path.Combine(path0, "exportedFamilies");
+                // The family is saved next to the project, where MakeFamily loads it from.
+                string directoryPath = Path.GetDirectoryName(_rvtDoc.PathName);
 
                 string fampath = Path.Combine(directoryPath, $"{FamilyName}.rfa");
 
@@ -268,13 +264,13 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // both locks, changing either level changes the column height.
             PlanarFace facePlan1 = findFace(pBox, new XYZ(0, 0, 1));
             Reference planeFaceRef = facePlan1.Reference;
-            Alignment align1 = _fDoc.FamilyCreate.NewAlignment(panel, referenceLevel1, planeFaceRef);
+            Dimension align1 = _fDoc.FamilyCreate.NewAlignment(panel, referenceLevel1, planeFaceRef);
 
             Level lower = findElement(typeof(Level), "Lower Ref. Level") as Level;
             Reference referenceLevel2 = lower.GetPlaneReference();
             PlanarFace facePlane2 = findFace(pBox, new XYZ(0, 0, -1));
             Reference planeFaceRef2 = facePlane2.Reference;
-            Alignment align2 = _fDoc.FamilyCreate.NewAlignment(panel, referenceLevel2, planeFaceRef2);
+            Dimension align2 = _fDoc.FamilyCreate.NewAlignment(panel, referenceLevel2, planeFaceRef2);
             //Side
             View panelV = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
             ReferencePlane centerV = findElement(typeof(ReferencePlane), "Right") as ReferencePlane;

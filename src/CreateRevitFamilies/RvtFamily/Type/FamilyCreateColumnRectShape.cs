@@ -4,9 +4,7 @@ using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using CreateRevitFamilies.Input;
 using CreateRevitFamilies.Models;
-using CreateRevitFamilies.Utils;
 
 namespace CreateRevitFamilies.RvtFamily.Type
 {
@@ -52,9 +50,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             string _filepath = "";
             string _filename = FamilyName;
-            // The path is relative to the process working directory. The exportedFamilies folder
-            // has to exist already.
-            _filepath = System.IO.Directory.GetCurrentDirectory() + "\\exportedFamilies\\" + _filename + ".rfa";
+            // The family is saved next to the project, where MakeFamily loads it from.
+            _filepath = System.IO.Path.GetDirectoryName(_rvtDoc.PathName) + "\\" + _filename + ".rfa";
 
             // All model edits must happen inside this transaction. Saving comes after Commit,
             // because Revit does not save a document while a transaction is still open.
