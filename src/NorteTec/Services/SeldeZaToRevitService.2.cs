@@ -16,9 +16,8 @@ using Parameter = Autodesk.Revit.DB.Parameter;
 
 namespace NorteTec.Services
 {
-    public class SeldeZaToRevitService
+    public partial class SkyCivToRevitService
     {
-        public static double area_load_conv_factor;
         
         public static void HandlePlatePressures(Document doc, dynamic structure_obj, Level level, int plate_id, IList<CurveLoop> loops, Dictionary<int, ElementId> plateElementDict)
         {

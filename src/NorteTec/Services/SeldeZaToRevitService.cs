@@ -9,7 +9,7 @@ using NorteTec.Util;
 
 namespace NorteTec.Services
 {
-    public partial class SeldeZaToRevitService
+    public partial class SkyCivToRevitService
     {
         public static void HandlePlates(Document doc, dynamic structure_obj, Dictionary<double, ElementId> elementLevelDict)
         {

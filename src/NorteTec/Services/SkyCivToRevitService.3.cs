@@ -89,9 +89,9 @@ namespace NorteTec.Services
                             // Node keys are the string forms of node_A and node_B. The start node
                             // t is also the insertion point for columns. If both nodes give the
                             // same point, Line.CreateBound throws.
-                            XYZ t = SkyCivNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_A"].Value)], vertical_axis);
+                            XYZ t = SeldeZaNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_A"].Value)], vertical_axis);
 
-                            XYZ x = SkyCivNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_B"].Value)], vertical_axis);
+                            XYZ x = SeldeZaNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_B"].Value)], vertical_axis);
 
                             Line geomline = Line.CreateBound(t, x);
                             var g = sectionKey.Distinct();

@@ -41,8 +41,8 @@ namespace NorteTec.Services
                     // The value in E selects the member from the model. The same number is used as
                     // the key into member_ids when the load is created.
                     var node_ids = members[Convert.ToInt32(eccentricity)];
-                    XYZ start_pos = SkyCivNodeHandler.ConvertNode(nodes[Convert.ToInt32(node_ids["0"].Value)], vertical_axis);
-                    XYZ end_pos = SkyCivNodeHandler.ConvertNode(nodes[Convert.ToInt32(node_ids["1"].Value)], vertical_axis);
+                    XYZ start_pos = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToInt32(node_ids["0"].Value)], vertical_axis);
+                    XYZ end_pos = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToInt32(node_ids["1"].Value)], vertical_axis);
                     var node = load["pos"].Value;
                     var mem_len = end_pos.Subtract(start_pos);
                     // pos is a percentage along the member, so it is divided by 100. For a member
@@ -90,7 +90,7 @@ namespace NorteTec.Services
                     double node = load["node"].Value;
                     // Nodes are keyed by the text form of the node number. For example, 3.0
                     // becomes "3".
-                    XYZ node_to_add = SkyCivNodeHandler.ConvertNode(nodes[Convert.ToString(node)], vertical_axis);
+                    XYZ node_to_add = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(node)], vertical_axis);
                     if (level == null)
                     {
                         level = new FilteredElementCollector(doc).OfClass(typeof(Level)).FirstElement() as Level;

@@ -37,8 +37,8 @@ namespace NorteTec.Services
                 var node_A_dynamic = nodeDynamicObj[Convert.ToString(((JValue)element["node_A"]).Value)];
                 var node_B_dynamic = nodeDynamicObj[Convert.ToString(((JValue)element["node_B"]).Value)];
 
-                XYZ nodeA = SkyCivNodeHandler.ConvertNode(node_A_dynamic, vertAxis);
-                XYZ nodeB = SkyCivNodeHandler.ConvertNode(node_B_dynamic, vertAxis);
+                XYZ nodeA = SeldeZaNodeHandler.ConvertNode(node_A_dynamic, vertAxis);
+                XYZ nodeB = SeldeZaNodeHandler.ConvertNode(node_B_dynamic, vertAxis);
 
 
                 XYZ direction = nodeB - nodeA;

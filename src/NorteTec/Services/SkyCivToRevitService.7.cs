@@ -313,8 +313,8 @@ namespace NorteTec.Services
                 loops.Add(curveloop);
 
 
-                // The map starts empty on each call and is not returned.
-                Dictionary<int, ElementId> plate_map = new Dictionary<int, ElementId>();
+                // The map holds the new floor, the host of the plate's area load.
+                Dictionary<int, ElementId> plate_map = new Dictionary<int, ElementId> { { plate_id, floor.Id } };
 
                 HandlePlatePressures(doc, structure_obj, level, plate_id, loops, plate_map);
 

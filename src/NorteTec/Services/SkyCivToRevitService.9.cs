@@ -103,7 +103,7 @@ namespace NorteTec.Services
 
         internal static double GetNodeValue(object n, int v)
         {
-            return SkyCivNodeHandler.GetNodeValue(n, v);
+            return SeldeZaNodeHandler.GetNodeValue(n, v);
         }
 
         public static double length_conv_factor = 1.0;
@@ -119,6 +119,10 @@ namespace NorteTec.Services
         public static List<int> columnMembers = null;
         public static double level_conversion_factor = 1.0;
         public static string extractPathInst = null;
+        public static string unit_system = null;
+        public static string skyciv_unit_system = null;
+        public static string revit_unit_system = null;
+        public static Level SkyCivlevel = null;
 
         private static UIApplication m_revit;
         public static Application revitApp = null;

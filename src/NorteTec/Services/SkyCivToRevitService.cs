@@ -246,8 +246,9 @@ namespace NorteTec.Services
             Dictionary<double, ElementId> allLvlDict = LevelUtil.CreateLevels(doc, skyciv_obj, level_conversion_factor, orientation, out allLevels);
 
             Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject:Before Handle Sections  ");
-            // A JSON wrapper is built around the structure for GroupingUtil. The vector is the
-            // vertical axis: 0,0,1 when vertical_axis is "Z", otherwise 0,1,0.
+            // A JSON wrapper is built around the structure for GroupingUtil.GroupByVector, which
+            // returns the members parallel to the vector: 0,0,1 when vertical_axis is "Z",
+            // otherwise 0,1,0.
             var unfilteredDataString = "{\r\n                structure: " + skyciv_obj + ",unfiltered_ids: null,";
             unfilteredDataString += orientation == "Z" ? "vector:[ 0, 0, 1 ]" : "vector:[0,1,0]";
             unfilteredDataString += " }";
@@ -255,7 +256,7 @@ namespace NorteTec.Services
             
             // Column membership must be known before HandleSections runs, which reads
             // columnMembers.
-            columnMembers = GroupingUtil.GetColumnList(unfilteredData);
+            columnMembers = GroupingUtil.GroupByVector(unfilteredData);
             
             Dictionary<int, ElementId> secIds = null;
             // secIds maps section ids to Revit element ids. HandlePointLoads needs this map, so
@@ -274,6 +275,7 @@ namespace NorteTec.Services
             Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject:After  Handle Point Loads  ");
 
             Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject:Before  Handle Line Loads  ");
+            HandleLineLoads(doc, skyciv_obj, allLvlDict, secIds);
             Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject:After  Handle Line Loads  ");
 
             saveOptions.OverwriteExistingFile = true;

@@ -179,7 +179,7 @@ namespace NorteTec.Util
 
             // Outside METRIC, the factors stay at 1; none of them is used when the material is
             // created here.
-            if (SeldeZaToRevitService.unit_system == "METRIC")
+            if (SkyCivToRevitService.unit_system == "METRIC")
             {
                 factorFromDensity = BaseUtil.GetConversionUnit(UnitsEnum.KILONEWTONSPERCUBICMETER, "to");
                 factorFromPressure = BaseUtil.GetConversionUnit(UnitsEnum.NEWTONSPERSQUAREMILLIMETER, "to");

@@ -20,7 +20,7 @@ namespace NorteTec.Util
     public class SectionToFamilyUtil
     {
         public static string unit_system;
-        public static (string, Family) MakeFamily(FamilyCreationModel familyCreationModel)
+        public static (string familyFilePath, Family fam) MakeFamily(FamilyCreationModel familyCreationModel)
         {
             string family_path = Path.GetDirectoryName(familyCreationModel.RevitDoc.PathName) + @"\"+ familyCreationModel.FamilyName+".rfa";
             Family family = null;
@@ -52,7 +52,7 @@ namespace NorteTec.Util
             List<string> formed_filled = new List<string>();
             string file_name = (string)(section["name"] + "_" + structuralType);
             
-            string family_path = SeldeZaToRevitService.extractPathInst + file_name+".rfa";
+            string family_path = SkyCivToRevitService.extractPathInst + file_name+".rfa";
             
 
             Family family = null;
@@ -66,7 +66,7 @@ namespace NorteTec.Util
 
                 {
                     transaction.Start();
-                    unit_system = SeldeZaToRevitService.revit_unit_system;
+                    unit_system = SkyCivToRevitService.revit_unit_system;
                     if (section.aux != null)
                     {
                        routeShape(fdoc,   section.aux );
@@ -98,7 +98,7 @@ namespace NorteTec.Util
         public static Sweep routeShape(Document doc, dynamic section_points)
         {
             dynamic section_data = section_points["polygons"];
-            string express = SeldeZaToRevitService.unit_system;
+            string express = SkyCivToRevitService.unit_system;
             double conv_factor = 0.0;
             if (express.ToLower() == "metric")
             {

@@ -296,7 +296,7 @@ namespace NorteTec.Util
             double inertia_unit_factor;
             if (ElleTro.RevitCommandExport.unit_system == "METRIC")
             {
-                section_unit_factor = BaseUtil.GetConversionUnit("Milimeters", "from");
+                section_unit_factor = BaseUtil.GetConversionUnit("Millimeters", "from");
                 section_area_unit_factor = BaseUtil.GetConversionUnit("SquareMillimeters", "from");
                 inertia_unit_factor = BaseUtil.GetConversionUnit("MillimetersToTheFourthPower", "from");
             } else

@@ -1,5 +1,6 @@
 using NorteTec.Services;
 using Autodesk.Revit.DB;
+using Newtonsoft.Json.Linq;
 
 namespace NorteTec.Util
 {
@@ -20,11 +21,11 @@ namespace NorteTec.Util
 
             if (vertical_axis == "Z")
             {
-                atpoint = new XYZ(SeldeZaToRevitService.length_conv_factor * n0_y, SeldeZaToRevitService.length_conv_factor * -n0_x, SeldeZaToRevitService.length_conv_factor * n0_z);
+                atpoint = new XYZ(SkyCivToRevitService.length_conv_factor * n0_y, SkyCivToRevitService.length_conv_factor * -n0_x, SkyCivToRevitService.length_conv_factor * n0_z);
             }
             else if (vertical_axis == "Y")
             {
-                atpoint = new XYZ(SeldeZaToRevitService.length_conv_factor * n0_x, SeldeZaToRevitService.length_conv_factor * -n0_z, SeldeZaToRevitService.length_conv_factor * n0_y);
+                atpoint = new XYZ(SkyCivToRevitService.length_conv_factor * n0_x, SkyCivToRevitService.length_conv_factor * -n0_z, SkyCivToRevitService.length_conv_factor * n0_y);
             }
 
             return atpoint;
@@ -41,8 +42,22 @@ namespace NorteTec.Util
             double n0_y = GetNodeValue(node, 1);
             double n0_z = GetNodeValue(node, 2);
 
-            atpoint = new XYZ(SeldeZaToRevitService.length_conv_factor * n0_x, SeldeZaToRevitService.length_conv_factor * n0_y, SeldeZaToRevitService.length_conv_factor * n0_z);
+            atpoint = new XYZ(SkyCivToRevitService.length_conv_factor * n0_x, SkyCivToRevitService.length_conv_factor * n0_y, SkyCivToRevitService.length_conv_factor * n0_z);
             return atpoint;
+        }
+
+        /// <summary>
+        /// Reads coordinate 0, 1 or 2 (x, y, z) of a node given as its JSON property or its
+        /// {x, y, z} object. A missing node gives NaN, which equals no coordinate.
+        /// </summary>
+        public static double GetNodeValue(object node, int axisIndex)
+        {
+            JToken token = node is JProperty property ? property.Value : node as JToken;
+            if (token == null || token.Type == JTokenType.Null)
+            {
+                return double.NaN;
+            }
+            return token.Value<double>(new[] { "x", "y", "z" }[axisIndex]);
         }
     }
 }
