@@ -84,6 +84,7 @@ namespace Autodesk.Revit.DB
         [JsonProperty]
         internal List<FamilyType> Types { get; set; } = new List<FamilyType>();
 
+        [JsonIgnore]
         public Category FamilyCategory
         {
             get => Category;
