@@ -126,6 +126,11 @@ namespace NorteTec.Services
                                 string mat_name = selected_material["name"].Value;
                                 Material mat_final = null;
 
+                                // The material and the analytical member change the document, so
+                                // they get their own transaction.
+                                Transaction t0 = new Transaction(doc, "Creating Material and Analytical Member");
+                                t0.Start();
+
                                 if (revit_material_cache.ContainsKey(mat_name))
                                 {
                                     revit_material_cache.TryGetValue(mat_name, out mat_final);
@@ -144,6 +149,7 @@ namespace NorteTec.Services
                                 analyticaMember.StructuralRole = (sk_roleType.Equals("beam")) ? AnalyticalStructuralRole.StructuralRoleBeam : AnalyticalStructuralRole.StructuralRoleColumn;
                                 analyticaMember.AnalyzeAs = AnalyzeAs.Lateral;
                                 analyticaMember.Category.Material = mat_final;
+                                t0.Commit();
 
 
                                 double dist = 0.0;

@@ -119,7 +119,6 @@ namespace NorteTec.Services
         public static List<int> columnMembers = null;
         public static double level_conversion_factor = 1.0;
         public static string extractPathInst = null;
-        public static string unit_system = null;
         public static string skyciv_unit_system = null;
         public static string revit_unit_system = null;
         public static Level SkyCivlevel = null;

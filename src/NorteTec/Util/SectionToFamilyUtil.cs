@@ -276,7 +276,7 @@ namespace NorteTec.Util
         }
         public static Extrusion CreateExtrusion(Document doc, CurveArray polygon)
         {
-            FamilyItemFactory factory = doc.FamilyCreate;
+            Autodesk.Revit.Creation.FamilyItemFactory factory = doc.FamilyCreate;
             SketchPlane sketchPlane = FindElement(doc, typeof(SketchPlane), "Lower Ref. Level") as SketchPlane;
             CurveArrArray profile = new CurveArrArray();
             profile.Append(polygon);

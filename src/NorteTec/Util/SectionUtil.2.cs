@@ -1,7 +1,56 @@
+using Autodesk.Revit.DB.Structure.StructuralSections;
+using Newtonsoft.Json.Linq;
+
 namespace NorteTec.Util
 {
 	public partial class SectionUtil
 	{
+		/// <summary>
+		/// The analytical section of an S3D section: its area, moments of inertia and torsion
+		/// constant, its general shape from the first polygon's shape name, and the dimensions of
+		/// I, rectangle and hollow circle shapes.
+		/// </summary>
+		public StructuralSection CreateStructuralSection(JToken section, string unit_system)
+		{
+			JToken polygon = section["aux"]?["polygons"]?[0];
+			JToken dims = polygon?["dimensions"];
+			double Dim(string key) => GetConvertedValue("section_length", unit_system, GetSectionValue(dims?[key]?["value"]));
+			StructuralSection ss;
+			switch (polygon?["shape"]?.ToString())
+			{
+				case "ibeam":
+					ss = new StructuralSectionGeneralI { Width = Dim("TFw"), Height = Dim("h"), FlangeThickness = Dim("TFt"), WebThickness = Dim("Wt"), StructuralSectionGeneralShape = StructuralSectionGeneralShape.GeneralI };
+					break;
+				case "rectangle":
+					ss = new StructuralSectionRectangularBar { Width = Dim("b"), Height = Dim("h"), StructuralSectionGeneralShape = StructuralSectionGeneralShape.GeneralF };
+					break;
+				case "hollow circle":
+					ss = new StructuralSectionGeneralR { Diameter = Dim("D"), WallNominalThickness = Dim("t"), StructuralSectionGeneralShape = StructuralSectionGeneralShape.GeneralR };
+					break;
+				case "channel":
+					ss = new StructuralSection { StructuralSectionGeneralShape = StructuralSectionGeneralShape.GeneralU };
+					break;
+				case "lbeam":
+					ss = new StructuralSection { StructuralSectionGeneralShape = StructuralSectionGeneralShape.GeneralW };
+					break;
+				case "tbeam":
+					ss = new StructuralSection { StructuralSectionGeneralShape = StructuralSectionGeneralShape.GeneralT };
+					break;
+				case "hollow rectangle":
+					ss = new StructuralSection { StructuralSectionGeneralShape = StructuralSectionGeneralShape.GeneralH };
+					break;
+				default:
+					ss = new StructuralSection();
+					break;
+			}
+			ss.SectionArea = GetConvertedValue("area", unit_system, GetSectionValue(section["area"]));
+			ss.MomentOfInertiaStrongAxis = GetConvertedValue("moment_of_inertia", unit_system, GetSectionValue(section["Iz"]));
+			ss.MomentOfInertiaWeakAxis = GetConvertedValue("moment_of_inertia", unit_system, GetSectionValue(section["Iy"]));
+			ss.TorsionalMomentOfInertia = GetConvertedValue("moment_of_inertia", unit_system, GetSectionValue(section["J"]));
+			ss.StructuralSectionShapeName = section["name"]?.ToString();
+			return ss;
+		}
+
 		private double GetConvertedValue(string unit, string unit_system, double value)
 		{
 			double num = 1.0;

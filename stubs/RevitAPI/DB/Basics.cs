@@ -8,6 +8,7 @@ namespace Autodesk.Revit.DB
     public enum BuiltInCategory
     {
         INVALID = -1,
+        OST_AnalyticalMember = -2009633,
         OST_GenericModel = -2000151,
         OST_Levels = -2000240,
         OST_Materials = -2000700,

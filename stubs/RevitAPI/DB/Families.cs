@@ -101,12 +101,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class FamilySymbol
-    {
-        [JsonProperty]
-        internal ElementId FamilyId { get; set; }
-    }
-
     public class FamilyManager
     {
         private readonly Family family;
@@ -127,7 +121,7 @@ namespace Autodesk.Revit.DB
             family.Document.AssertModifiable();
             if (get_Parameter(parameterName) != null)
                 throw new ArgumentException("A parameter with this name already exists in the family.");
-            FamilyParameter parameter = new FamilyParameter { Definition = new Definition { Name = parameterName }, IsInstance = isInstance };
+            FamilyParameter parameter = new FamilyParameter { Definition = new Definition { Name = parameterName }, IsInstance = isInstance, StorageType = StorageType.Double };
             family.FamilyParameters.Add(parameter);
             return parameter;
         }
@@ -135,7 +129,9 @@ namespace Autodesk.Revit.DB
         public FamilyType NewType(string typeName)
         {
             family.Document.AssertModifiable();
-            FamilyType type = new FamilyType { Name = typeName, Values = new Dictionary<string, double>(CurrentType?.Values ?? new Dictionary<string, double>()) };
+            FamilyType type = new FamilyType { Name = typeName };
+            foreach (KeyValuePair<FamilyParameter, Parameter> value in CurrentType?.Values ?? new Dictionary<FamilyParameter, Parameter>())
+                type.Values[value.Key] = value.Value;
             family.Types.Add(type);
             return type;
         }
@@ -147,7 +143,11 @@ namespace Autodesk.Revit.DB
             if (CurrentType == null)
                 family.Types.Add(new FamilyType { Name = "" });
             foreach (FamilyType type in family.Types)
-                type.Values[familyParameter.Definition.Name] = value;
+            {
+                Parameter parameter = new Parameter(StorageType.Double);
+                parameter.Set(value);
+                type.Values[familyParameter] = parameter;
+            }
         }
     }
 
@@ -157,15 +157,13 @@ namespace Autodesk.Revit.DB
         public string Name { get; internal set; }
     }
 
-    public class FamilyParameter
+    public partial class FamilyParameter
     {
         [JsonProperty]
         public Definition Definition { get; internal set; }
 
         [JsonProperty]
         public bool IsInstance { get; internal set; }
-
-        public StorageType StorageType => StorageType.Double;
     }
 
     public class FamilyParameterSet : IEnumerable
@@ -182,22 +180,17 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => parameters.GetEnumerator();
     }
 
-    public class FamilyType
+    public partial class FamilyType
     {
         [JsonProperty]
         public string Name { get; internal set; }
-
-        [JsonProperty]
-        internal Dictionary<string, double> Values { get; set; } = new Dictionary<string, double>();
-
-        public double? AsDouble(FamilyParameter familyParameter) => Values.TryGetValue(familyParameter.Definition.Name, out double value) ? value : (double?)null;
     }
 
     public static class GroupTypeId
     {
-        public static ForgeTypeId Geometry => new ForgeTypeId("autodesk.parameter.group:geometry");
+        public static ForgeTypeId Geometry => new ForgeTypeId("autodesk.parameter.group:geometry", 1);
 
-        public static ForgeTypeId Data => new ForgeTypeId("autodesk.parameter.group:data");
+        public static ForgeTypeId Data => new ForgeTypeId("autodesk.parameter.group:data", 1);
     }
 
     public class SaveAsOptions : IDisposable
@@ -480,11 +473,6 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => elements.GetEnumerator();
     }
 
-    public abstract class ElementFilter
-    {
-        internal abstract bool Passes(Element element);
-    }
-
     public class ElementClassFilter : ElementFilter
     {
         private readonly Type type;
@@ -495,15 +483,6 @@ namespace Autodesk.Revit.DB
         }
 
         internal override bool Passes(Element element) => type.IsInstanceOfType(element);
-    }
-
-    public partial class FilteredElementCollector
-    {
-        public FilteredElementCollector WherePasses(ElementFilter filter)
-        {
-            elements = elements.Where(filter.Passes).ToList();
-            return this;
-        }
     }
 
     public partial class Category
@@ -547,8 +526,6 @@ namespace Autodesk.Revit.ApplicationServices
 
     public partial class Application
     {
-        public Creation.Application Create => new Creation.Application();
-
         /// <summary>A new family document made from a family template file.</summary>
         public Document NewFamilyDocument(string templateFileName)
         {
@@ -565,7 +542,7 @@ namespace Autodesk.Revit.Creation
 {
     using Autodesk.Revit.DB;
 
-    public class Application
+    public partial class Application
     {
         public CurveArray NewCurveArray() => new CurveArray();
 

@@ -98,7 +98,7 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    public class View : Element
+    public partial class View : Element
     {
     }
 

@@ -35,7 +35,21 @@ namespace Autodesk.Revit.DB
         SUPPORT_TRANSLATIONAL_STIFFNESS_Z,
         SUPPORT_ROTATIONAL_STIFFNESS_X,
         SUPPORT_ROTATIONAL_STIFFNESS_Y,
-        SUPPORT_ROTATIONAL_STIFFNESS_Z
+        SUPPORT_ROTATIONAL_STIFFNESS_Z,
+        DATUM_VOLUME_OF_INTEREST,
+        FAMILY_LEVEL_PARAM,
+        FAMILY_TOP_LEVEL_PARAM,
+        LOAD_PARAMETER_IS_REVERSED,
+        MEMBER_LENGTH_CUT1,
+        MEMBER_LENGTH_CUT1_COND_X,
+        MEMBER_LENGTH_CUT2,
+        MEMBER_LENGTH_CUT2_COND_X,
+        STRUCTURAL_CURVE_ADJUST_END_1_LENGTH,
+        STRUCTURAL_CURVE_ADJUST_LENGTH,
+        STRUCTURAL_LOAD_MOMENT_X,
+        STRUCTURAL_LOAD_MOMENT_Y,
+        STRUCTURAL_LOAD_MOMENT_Z,
+        STRUCTURAL_MATERIAL_PARAM
     }
 
     public enum StorageType
@@ -91,6 +105,7 @@ namespace Autodesk.Revit.DB
     {
         private static readonly Dictionary<BuiltInCategory, string> Names = new Dictionary<BuiltInCategory, string>
         {
+            { BuiltInCategory.OST_AnalyticalMember, "Analytical Members" },
             { BuiltInCategory.OST_GenericModel, "Generic Models" },
             { BuiltInCategory.OST_Levels, "Levels" },
             { BuiltInCategory.OST_Materials, "Materials" },

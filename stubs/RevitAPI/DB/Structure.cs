@@ -74,6 +74,7 @@ namespace Autodesk.Revit.DB
         [JsonProperty]
         public ElementId StructuralMaterialId { get; internal set; } = ElementId.InvalidElementId;
 
+        [JsonIgnore]
         public FamilySymbol Symbol => Document.GetElement(GetTypeId()) as FamilySymbol;
     }
 
@@ -85,6 +86,7 @@ namespace Autodesk.Revit.DB
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         internal StructuralSection StructuralSection { get; set; }
 
+        [JsonIgnore]
         public Family Family => Document.GetElement(FamilyId) as Family;
 
         public StructuralSection GetStructuralSection() => StructuralSection;
@@ -364,8 +366,10 @@ namespace Autodesk.Revit.DB.Structure
         [JsonProperty]
         internal ElementId LoadCaseId { get; set; }
 
+        [JsonIgnore]
         public LoadCase LoadCase => Document.GetElement(LoadCaseId) as LoadCase;
 
+        [JsonIgnore]
         public string LoadCaseName => LoadCase?.Name;
     }
 

@@ -35,11 +35,13 @@ namespace Autodesk.Revit.DB
 
     public partial class Wall : Element
     {
+        [JsonIgnore]
         public WallType WallType => Document.GetElement(GetTypeId()) as WallType;
     }
 
     public partial class Floor : Element
     {
+        [JsonIgnore]
         public FloorType FloorType => Document.GetElement(GetTypeId()) as FloorType;
     }
 
@@ -51,6 +53,7 @@ namespace Autodesk.Revit.DB
         [JsonProperty]
         public IList<XYZ> BoundaryRect { get; internal set; }
 
+        [JsonIgnore]
         public Element Host => Document.GetElement(HostId);
 
         public bool IsRectBoundary => BoundaryRect != null;
