@@ -108,12 +108,6 @@ namespace Autodesk.Revit.DB
         public static Line CreateUnbound(XYZ origin, XYZ direction) => CreateBound(origin, origin + direction);
     }
 
-    /// <summary>Saved as its curves, not as a list.</summary>
-    [JsonObject(MemberSerialization.OptIn)]
-    public partial class CurveLoop
-    {
-    }
-
     public class CompoundStructureLayer
     {
         internal CompoundStructureLayer(double width, ElementId materialId)
