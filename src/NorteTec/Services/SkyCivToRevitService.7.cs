@@ -5,17 +5,10 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.Attributes;
-using Autodesk.Revit.DB.Analysis;
 using System.IO;
 using System.Dynamic;
 using Newtonsoft.Json;
-using Autodesk.Revit.DB.Architecture;
-using ClosedXML.Excel;
-using Autodesk.Revit.UI.Events;
 using System.Net.Http;
-using SkyCiv.Models.Member;
-using Autodesk.Revit.DB.Macros;
-using SkyCiv.API;
 
 namespace NorteTec.Services
 {
@@ -320,8 +313,8 @@ namespace NorteTec.Services
                 loops.Add(curveloop);
 
 
-                // The map starts empty on each call and is not returned.
-                Dictionary<int, ElementId> plate_map = new Dictionary<int, ElementId>();
+                // The map holds the new floor, the host of the plate's area load.
+                Dictionary<int, ElementId> plate_map = new Dictionary<int, ElementId> { { plate_id, floor.Id } };
 
                 HandlePlatePressures(doc, structure_obj, level, plate_id, loops, plate_map);
 
