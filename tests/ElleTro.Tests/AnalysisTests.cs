@@ -125,6 +125,37 @@ namespace ElleTro.Tests
         }
 
         [Fact]
+        public void ExportToExcelWritesOneSheetPerChosenTableBesideTheModel()
+        {
+            Host host = TestHost.Start();
+            string model = TestHost.SaveBlankDocument(host, "frame");
+            Analyse(model, 1);
+            host.Open(model);
+            host.Click("Analysis Results/Tabular");
+            S3DResultsForm form = Application.OpenForms.OfType<S3DResultsForm>().Last();
+            TabControl tabs = form.Controls.OfType<TabControl>().Single();
+            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Last();
+            ((CheckBox)form.Controls.Find("reactionsCheckBox", true).Single()).Checked = true;
+            ((CheckBox)form.Controls.Find("plateMomentCheckBox", true).Single()).Checked = true;
+
+            using (DialogCloser dialogs = new DialogCloser())
+            {
+                tabs.SelectedTab.Controls.OfType<Button>().Single(b => b.Text.Trim() == "Export To Excel").PerformClick();
+                Assert.StartsWith("Data Exported Successfully", dialogs.Texts.Single());
+            }
+            form.Close();
+
+            string workbook = Directory.GetFiles(Path.GetDirectoryName(model), "frame_SeldeZa_Report_*.xlsx").Single();
+            using (var excel = new ClosedXML.Excel.XLWorkbook(workbook))
+            {
+                Assert.Equal(new[] { "Reactions", "Plate Global Moments" }, excel.Worksheets.Select(w => w.Name));
+                var reactions = excel.Worksheet("Reactions");
+                Assert.Equal("Load Case", reactions.Cell(1, 1).GetString());
+                Assert.Equal(new[] { "LC1", "LC1", "LW1", "LW1" }, reactions.Column(1).CellsUsed().Skip(1).Select(c => c.GetString()));
+            }
+        }
+
+        [Fact]
         public void MemberTablesGiveARowPerMemberAndStationInHeaderOrder()
         {
             string model = TestHost.SaveBlankDocument(TestHost.Start(), "frame");
