@@ -1,8 +1,6 @@
 using Autodesk.Revit.DB;
 using Newtonsoft.Json;
-using NorteTec.DBUtil;
 using NorteTec.Util;
-using NorteTec.Views;
 
 
 namespace NorteTec.Services

@@ -1,8 +1,5 @@
 using Newtonsoft.Json;
 using NorteTec.Models;
-using NorteTec.Views;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace NorteTec.Util
 {
