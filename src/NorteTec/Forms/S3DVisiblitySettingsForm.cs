@@ -80,7 +80,7 @@ namespace NorteTec.Forms
             }
 
             this.meshedPlateCheckBox = new System.Windows.Forms.CheckBox();
-            this.meshedPlateCheckBox.Text = "Meshed Plates ( If any)";
+            this.meshedPlateCheckBox.Text = "Meshed Plates";
             this.meshedPlateCheckBox.CheckedChanged+= VisibleCheckBoxChecked;
             this.meshedPlateCheckBox.Size = new System.Drawing.Size(200, 50);
             this.meshedPlateCheckBox.Location = new System.Drawing.Point(50, 180);

@@ -34,11 +34,11 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => elements.GetEnumerator();
     }
 
-    public class TextNoteType : ElementType
+    public partial class TextNoteType : ElementType
     {
     }
 
-    public class TextNote : Element
+    public partial class TextNote : Element
     {
         [JsonProperty]
         public string Text { get; internal set; }

@@ -76,7 +76,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class DirectShape : Element
+    public partial class DirectShape : Element
     {
         public static DirectShape CreateElement(Document document, ElementId categoryId)
         {
@@ -98,7 +98,7 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    public class View : Element
+    public partial class View : Element
     {
     }
 

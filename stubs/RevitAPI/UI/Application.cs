@@ -101,7 +101,7 @@ namespace Autodesk.Revit.UI
         }
     }
 
-    public class UIDocument : IDisposable
+    public partial class UIDocument : IDisposable
     {
         public UIDocument(Document document)
         {
