@@ -10,6 +10,7 @@ using System.Text;
 using System.Xml.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.UI;
 
 namespace RevitHost
@@ -94,7 +95,7 @@ namespace RevitHost
 
         public string LastMessage { get; private set; }
 
-        /// <summary>A short listing of the active document, since the stand-in draws no model.</summary>
+        /// <summary>A short listing of the active document, since the stand-in draws no model: element counts, new text notes and the values each view's analysis display shows.</summary>
         public string Listing()
         {
             Document document = UIApplication.ActiveUIDocument?.Document;
@@ -109,6 +110,11 @@ namespace RevitHost
                 text.AppendLine("  new text note \"" + note.Text + "\" at " + note.Coord);
             if (notes.Count > 0)
                 shownTextNotes[document.PathName] = notes.Max(n => n.Id.IntegerValue);
+            foreach (View view in new FilteredElementCollector(document).OfClass(typeof(View)).Cast<View>())
+            {
+                foreach (var field in SpatialFieldManager.GetSpatialFieldManager(view)?.ShownValues() ?? Enumerable.Empty<(string, XYZ, IList<double>)>())
+                    text.AppendLine("  view " + view.Name + ": " + field.Result + " " + string.Join(", ", field.Values) + " at " + field.Point);
+            }
             return text.ToString();
         }
     }

@@ -278,7 +278,7 @@ namespace NorteTec.Util
             // check only "METRIC".
             if (unit_system == null || unit_system == "METRIC")// Only if something goes wrong. Otherwise the matching will be wrong
             {
-                unit_factor = BaseUtil.GetConversionUnit("Meters", "from");
+                unit_factor = BaseUtil.GetConversionUnit("Meters", "to");
             }
 
             double tempX;
@@ -312,8 +312,6 @@ namespace NorteTec.Util
             double unit_factor = 1;
             if (unit_system == null || unit_system == "METRIC")// Only if something goes wrong. Otherwise the matching will be wrong
             {
-                // This uses the "to" direction, the opposite of GetModifiedNodes, so these points
-                // are in the other unit system.
                 unit_factor = BaseUtil.GetConversionUnit("Meters", "to");
             }
             JToken[] inputJsonValues = inputJsonObject.Values().ToArray();
