@@ -3,11 +3,16 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.UI;
+using ElleTro.Extensions;
+using ElleTro.Models;
+using NorteTec.Models;
+using NorteTec.Util;
 using RevitHost;
 using Xunit;
 
@@ -24,6 +29,24 @@ namespace ElleTro.Tests
         private const double Foot = 0.3048;
 
         [Fact]
+        public void Visual_PutsThePickedPlateResultOnTheFloorFaceInTheView()
+        {
+            Host host = OpenSlab(out Document doc);
+
+            using (new DialogCloser(form => Pick(form, "Displacement Z", "LC2")))
+                Assert.Equal(Result.Succeeded, host.Click("Analysis Results/Visual"));
+
+            // One value at each of the nine nodes of the meshed top face; node 3 (4,4,0) is a
+            // corner of plate 13 alone, whose LC2 displacement_z there is -10.
+            var shown = SpatialFieldManager.GetSpatialFieldManager(doc.ActiveView).ShownValues().ToList();
+            Assert.Equal(9, shown.Count);
+            Assert.All(shown, s => Assert.Equal("Displacement Z - LC2", s.Result));
+            Assert.All(shown, s => Assert.True(Math.Abs(s.Point.Z) < 1e-9 && s.Point.X > -1e-9 && s.Point.X < 4 / Foot + 1e-9 && s.Point.Y > -1e-9 && s.Point.Y < 4 / Foot + 1e-9, "off the face: " + s.Point));
+            Assert.Equal(new[] { -10.0 }, shown.Single(s => s.Point.IsAlmostEqualTo(new XYZ(4, 4, 0) / Foot, 1e-6)).Values);
+            Assert.Contains("view {3D}: Displacement Z - LC2 -10 at", host.Listing());
+        }
+
+        [Fact]
         public void Skeleton_ShowsThePickedMemberResultAtTheMemberEndNodes()
         {
             Host host = OpenSlab(out Document doc);
@@ -37,8 +60,51 @@ namespace ElleTro.Tests
                 (new XYZ(0, 0, -3), 0), (new XYZ(0, 0, 0), -10), (new XYZ(4, 0, -3), 0), (new XYZ(4, 0, 0), -20));
         }
 
+        [Fact]
+        public void ClosingAFormWithoutAPick_ChangesNothing()
+        {
+            Host host = OpenSlab(out Document doc);
+            string before = host.Listing();
+
+            using (new DialogCloser())
+            {
+                Assert.Equal(Result.Cancelled, host.Click("Analysis Results/Visual"));
+                Assert.Equal(Result.Cancelled, host.Run(host.AssemblyPath, "NorteTec.Commands.SkeletonAnalysisVisualizationCommand"));
+            }
+            using (new DialogCloser(form => Pick(form, "Displacement Z", null)))
+                Assert.Equal(Result.Cancelled, host.Click("Analysis Results/Visual"));
+
+            Assert.Equal(before, host.Listing());
+        }
+
+        [Fact]
+        public void PlateValues_GoToEachCornerByPosition_KeepTheMaximumAtSharedNodes_AndOnlyOnTheFaceOfThePlate()
+        {
+            OpenSlab(out Document doc);
+            AnalysisResultsFile analysis = AnalysisResultsFile.Read(doc.PathName);
+            VisualizationContext context = new VisualizationContext("Displacement Z", "LC1");
+            List<PlanarFace> faces = ((Floor)new FilteredElementCollector(doc).OfClass(typeof(Floor)).First()).GetWallOpeningPlanarFaces();
+            PlanarFace top = faces.Single(f => f.FaceNormal.Z > 0.5);
+
+            // PlateDisplayUtil is internal to the add-in.
+            MethodInfo getVisualResults = typeof(S3DResultDisplayUtil).Assembly.GetType("NorteTec.Util.PlateDisplayUtil").GetMethod("GetVisualResults");
+            Func<PlanarFace, Dictionary<XYZ, List<double>>> valuesOn = face => (Dictionary<XYZ, List<double>>)getVisualResults.Invoke(null, new object[] { context, analysis.results, analysis.model, face });
+
+            var values = valuesOn(top);
+
+            // Node 9 is corner C, D, A and B of plates 11 to 14 (-9, -5, -7, -8); nodes 5, 6, 7
+            // and 8 are each shared by two plates with equal values.
+            AssertValues(values.ToDictionary(v => v.Key + top.Origin, v => v.Value.Single()),
+                (new XYZ(0, 0, 0), -1.0), (new XYZ(2, 0, 0), -2), (new XYZ(4, 0, 0), -1), (new XYZ(4, 2, 0), -3), (new XYZ(4, 4, 0), -1),
+                (new XYZ(2, 4, 0), -3), (new XYZ(0, 4, 0), -1), (new XYZ(0, 2, 0), -4), (new XYZ(2, 2, 0), -5));
+            // A side face shares only the edge 1-2 with the plate, the bottom face no node.
+            Assert.All(faces.Where(f => f != top), f => Assert.Empty(valuesOn(f)));
+        }
+
         private static Host OpenSlab(out Document doc)
         {
+            VisibilitySettings.VisiblityDict.Clear();
+            VisibilitySettings.MeshElementIdList.Clear();
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             string folder = Path.Combine(Path.GetTempPath(), "ElleTroTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -54,6 +120,18 @@ namespace ElleTro.Tests
             ComboBox[] combos = form.Controls.OfType<ComboBox>().ToArray();
             combos[0].SelectedItem = quantity;
             combos[1].SelectedItem = loadCase;
+        }
+
+        private static void Tick(Form form, params string[] boxes)
+        {
+            foreach (CheckBox box in form.Controls.OfType<CheckBox>().Where(b => boxes.Contains(b.Text)))
+                box.Checked = !box.Checked;
+        }
+
+        /// <summary>The number of faces of each direct shape.</summary>
+        private static IEnumerable<int> Shapes(Document doc)
+        {
+            return new FilteredElementCollector(doc).OfClass(typeof(DirectShape)).Select(e => e.get_Geometry(new Options()).Count());
         }
 
         /// <summary>Points are given in metres.</summary>

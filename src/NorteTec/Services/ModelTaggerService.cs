@@ -8,7 +8,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using NorteTec.Util;
 using System.Diagnostics;
-using NorteTec.ViewModels;
 
 #endregion Namespaces
 
@@ -154,7 +153,8 @@ namespace NorteTec.Services
 
         /// <summary>
         /// Deletes every shape recorded in MeshElementIdList and replaces them with a single face
-        /// through the parent plate nodes. Nothing happens at all when the list is null or empty.
+        /// through the parent plate nodes, which is recorded in their place. Nothing happens at all
+        /// when the list is null or empty.
         /// </summary>
         private void UnMeshPlates(Document doc, Dictionary<string, List<XYZ>> meshedPlateDict, Dictionary<string, XYZ> parentPlateDict,
                ElementId materialId)
@@ -176,6 +176,7 @@ namespace NorteTec.Services
                             doc.Delete(item);
                         }
                     }
+                    ElleTro.Models.VisibilitySettings.MeshElementIdList.Clear();
 
 
                     TessellatedShapeBuilder builder = new TessellatedShapeBuilder();
@@ -204,6 +205,7 @@ namespace NorteTec.Services
                         OverrideGraphicSettings transGraphicSetting = new OverrideGraphicSettings();
                         transGraphicSetting.SetProjectionLineColor(cyan);
                         shape.SetShape(result.GetGeometricalObjects());
+                        ElleTro.Models.VisibilitySettings.MeshElementIdList.Add(shape.Id);
                         doc.ActiveView.SetElementOverrides(shape.Id, transGraphicSetting);
                     }
 

@@ -753,7 +753,8 @@ namespace NorteTec.Util
 
         /// <summary>
         /// Finds the one parent plate that lies on the given face and returns, for each of its
-        /// meshed plates, the four corner coordinates taken from modifiedNodeDict.
+        /// meshed plates, the four corner coordinates taken from modifiedNodeDict. Without a face,
+        /// every meshed plate of the model is returned.
         /// </summary>
         public static Dictionary<String, List<XYZ>> GetMeshedPlates(JObject inputJsonModelObj, Dictionary<string, XYZ> modifiedNodeDict, Face face)
         {
@@ -765,7 +766,7 @@ namespace NorteTec.Util
             {
                 unitMultiplier = BaseUtil.GetConversionUnit("Meters", "to");
             }
-            IList<CurveLoop> edges = face.GetEdgesAsCurveLoops();
+            IList<CurveLoop> edges = face == null ? new List<CurveLoop>() : face.GetEdgesAsCurveLoops();
             List<XYZ> nodes = new List<XYZ>();
             List<SkyCivAPI.Models.Node> skycivapiNodes = new List<SkyCivAPI.Models.Node>();
             int currentCounter = 1;
@@ -831,8 +832,8 @@ namespace NorteTec.Util
                 var nodesList = new int[] { nodeIdA, nodeIdB, nodeIdC, nodeIdD };
                 // The plate counts as lying on the face when at least three of its corners map to
                 // distinct face nodes. This tolerates a triangle whose fourth corner repeats one
-                // of the others.
-                var distinctList = nodesList.Distinct().ToList();
+                // of the others. GetExistingID gives 0 for a corner that is no face node.
+                var distinctList = nodesList.Where(id => id != 0).Distinct().ToList();
                 bool isPlateSame = (distinctList.Count >= 3);
                 if (isPlateSame)
                 {
@@ -860,7 +861,7 @@ namespace NorteTec.Util
                 {
                     parentPlateID = int.Parse(parentPlateIdStr);
                 }
-                if (parentPlateID == highestPlateID)
+                if (face == null || parentPlateID == highestPlateID)
                 {
                     List<XYZ> xyzList = new List<XYZ>(4);
                     string id = meshedPlateJtoken.ToObject<JProperty>().Name;
