@@ -3,21 +3,17 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using System.Windows.Forms;
-using System.Windows.Media;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.Structure.StructuralSections;
 using Application = Autodesk.Revit.ApplicationServices.Application;
-using Color = System.Windows.Media.Color;
 using Document = Autodesk.Revit.DB.Document;
 using FileStream = System.IO.FileStream;
 using Line = Autodesk.Revit.DB.Line;
 
-using CreateRevitFamilies.Utils;
 using Autodesk.Revit.Attributes;
 using CreateRevitFamilies.Models;
 using System.Runtime.CompilerServices;
@@ -93,9 +89,9 @@ namespace NorteTec.Services
                             // Node keys are the string forms of node_A and node_B. The start node
                             // t is also the insertion point for columns. If both nodes give the
                             // same point, Line.CreateBound throws.
-                            XYZ t = SkyCivNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_A"].Value)], vertical_axis);
+                            XYZ t = SeldeZaNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_A"].Value)], vertical_axis);
 
-                            XYZ x = SkyCivNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_B"].Value)], vertical_axis);
+                            XYZ x = SeldeZaNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_B"].Value)], vertical_axis);
 
                             Line geomline = Line.CreateBound(t, x);
                             var g = sectionKey.Distinct();
@@ -130,6 +126,11 @@ namespace NorteTec.Services
                                 string mat_name = selected_material["name"].Value;
                                 Material mat_final = null;
 
+                                // The material and the analytical member change the document, so
+                                // they get their own transaction.
+                                Transaction t0 = new Transaction(doc, "Creating Material and Analytical Member");
+                                t0.Start();
+
                                 if (revit_material_cache.ContainsKey(mat_name))
                                 {
                                     revit_material_cache.TryGetValue(mat_name, out mat_final);
@@ -148,6 +149,7 @@ namespace NorteTec.Services
                                 analyticaMember.StructuralRole = (sk_roleType.Equals("beam")) ? AnalyticalStructuralRole.StructuralRoleBeam : AnalyticalStructuralRole.StructuralRoleColumn;
                                 analyticaMember.AnalyzeAs = AnalyzeAs.Lateral;
                                 analyticaMember.Category.Material = mat_final;
+                                t0.Commit();
 
 
                                 double dist = 0.0;

@@ -39,7 +39,21 @@ namespace Autodesk.Revit.DB
         LINE_COLOR,
         TEXT_SIZE,
         TEXT_STYLE_BOLD,
-        TEXT_WIDTH_SCALE
+        TEXT_WIDTH_SCALE,
+        DATUM_VOLUME_OF_INTEREST,
+        FAMILY_LEVEL_PARAM,
+        FAMILY_TOP_LEVEL_PARAM,
+        LOAD_PARAMETER_IS_REVERSED,
+        MEMBER_LENGTH_CUT1,
+        MEMBER_LENGTH_CUT1_COND_X,
+        MEMBER_LENGTH_CUT2,
+        MEMBER_LENGTH_CUT2_COND_X,
+        STRUCTURAL_CURVE_ADJUST_END_1_LENGTH,
+        STRUCTURAL_CURVE_ADJUST_LENGTH,
+        STRUCTURAL_LOAD_MOMENT_X,
+        STRUCTURAL_LOAD_MOMENT_Y,
+        STRUCTURAL_LOAD_MOMENT_Z,
+        STRUCTURAL_MATERIAL_PARAM
     }
 
     public enum StorageType
@@ -91,10 +105,11 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Category
+    public partial class Category
     {
         private static readonly Dictionary<BuiltInCategory, string> Names = new Dictionary<BuiltInCategory, string>
         {
+            { BuiltInCategory.OST_AnalyticalMember, "Analytical Members" },
             { BuiltInCategory.OST_GenericModel, "Generic Models" },
             { BuiltInCategory.OST_Levels, "Levels" },
             { BuiltInCategory.OST_Materials, "Materials" },

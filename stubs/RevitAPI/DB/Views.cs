@@ -8,22 +8,9 @@ using Newtonsoft.Json;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ElementTypeGroup
-    {
-        TextNoteType,
-        WallType
-    }
-
     public partial class Document
     {
         public View ActiveView => Elements.OfType<View>().FirstOrDefault();
-
-        /// <summary>The document's first type of the group, or an invalid id when it holds none.</summary>
-        public ElementId GetDefaultElementTypeId(ElementTypeGroup defaultTypeId)
-        {
-            Type type = defaultTypeId == ElementTypeGroup.TextNoteType ? typeof(TextNoteType) : typeof(WallType);
-            return Elements.FirstOrDefault(type.IsInstanceOfType)?.Id ?? ElementId.InvalidElementId;
-        }
     }
 
     public partial class View
