@@ -12,6 +12,7 @@ using Autodesk.Revit.UI;
 using ElleTro.Extensions;
 using ElleTro.Models;
 using NorteTec.Models;
+using NorteTec.Services;
 using NorteTec.Util;
 using RevitHost;
 using Xunit;
@@ -47,6 +48,28 @@ namespace ElleTro.Tests
         }
 
         [Fact]
+        public void Visibility_AddsAndRemovesNodeAndMemberLabels_AndSwapsThePlateOutlineForItsMesh()
+        {
+            Host host = OpenSlab(out Document doc);
+
+            using (new DialogCloser(form => Tick(form, "Nodes", "Members", "Meshed Plates")))
+                Assert.Equal(Result.Succeeded, host.Click("Analysis Results/Visibility of Elements(3D View)"));
+
+            // Eleven nodes and two members; the mesh is one shape of the four meshed plates.
+            List<TextNote> notes = new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>().ToList();
+            Assert.Equal(Enumerable.Range(1, 11).Select(i => i.ToString()).Concat(new[] { "1", "2" }).OrderBy(t => t), notes.Select(n => n.Text).OrderBy(t => t));
+            Assert.Contains(notes, n => n.Text == "9" && n.Coord.IsAlmostEqualTo(new XYZ(2, 2, 0) / Foot, 1e-9));
+            Assert.Equal(new[] { 4 }, Shapes(doc));
+
+            // The form opens with the stored choices ticked; unticking them all undoes them.
+            using (new DialogCloser(form => Tick(form, "Nodes", "Members", "Meshed Plates")))
+                Assert.Equal(Result.Succeeded, host.Click("Analysis Results/Visibility of Elements(3D View)"));
+
+            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(TextNote)));
+            Assert.Equal(new[] { 1 }, Shapes(doc));
+        }
+
+        [Fact]
         public void Skeleton_ShowsThePickedMemberResultAtTheMemberEndNodes()
         {
             Host host = OpenSlab(out Document doc);
@@ -69,6 +92,7 @@ namespace ElleTro.Tests
             using (new DialogCloser())
             {
                 Assert.Equal(Result.Cancelled, host.Click("Analysis Results/Visual"));
+                Assert.Equal(Result.Cancelled, host.Click("Analysis Results/Visibility of Elements(3D View)"));
                 Assert.Equal(Result.Cancelled, host.Run(host.AssemblyPath, "NorteTec.Commands.SkeletonAnalysisVisualizationCommand"));
             }
             using (new DialogCloser(form => Pick(form, "Displacement Z", null)))
@@ -99,6 +123,24 @@ namespace ElleTro.Tests
                 (new XYZ(2, 4, 0), -3), (new XYZ(0, 4, 0), -1), (new XYZ(0, 2, 0), -4), (new XYZ(2, 2, 0), -5));
             // A side face shares only the edge 1-2 with the plate, the bottom face no node.
             Assert.All(faces.Where(f => f != top), f => Assert.Empty(valuesOn(f)));
+        }
+
+        [Fact]
+        public void Unlabelling_RemovesOnlyTheLabelsAtTheGivenPoints()
+        {
+            Host host = OpenSlab(out Document doc);
+            UIDocument uiDoc = host.UIApplication.ActiveUIDocument;
+            var nodes = new Dictionary<string, XYZ> { { "1", new XYZ(0, 0, 0) }, { "2", new XYZ(1, 0, 0) } };
+            var members = new Dictionary<string, XYZ> { { "1", new XYZ(0.5, 0, 0) } };
+            ModelTaggerService tagger = new ModelTaggerService();
+            tagger.TagPoints(doc, uiDoc, nodes, 0);
+            tagger.TagPoints(doc, uiDoc, members, 0);
+
+            tagger.UnTagPoints(doc, uiDoc, nodes, 0);
+
+            TextNote left = new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>().Single();
+            Assert.Equal("1", left.Text);
+            Assert.True(left.Coord.IsAlmostEqualTo(new XYZ(0.5, 0, 0)));
         }
 
         private static Host OpenSlab(out Document doc)
