@@ -13,7 +13,8 @@ namespace Autodesk.Revit.DB
     public enum ElementTypeGroup
     {
         WallType,
-        FloorType
+        FloorType,
+        TextNoteType
     }
 
     public enum ViewFamily
@@ -34,7 +35,7 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetDefaultElementTypeId(ElementTypeGroup typeGroup)
         {
-            Type type = typeGroup == ElementTypeGroup.WallType ? typeof(WallType) : typeof(FloorType);
+            Type type = typeGroup == ElementTypeGroup.WallType ? typeof(WallType) : typeGroup == ElementTypeGroup.TextNoteType ? typeof(TextNoteType) : typeof(FloorType);
             return Elements.FirstOrDefault(type.IsInstanceOfType)?.Id ?? ElementId.InvalidElementId;
         }
     }

@@ -76,7 +76,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class DirectShape : Element
+    public partial class DirectShape : Element
     {
         public static DirectShape CreateElement(Document document, ElementId categoryId)
         {
