@@ -57,12 +57,21 @@ namespace ElleTro
         }
 
         /// <summary>
+        /// Takes unit_system from the document's units, which the converters and the result and
+        /// display utils read.
+        /// </summary>
+        public static void SetUnitSystem(Document doc)
+        {
+            unit_system = doc.DisplayUnitSystem == UnitSystem.Metric ? "METRIC" : "IMPERIAL";
+        }
+
+        /// <summary>
         /// The document as an S3D model, in the units of the document's unit system. Walls, floors
         /// and loads are left out when the settings say so.
         /// </summary>
         public static SkyCivModelObject BuildModel(Document doc)
         {
-            unit_system = doc.DisplayUnitSystem == UnitSystem.Metric ? "METRIC" : "IMPERIAL";
+            SetUnitSystem(doc);
             var settings = RevitApp.box_settings;
             var model = SkyCivLocalClient.Create().GenerateNewBlankModel(doc.Title, unit_system);
             double unit_factor = unit_system == "METRIC" ? BaseUtil.GetConversionUnit("Meters", "from") : 1;
