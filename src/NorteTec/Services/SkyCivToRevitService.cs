@@ -100,7 +100,7 @@ namespace NorteTec.Services
                     doc.SetUnits(units);
                     trans.Commit();
                     level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.METERS,"to");
-
+                    section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS,"to");
 
                     // If length is neither "mm" nor "m", length_conv_factor keeps whatever value
                     // it had before this call.
@@ -132,9 +132,11 @@ namespace NorteTec.Services
                     doc.SetUnits(units);
                     trans.Commit();
                     length_conv_factor =  BaseUtil.GetConversionUnit(UnitsEnum.FEET,"to");
+                    level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.FEET,"to");
                     section_length_conv_factor =  BaseUtil.GetConversionUnit(UnitsEnum.INCHES,"to");
                     force_conv_factor =  BaseUtil.GetConversionUnit(UnitsEnum.KIPS,"to");
                     line_load_conv_factor =  BaseUtil.GetConversionUnit(UnitsEnum.KIPPERFEET,"to");
+                    area_load_conv_factor = BaseUtil.GetConversionUnit("KipsPerSquareFoot","to");
                 }
                 // The first Level the collector returns becomes the reference level that member
                 // creation receives.
@@ -215,17 +217,20 @@ namespace NorteTec.Services
                    section_length_conv_factor = 0.0393701;
                    level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.METERS,"to");
                    // The force factor here combines the KIPS "from" factor with 3280.83, which
-                   // differs from the new-document branch. When an existing project is opened,
-                   // line_load_conv_factor is set only in the metric branch.
+                   // differs from the new-document branch.
                    force_conv_factor =  BaseUtil.GetConversionUnit(UnitsEnum.KIPS,"from") * 3280.83;
                    line_load_conv_factor = 999.997;
+                   area_load_conv_factor = 304.7990612;
                }
                else
                {
                    skyciv_unit_system = "IMPERIAL";
                    length_conv_factor =  BaseUtil.GetConversionUnit(UnitsEnum.FEET,"to");
+                   level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.FEET,"to");
                    section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.INCHES,"to");
                    force_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPS,"to");
+                   line_load_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPPERFEET,"to");
+                   area_load_conv_factor = BaseUtil.GetConversionUnit("KipsPerSquareFoot","to");
                }
 
             }
