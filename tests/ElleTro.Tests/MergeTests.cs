@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -9,6 +10,7 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using NorteTec.Models;
+using NorteTec.RvtFamily;
 using NorteTec.Services;
 using NorteTec.Util;
 using RevitHost;
@@ -77,16 +79,43 @@ namespace ElleTro.Tests
             return model["members"].Values().Select(m => Point(m["node_A"]) + " - " + Point(m["node_B"])).OrderBy(e => e);
         }
 
+        /// <summary>The bundle's model JSON.</summary>
+        private static JObject ReadBundle(string zip)
+        {
+            using (ZipArchive archive = ZipFile.OpenRead(zip))
+            using (StreamReader reader = new StreamReader(archive.Entries.First(e => e.Name.EndsWith(".json")).Open()))
+            {
+                return JObject.Parse(reader.ReadToEnd());
+            }
+        }
+
+        /// <summary>Sets the import's factors as a merge in other units would have left them.</summary>
+        private static void LeaveFactorsOfAnEarlierMerge()
+        {
+            SkyCivToRevitService.level_conversion_factor = SkyCivToRevitService.section_length_conv_factor = 7;
+            SkyCivToRevitService.line_load_conv_factor = SkyCivToRevitService.area_load_conv_factor = 7;
+        }
+
+        /// <summary>The loads in SI units (N, N/m, Pa): Revit's internal force unit is 0.3048 N.</summary>
+        private static double[] LoadsInSI(Document doc)
+        {
+            PointLoad point = new FilteredElementCollector(doc).OfClass(typeof(PointLoad)).Cast<PointLoad>().Last();
+            LineLoad line = new FilteredElementCollector(doc).OfClass(typeof(LineLoad)).Cast<LineLoad>().Last();
+            AreaLoad area = new FilteredElementCollector(doc).OfClass(typeof(AreaLoad)).Cast<AreaLoad>().Last();
+            return new[] { point.ForceVector.Z * 0.3048, line.ForceVector1.Z, area.ForceVector1.Z / 0.3048 };
+        }
+
         [Theory]
-        [InlineData("frame_imperial", 1.0)]
-        [InlineData("frame_metric", 1 / 0.3048)]
-        public void MergeBuildsTheBundlesModelAndExportPostsItBack(string name, double toFeet)
+        [InlineData("frame_metric", 1 / 0.3048, 1 / 304.8, 1000, 1000, 1000)]
+        [InlineData("frame_imperial", 1.0, 1 / 12.0, 4448.2216, 14593.903, 47880.259)]
+        public void MergeBuildsTheBundlesModelAndExportPostsItBack(string name, double toFeet, double sectionToFeet, double forceToN, double lineToNm, double pressureToPa)
         {
             Host host = TestHost.Start();
             RevitApp.box_settings = new DialogSettings { username = "tester", token_ID = "key", launch_seldeza = false };
             SessionContext.lastSessionId = null;
+            LeaveFactorsOfAnEarlierMerge();
             string zip = CopyBundle(name);
-            JObject bundle = JObject.Parse(new StreamReader(System.IO.Compression.ZipFile.OpenRead(zip).Entries[0].Open()).ReadToEnd());
+            JObject bundle = ReadBundle(zip);
 
             Assert.Equal(Result.Succeeded, Merge(host, zip));
 
@@ -100,6 +129,10 @@ namespace ElleTro.Tests
             Assert.Equal(1, counts["AnalyticalPanel"]);
             Assert.Equal(new[] { 1, 1, 1 }, new[] { counts["PointLoad"], counts["LineLoad"], counts["AreaLoad"] });
             Assert.Equal(Math.Round((double)bundle["gridlines_and_elevations"][1]["elevation"] * toFeet, 3), Math.Round(new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof_SC").Elevation, 3));
+            Floor floor = new FilteredElementCollector(doc).OfClass(typeof(Floor)).Cast<Floor>().Single();
+            Assert.Equal(Math.Round((double)bundle["plates"]["1"]["thickness"] * sectionToFeet, 4), Math.Round(floor.FloorType.GetCompoundStructure().GetLayers().Sum(l => l.Width), 4));
+            double[] loads = { (double)bundle["point_loads"]["1"]["z_mag"] * forceToN, (double)bundle["distributed_loads"]["1"]["z_mag_A"] * lineToNm, (double)bundle["pressures"]["1"]["z_mag"] * pressureToPa };
+            Assert.Equal(new[] { 1.0, 1.0, 1.0 }, LoadsInSI(doc).Zip(loads, (value, expected) => Math.Round(value / expected, 4)));
 
             Assert.Equal(Result.Succeeded, host.Click("Export"));
             JObject posted = PostedModel();
