@@ -139,5 +139,44 @@ namespace ElleTro.Tests
             Assert.Equal(MemberEnds(bundle, toFeet), MemberEnds(posted, 1));
             Assert.Equal(bundle["nodes"].Count(), posted["nodes"].Count());
         }
+
+        [Fact]
+        public void BundleCarryingItsModelReusesItAfterClearingIt()
+        {
+            Host host = TestHost.Start();
+            LeaveFactorsOfAnEarlierMerge();
+            string zip = CopyBundle("frame_imperial");
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
+            {
+                archive.CreateEntryFromFile(Path.Combine(TestHost.BinFolder, "Data", "frame_imperial.rvt"), "model.rvt");
+            }
+
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
+
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(zip), "frame_imperial", "frame_imperial.rvt"));
+            Dictionary<string, int> counts = new FilteredElementCollector(doc).GroupBy(e => e.GetType().Name).ToDictionary(g => g.Key, g => g.Count());
+            // The model's wall and floor stay; its three members and panel make way for the bundle's.
+            Assert.Equal(new[] { 1, 2, 5, 5, 1 }, new[] { counts["Wall"], counts["Floor"], counts["FamilyInstance"], counts["AnalyticalMember"], counts["AnalyticalPanel"] });
+            Assert.Equal(10, new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof_SC").Elevation, 3);
+            Assert.Equal(new[] { 1.0, 1.0, 1.0 }, LoadsInSI(doc).Zip(new[] { -2 * 4448.2216, -0.2 * 14593.903, -0.05 * 47880.259 }, (value, expected) => Math.Round(value / expected, 4)));
+        }
+
+        [Fact]
+        public void BundleWhoseModelDoesNotParseIsReported()
+        {
+            Host host = TestHost.Start();
+            string zip = Path.Combine(Path.GetDirectoryName(CopyBundle("frame_metric")), "broken.zip");
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (StreamWriter writer = new StreamWriter(archive.CreateEntry("broken.json").Open()))
+            {
+                writer.Write("{ \"nodes\": ");
+            }
+            List<string> texts = new List<string>();
+
+            Assert.Equal(Result.Succeeded, Merge(host, zip, texts));
+
+            Assert.Contains(texts, t => t.Contains(zip) && t.Contains("could not be read"));
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(zip), "broken", "broken.rvt")));
+        }
     }
 }
