@@ -178,5 +178,51 @@ namespace ElleTro.Tests
             Assert.Contains(texts, t => t.Contains(zip) && t.Contains("could not be read"));
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(zip), "broken", "broken.rvt")));
         }
+
+        [Fact]
+        public void LevelsComeFromElevationsScaledAndAnExistingLevelIsReused()
+        {
+            Host host = TestHost.Start();
+            Document doc = host.Application.NewProjectDocument("levels");
+            Level ground;
+            using (Transaction t = new Transaction(doc, "Level"))
+            {
+                t.Start();
+                ground = Level.Create(doc, 0);
+                t.Commit();
+            }
+            JObject model = JObject.Parse("{ gridlines_and_elevations: [ { name: 'Base', elevation: 0, gridlines: [] }, { name: 'Roof', elevation: 3, gridlines: [ { grid_id: 'A', start_x: 0, start_z: 1, end_x: 6, end_z: 1 } ] } ] }");
+
+            Dictionary<double, ElementId> byElevation = LevelUtil.CreateLevels(doc, model, 1 / 0.3048, "Z", out List<Level> levels);
+
+            Assert.Equal(new[] { ground.Id, levels[1].Id }, byElevation.Values);
+            Assert.Equal(new[] { ground.Name, "Roof_SC" }, levels.Select(l => l.Name));
+            Assert.Equal(9.843, levels[1].Elevation, 3);
+            // With Z up, a gridline's x runs along the model's Y axis and its z along X.
+            Line grid = (Line)new FilteredElementCollector(doc).OfClass(typeof(Grid)).Cast<Grid>().Single(g => g.Name == "A_SC").Curve;
+            Assert.Equal("3.281 0 0 - 3.281 19.685 0", string.Join(" - ", new[] { grid.GetEndPoint(0), grid.GetEndPoint(1) }.Select(p => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(c => Math.Round(c, 3))))));
+        }
+
+        [Fact]
+        public void MembersAlongTheVerticalAxisAreColumnsAndTheRestBeams()
+        {
+            // Member 2 points down, member 4 leans half a degree, member 3 is level and member 5 a diagonal.
+            string structure = "{ settings: { units: { length: 'm' }, vertical_axis: 'Z' }, "
+                + "nodes: { '1': { x: 0, y: 0, z: 0 }, '2': { x: 0, y: 0, z: 3 }, '3': { x: 6, y: 0, z: 3 }, '4': { x: 6, y: 0, z: 0 }, '5': { x: 6.026, y: 0, z: 6 } }, "
+                + "members: { '1': { node_A: 1, node_B: 2 }, '2': { node_A: 3, node_B: 4 }, '3': { node_A: 2, node_B: 3 }, '4': { node_A: 3, node_B: 5 }, '5': { node_A: 1, node_B: 3 } } }";
+
+            List<int> columns = GroupingUtil.GroupByVector(JObject.Parse("{ structure: " + structure + ", unfiltered_ids: null, vector: [ 0, 0, 1 ] }"));
+
+            Assert.Equal(new[] { "column", "column", "beam", "column", "beam" }, Enumerable.Range(1, 5).Select(id => BaseUtil.GetStructuralRole(id, columns)));
+        }
+
+        [Fact]
+        public void EachColumnShapeHasItsOwnFamilyCreator()
+        {
+            string[] shapes = { "ibeam", "lbeam", "tbeam", "channel", "hollow circle", "hollow rectangle", "rectangle" };
+
+            Assert.Equal(shapes.Length, shapes.Select(s => ShapeCreatorFactory.Instance.GetShapeCreatorInstance(s, "metric", s + "_Column").GetType()).Distinct().Count());
+            Assert.Throws<Exception>(() => ShapeCreatorFactory.Instance.GetShapeCreatorInstance("circle", "metric", "circle_Column"));
+        }
     }
 }
