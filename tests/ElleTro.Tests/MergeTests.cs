@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -9,6 +10,7 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using NorteTec.Models;
+using NorteTec.RvtFamily;
 using NorteTec.Services;
 using NorteTec.Util;
 using RevitHost;
@@ -77,16 +79,43 @@ namespace ElleTro.Tests
             return model["members"].Values().Select(m => Point(m["node_A"]) + " - " + Point(m["node_B"])).OrderBy(e => e);
         }
 
+        /// <summary>The bundle's model JSON.</summary>
+        private static JObject ReadBundle(string zip)
+        {
+            using (ZipArchive archive = ZipFile.OpenRead(zip))
+            using (StreamReader reader = new StreamReader(archive.Entries.First(e => e.Name.EndsWith(".json")).Open()))
+            {
+                return JObject.Parse(reader.ReadToEnd());
+            }
+        }
+
+        /// <summary>Sets the import's factors as a merge in other units would have left them.</summary>
+        private static void LeaveFactorsOfAnEarlierMerge()
+        {
+            SkyCivToRevitService.level_conversion_factor = SkyCivToRevitService.section_length_conv_factor = 7;
+            SkyCivToRevitService.line_load_conv_factor = SkyCivToRevitService.area_load_conv_factor = 7;
+        }
+
+        /// <summary>The loads in SI units (N, N/m, Pa): Revit's internal force unit is 0.3048 N.</summary>
+        private static double[] LoadsInSI(Document doc)
+        {
+            PointLoad point = new FilteredElementCollector(doc).OfClass(typeof(PointLoad)).Cast<PointLoad>().Last();
+            LineLoad line = new FilteredElementCollector(doc).OfClass(typeof(LineLoad)).Cast<LineLoad>().Last();
+            AreaLoad area = new FilteredElementCollector(doc).OfClass(typeof(AreaLoad)).Cast<AreaLoad>().Last();
+            return new[] { point.ForceVector.Z * 0.3048, line.ForceVector1.Z, area.ForceVector1.Z / 0.3048 };
+        }
+
         [Theory]
-        [InlineData("frame_imperial", 1.0)]
-        [InlineData("frame_metric", 1 / 0.3048)]
-        public void MergeBuildsTheBundlesModelAndExportPostsItBack(string name, double toFeet)
+        [InlineData("frame_metric", 1 / 0.3048, 1 / 304.8, 1000, 1000, 1000)]
+        [InlineData("frame_imperial", 1.0, 1 / 12.0, 4448.2216, 14593.903, 47880.259)]
+        public void MergeBuildsTheBundlesModelAndExportPostsItBack(string name, double toFeet, double sectionToFeet, double forceToN, double lineToNm, double pressureToPa)
         {
             Host host = TestHost.Start();
             RevitApp.box_settings = new DialogSettings { username = "tester", token_ID = "key", launch_seldeza = false };
             SessionContext.lastSessionId = null;
+            LeaveFactorsOfAnEarlierMerge();
             string zip = CopyBundle(name);
-            JObject bundle = JObject.Parse(new StreamReader(System.IO.Compression.ZipFile.OpenRead(zip).Entries[0].Open()).ReadToEnd());
+            JObject bundle = ReadBundle(zip);
 
             Assert.Equal(Result.Succeeded, Merge(host, zip));
 
@@ -100,11 +129,100 @@ namespace ElleTro.Tests
             Assert.Equal(1, counts["AnalyticalPanel"]);
             Assert.Equal(new[] { 1, 1, 1 }, new[] { counts["PointLoad"], counts["LineLoad"], counts["AreaLoad"] });
             Assert.Equal(Math.Round((double)bundle["gridlines_and_elevations"][1]["elevation"] * toFeet, 3), Math.Round(new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof_SC").Elevation, 3));
+            Floor floor = new FilteredElementCollector(doc).OfClass(typeof(Floor)).Cast<Floor>().Single();
+            Assert.Equal(Math.Round((double)bundle["plates"]["1"]["thickness"] * sectionToFeet, 4), Math.Round(floor.FloorType.GetCompoundStructure().GetLayers().Sum(l => l.Width), 4));
+            double[] loads = { (double)bundle["point_loads"]["1"]["z_mag"] * forceToN, (double)bundle["distributed_loads"]["1"]["z_mag_A"] * lineToNm, (double)bundle["pressures"]["1"]["z_mag"] * pressureToPa };
+            Assert.Equal(new[] { 1.0, 1.0, 1.0 }, LoadsInSI(doc).Zip(loads, (value, expected) => Math.Round(value / expected, 4)));
 
             Assert.Equal(Result.Succeeded, host.Click("Export"));
             JObject posted = PostedModel();
             Assert.Equal(MemberEnds(bundle, toFeet), MemberEnds(posted, 1));
             Assert.Equal(bundle["nodes"].Count(), posted["nodes"].Count());
+        }
+
+        [Fact]
+        public void BundleCarryingItsModelReusesItAfterClearingIt()
+        {
+            Host host = TestHost.Start();
+            LeaveFactorsOfAnEarlierMerge();
+            string zip = CopyBundle("frame_imperial");
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
+            {
+                archive.CreateEntryFromFile(Path.Combine(TestHost.BinFolder, "Data", "frame_imperial.rvt"), "model.rvt");
+            }
+
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
+
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(zip), "frame_imperial", "frame_imperial.rvt"));
+            Dictionary<string, int> counts = new FilteredElementCollector(doc).GroupBy(e => e.GetType().Name).ToDictionary(g => g.Key, g => g.Count());
+            // The model's wall and floor stay; its three members and panel make way for the bundle's.
+            Assert.Equal(new[] { 1, 2, 5, 5, 1 }, new[] { counts["Wall"], counts["Floor"], counts["FamilyInstance"], counts["AnalyticalMember"], counts["AnalyticalPanel"] });
+            Assert.Equal(10, new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof_SC").Elevation, 3);
+            Assert.Equal(new[] { 1.0, 1.0, 1.0 }, LoadsInSI(doc).Zip(new[] { -2 * 4448.2216, -0.2 * 14593.903, -0.05 * 47880.259 }, (value, expected) => Math.Round(value / expected, 4)));
+        }
+
+        [Fact]
+        public void BundleWhoseModelDoesNotParseIsReported()
+        {
+            Host host = TestHost.Start();
+            string zip = Path.Combine(Path.GetDirectoryName(CopyBundle("frame_metric")), "broken.zip");
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (StreamWriter writer = new StreamWriter(archive.CreateEntry("broken.json").Open()))
+            {
+                writer.Write("{ \"nodes\": ");
+            }
+            List<string> texts = new List<string>();
+
+            Assert.Equal(Result.Succeeded, Merge(host, zip, texts));
+
+            Assert.Contains(texts, t => t.Contains(zip) && t.Contains("could not be read"));
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(zip), "broken", "broken.rvt")));
+        }
+
+        [Fact]
+        public void LevelsComeFromElevationsScaledAndAnExistingLevelIsReused()
+        {
+            Host host = TestHost.Start();
+            Document doc = host.Application.NewProjectDocument("levels");
+            Level ground;
+            using (Transaction t = new Transaction(doc, "Level"))
+            {
+                t.Start();
+                ground = Level.Create(doc, 0);
+                t.Commit();
+            }
+            JObject model = JObject.Parse("{ gridlines_and_elevations: [ { name: 'Base', elevation: 0, gridlines: [] }, { name: 'Roof', elevation: 3, gridlines: [ { grid_id: 'A', start_x: 0, start_z: 1, end_x: 6, end_z: 1 } ] } ] }");
+
+            Dictionary<double, ElementId> byElevation = LevelUtil.CreateLevels(doc, model, 1 / 0.3048, "Z", out List<Level> levels);
+
+            Assert.Equal(new[] { ground.Id, levels[1].Id }, byElevation.Values);
+            Assert.Equal(new[] { ground.Name, "Roof_SC" }, levels.Select(l => l.Name));
+            Assert.Equal(9.843, levels[1].Elevation, 3);
+            // With Z up, a gridline's x runs along the model's Y axis and its z along X.
+            Line grid = (Line)new FilteredElementCollector(doc).OfClass(typeof(Grid)).Cast<Grid>().Single(g => g.Name == "A_SC").Curve;
+            Assert.Equal("3.281 0 0 - 3.281 19.685 0", string.Join(" - ", new[] { grid.GetEndPoint(0), grid.GetEndPoint(1) }.Select(p => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(c => Math.Round(c, 3))))));
+        }
+
+        [Fact]
+        public void MembersAlongTheVerticalAxisAreColumnsAndTheRestBeams()
+        {
+            // Member 2 points down, member 4 leans half a degree, member 3 is level and member 5 a diagonal.
+            string structure = "{ settings: { units: { length: 'm' }, vertical_axis: 'Z' }, "
+                + "nodes: { '1': { x: 0, y: 0, z: 0 }, '2': { x: 0, y: 0, z: 3 }, '3': { x: 6, y: 0, z: 3 }, '4': { x: 6, y: 0, z: 0 }, '5': { x: 6.026, y: 0, z: 6 } }, "
+                + "members: { '1': { node_A: 1, node_B: 2 }, '2': { node_A: 3, node_B: 4 }, '3': { node_A: 2, node_B: 3 }, '4': { node_A: 3, node_B: 5 }, '5': { node_A: 1, node_B: 3 } } }";
+
+            List<int> columns = GroupingUtil.GroupByVector(JObject.Parse("{ structure: " + structure + ", unfiltered_ids: null, vector: [ 0, 0, 1 ] }"));
+
+            Assert.Equal(new[] { "column", "column", "beam", "column", "beam" }, Enumerable.Range(1, 5).Select(id => BaseUtil.GetStructuralRole(id, columns)));
+        }
+
+        [Fact]
+        public void EachColumnShapeHasItsOwnFamilyCreator()
+        {
+            string[] shapes = { "ibeam", "lbeam", "tbeam", "channel", "hollow circle", "hollow rectangle", "rectangle" };
+
+            Assert.Equal(shapes.Length, shapes.Select(s => ShapeCreatorFactory.Instance.GetShapeCreatorInstance(s, "metric", s + "_Column").GetType()).Distinct().Count());
+            Assert.Throws<Exception>(() => ShapeCreatorFactory.Instance.GetShapeCreatorInstance("circle", "metric", "circle_Column"));
         }
     }
 }
