@@ -140,25 +140,29 @@ namespace ElleTro.Tests
             Assert.Equal(bundle["nodes"].Count(), posted["nodes"].Count());
         }
 
-        [Fact]
-        public void BundleCarryingItsModelReusesItAfterClearingIt()
+        [Theory]
+        [InlineData("frame_metric", 1 / 0.3048, 1000, 1000, 1000)]
+        [InlineData("frame_imperial", 1.0, 4448.2216, 14593.903, 47880.259)]
+        public void BundleCarryingItsModelReusesItAfterClearingIt(string name, double toFeet, double forceToN, double lineToNm, double pressureToPa)
         {
             Host host = TestHost.Start();
             LeaveFactorsOfAnEarlierMerge();
-            string zip = CopyBundle("frame_imperial");
+            string zip = CopyBundle(name);
+            JObject bundle = ReadBundle(zip);
             using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
             {
-                archive.CreateEntryFromFile(Path.Combine(TestHost.BinFolder, "Data", "frame_imperial.rvt"), "model.rvt");
+                archive.CreateEntryFromFile(Path.Combine(TestHost.BinFolder, "Data", name + ".rvt"), "model.rvt");
             }
 
             Assert.Equal(Result.Succeeded, Merge(host, zip));
 
-            Document doc = host.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(zip), "frame_imperial", "frame_imperial.rvt"));
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(zip), name, name + ".rvt"));
             Dictionary<string, int> counts = new FilteredElementCollector(doc).GroupBy(e => e.GetType().Name).ToDictionary(g => g.Key, g => g.Count());
             // The model's wall and floor stay; its three members and panel make way for the bundle's.
             Assert.Equal(new[] { 1, 2, 5, 5, 1 }, new[] { counts["Wall"], counts["Floor"], counts["FamilyInstance"], counts["AnalyticalMember"], counts["AnalyticalPanel"] });
-            Assert.Equal(10, new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof_SC").Elevation, 3);
-            Assert.Equal(new[] { 1.0, 1.0, 1.0 }, LoadsInSI(doc).Zip(new[] { -2 * 4448.2216, -0.2 * 14593.903, -0.05 * 47880.259 }, (value, expected) => Math.Round(value / expected, 4)));
+            Assert.Equal(Math.Round((double)bundle["gridlines_and_elevations"][1]["elevation"] * toFeet, 3), Math.Round(new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof_SC").Elevation, 3));
+            double[] loads = { (double)bundle["point_loads"]["1"]["z_mag"] * forceToN, (double)bundle["distributed_loads"]["1"]["z_mag_A"] * lineToNm, (double)bundle["pressures"]["1"]["z_mag"] * pressureToPa };
+            Assert.Equal(new[] { 1.0, 1.0, 1.0 }, LoadsInSI(doc).Zip(loads, (value, expected) => Math.Round(value / expected, 4)));
         }
 
         [Fact]

@@ -212,13 +212,9 @@ namespace NorteTec.Services
                            length_conv_factor =  BaseUtil.GetConversionUnit(UnitsEnum.METERS,"to");
                        }
                    }
-                   // 0.0393701 is the number of inches in one millimetre, which converts mm
-                   // section sizes to inches.
-                   section_length_conv_factor = 0.0393701;
+                   section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS,"to");
                    level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.METERS,"to");
-                   // The force factor here combines the KIPS "from" factor with 3280.83, which
-                   // differs from the new-document branch.
-                   force_conv_factor =  BaseUtil.GetConversionUnit(UnitsEnum.KIPS,"from") * 3280.83;
+                   force_conv_factor = 3280.83;
                    line_load_conv_factor = 999.997;
                    area_load_conv_factor = 304.7990612;
                }
