@@ -134,6 +134,8 @@ namespace NorteTec.Forms
                 Dock = DockStyle.None,
                 DataSource = GetRatiosDataTable(),
                 AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells,
+                // Mono's auto-sizing throws while binding a grid that has the new-row placeholder.
+                AllowUserToAddRows = false,
                 Location = new Point(16, 50),
                 Size = new Size(1500, 600),
             };
@@ -153,7 +155,8 @@ namespace NorteTec.Forms
             DataGridViewLinkColumn reportColumn = new DataGridViewLinkColumn();
             reportColumn.DataPropertyName = "Report";
             reportColumn.HeaderText = "Report";
-            reportColumn.Text = "Click Here";
+            // No Text: under Mono, DataGridViewLinkColumn.Text throws while the column is in no
+            // grid, and this column is never added to one.
             reportColumn.Width = 260;
             reportColumn.DisplayIndex = 10;
             reportColumn.UseColumnTextForLinkValue = false;
