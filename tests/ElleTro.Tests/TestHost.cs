@@ -47,6 +47,9 @@ namespace ElleTro.Tests
 
         public DialogCloser(Action<Form> beforeClose = null)
         {
+            // Under Mono, messages left by closing a modeless form outside a message loop end the
+            // next modal loop at once, before the timer sees the dialog.
+            Application.DoEvents();
             timer.Tick += (sender, e) =>
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
