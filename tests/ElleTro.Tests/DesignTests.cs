@@ -157,7 +157,7 @@ namespace ElleTro.Tests
             using (var dialogs = new DialogCloser())
             {
                 Assert.Equal(Autodesk.Revit.UI.Result.Cancelled, host.Click("Design Results/Tabular"));
-                Assert.Equal("This model has no design results yet. Please run Start Member Design first.", dialogs.Texts.Single());
+                Assert.Equal(DesignResultsFile.NoResultsMessage, dialogs.Texts.Single());
             }
         }
 

@@ -11,6 +11,8 @@ namespace NorteTec.Models
     /// </summary>
     public static class DesignResultsFile
     {
+        public const string NoResultsMessage = "This model has no design results yet. Please run Start Member Design first.";
+
         public static string GetPath(string modelPath)
         {
             return modelPath.Replace(".rvt", "_design.json");
