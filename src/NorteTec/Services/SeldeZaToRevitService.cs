@@ -4,13 +4,12 @@ using System.IO.Compression;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Structure;
 using NorteTec.Util;
 
 namespace NorteTec.Services
 {
-    public partial class SeldeZaToRevitService
+    public partial class SkyCivToRevitService
     {
         public static void HandlePlates(Document doc, dynamic structure_obj, Dictionary<double, ElementId> elementLevelDict)
         {

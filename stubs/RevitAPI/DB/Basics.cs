@@ -8,6 +8,7 @@ namespace Autodesk.Revit.DB
     public enum BuiltInCategory
     {
         INVALID = -1,
+        OST_AnalyticalMember = -2009633,
         OST_GenericModel = -2000151,
         OST_Levels = -2000240,
         OST_Materials = -2000700,
@@ -34,11 +35,11 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => elements.GetEnumerator();
     }
 
-    public class TextNoteType : ElementType
+    public partial class TextNoteType : ElementType
     {
     }
 
-    public class TextNote : Element
+    public partial class TextNote : Element
     {
         [JsonProperty]
         public string Text { get; internal set; }

@@ -97,7 +97,7 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => edges.GetEnumerator();
     }
 
-    public abstract class Face : GeometryObject
+    public abstract partial class Face : GeometryObject
     {
         /// <summary>The corners of the face's outer boundary, in order around it.</summary>
         internal IList<XYZ> Corners { get; set; } = new List<XYZ>();
@@ -111,7 +111,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class PlanarFace : Face
+    public partial class PlanarFace : Face
     {
         internal PlanarFace(XYZ origin, XYZ normal, IEnumerable<XYZ> corners)
         {
@@ -324,7 +324,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public static class ElementTransformUtils
+    public static partial class ElementTransformUtils
     {
         public static void MoveElement(Document document, ElementId elementId, XYZ translation)
         {

@@ -76,7 +76,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class DirectShape : Element
+    public partial class DirectShape : Element
     {
         public static DirectShape CreateElement(Document document, ElementId categoryId)
         {
@@ -94,15 +94,15 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Level : Element
+    public partial class Level : Element
     {
     }
 
-    public class View : Element
+    public partial class View : Element
     {
     }
 
-    public class Reference
+    public partial class Reference
     {
         public Reference(Element element)
         {
