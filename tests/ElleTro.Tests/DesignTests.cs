@@ -9,6 +9,9 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ClosedXML.Excel;
+using Document = Autodesk.Revit.DB.Document;
+using FilteredElementCollector = Autodesk.Revit.DB.FilteredElementCollector;
+using TextNote = Autodesk.Revit.DB.TextNote;
 using ElleTro;
 using Newtonsoft.Json.Linq;
 using NorteTec.Models;
@@ -174,6 +177,38 @@ namespace ElleTro.Tests
             Assert.Equal(new[] { "Pass", "Pass", "Fail" }, rows.Select(r => r[9]));
             Assert.Equal(new Dictionary<string, double> { { "1", 0.45 }, { "2", 1.0 }, { "3", 1.2 } }, max);
             Assert.Equal("http://127.0.0.1/reports/member_3.pdf", reports["3"]);
+        }
+
+        [Fact]
+        public void VisualLabelsEachMemberWithItsRatioAndReplacesEarlierLabels()
+        {
+            Host host = TestHost.Start();
+            string model = SavedPortal(designed: true);
+            Document doc = host.Open(model);
+            RevitApp.box_settings.username = "u";
+            RevitApp.box_settings.token_ID = "k";
+            host.Click("Analysis/Linear Static");
+
+            using (new DialogCloser(form => form.Controls.OfType<ComboBox>().Single().SelectedItem = "Combined Axial & Moment"))
+            {
+                Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.Click("Design Results/Visual"));
+                Assert.Equal(new[] { "(0, 0, 5) 0.45", "(10, 0, 10) 1", "(20, 0, 5) 1.2" }, Labels(doc));
+
+                JObject design = DesignResultsFile.Read(model);
+                design["member_checks"]["combined"]["3"] = 0.5;
+                File.WriteAllText(DesignResultsFile.GetPath(model), design.ToString());
+                Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.Click("Design Results/Visual"));
+            }
+            Assert.Equal(new[] { "(0, 0, 5) 0.45", "(10, 0, 10) 1", "(20, 0, 5) 0.65" }, Labels(doc));
+        }
+
+        /// <summary>The design labels in the document: position in feet, rounded, and text.</summary>
+        private static IEnumerable<string> Labels(Document doc)
+        {
+            return new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>()
+                .Where(t => t.TextNoteType.Name == "SeldeZaDesignNote")
+                .Select(t => $"({Math.Round(t.Coord.X, 6)}, {Math.Round(t.Coord.Y, 6)}, {Math.Round(t.Coord.Z, 6)}) {t.Text}")
+                .OrderBy(l => l);
         }
 
         /// <summary>
