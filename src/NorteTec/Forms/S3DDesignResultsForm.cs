@@ -153,7 +153,8 @@ namespace NorteTec.Forms
             DataGridViewLinkColumn reportColumn = new DataGridViewLinkColumn();
             reportColumn.DataPropertyName = "Report";
             reportColumn.HeaderText = "Report";
-            reportColumn.Text = "Click Here";
+            // No Text: under Mono, DataGridViewLinkColumn.Text throws while the column is in no
+            // grid, and this column is never added to one.
             reportColumn.Width = 260;
             reportColumn.DisplayIndex = 10;
             reportColumn.UseColumnTextForLinkValue = false;
