@@ -42,6 +42,9 @@ namespace ElleTro.Tests
         /// <summary>Clicks Merge Into Revit and picks the bundle in its file dialog.</summary>
         private static Result Merge(Host host, string zip, List<string> texts = null)
         {
+            // Mono's file dialog opens in the folder it was last closed in, kept in ~/.mono/mwf_config,
+            // and hangs when that folder is gone (an earlier run's temporary folder): start it here.
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig")?.GetMethod("SetValue")?.Invoke(null, new object[] { "FileDialog", "LastFolder", Path.GetDirectoryName(zip) });
             // Mono's file dialog is a form whose owner is the dialog: type the path and press Open.
             using (DialogCloser dialogs = new DialogCloser(form =>
             {
