@@ -248,7 +248,7 @@ namespace ElleTro
                 // Only the first ".rvt" match matters here; Replace swaps every occurrence, so a
                 // folder name containing ".rvt" is rewritten too. A document with no saved path
                 // gives an empty PathName, so no analysis file is found for it.
-                string text_path = file_path.Replace(".rvt", "_analysis.json");
+                string text_path = NorteTec.Models.AnalysisResultsFile.GetPath(file_path);
                 // The sibling "<model>_analysis.json" file marks a model that has already been
                 // analysed. In that case every item on the SeldeZa panels is enabled, which
                 // includes the Analysis Results pulldown that starts disabled.
