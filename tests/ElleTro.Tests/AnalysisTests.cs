@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
@@ -153,6 +154,24 @@ namespace ElleTro.Tests
                 Assert.Equal("Load Case", reactions.Cell(1, 1).GetString());
                 Assert.Equal(new[] { "LC1", "LC1", "LW1", "LW1" }, reactions.Column(1).CellsUsed().Skip(1).Select(c => c.GetString()));
             }
+        }
+
+        [Fact]
+        public void ViewResultsLinkOpensTheResultsPage()
+        {
+            Host host = TestHost.Start();
+            string model = TestHost.SaveBlankDocument(host, "frame");
+            AnalysisResultsFile analysis = Analyse(model, 1);
+            host.Open(model);
+            host.Click("Analysis Results/Tabular");
+            S3DResultsForm form = Application.OpenForms.OfType<S3DResultsForm>().Last();
+            LinkLabel view = (LinkLabel)form.Controls.Find("view_link", true).Single();
+            MethodInfo click = typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            string opened = TestHost.OpenedLink(() => click.Invoke(view, new object[] { new LinkLabelLinkClickedEventArgs(view.Links[0]) }));
+            form.Close();
+
+            Assert.Equal((string)analysis.report["view_link"], opened);
         }
 
         [Fact]

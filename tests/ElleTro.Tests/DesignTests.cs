@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using ClosedXML.Excel;
 using Document = Autodesk.Revit.DB.Document;
@@ -146,7 +144,7 @@ namespace ElleTro.Tests
                 }
             }
 
-            Assert.Equal("http://127.0.0.1/reports/member_3.pdf", OpenedLink(() =>
+            Assert.Equal("http://127.0.0.1/reports/member_3.pdf", TestHost.OpenedLink(() =>
                 typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(grid, new object[] { new DataGridViewCellEventArgs(10, 0) })));
             form.Close();
@@ -209,33 +207,6 @@ namespace ElleTro.Tests
                 .Where(t => t.TextNoteType.Name == "SeldeZaDesignNote")
                 .Select(t => $"({Math.Round(t.Coord.X, 6)}, {Math.Round(t.Coord.Y, 6)}, {Math.Round(t.Coord.Z, 6)}) {t.Text}")
                 .OrderBy(l => l);
-        }
-
-        /// <summary>
-        /// Runs the action with a fake xdg-open first on PATH, and returns the link it was given.
-        /// </summary>
-        private static string OpenedLink(Action action)
-        {
-            string bin = Path.Combine(Path.GetTempPath(), "ElleTroTests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(bin);
-            string opened = Path.Combine(bin, "opened.txt");
-            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
-            Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
-            string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
-            try
-            {
-                action();
-                for (int i = 0; i < 50 && !File.Exists(opened); i++)
-                {
-                    Thread.Sleep(100);
-                }
-                return File.ReadAllText(opened).Trim();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-            }
         }
     }
 }

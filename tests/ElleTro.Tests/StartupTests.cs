@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using ElleTro.Graphics;
 using RevitHost;
@@ -88,26 +86,10 @@ namespace ElleTro.Tests
         [Fact]
         public void LogoButtonOpensTheSupportPage()
         {
-            string bin = Path.Combine(Path.GetTempPath(), "ElleTroTests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(bin);
-            string opened = Path.Combine(bin, "opened.txt");
-            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
-            Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
-            string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
-            try
-            {
-                Host host = TestHost.Start();
-                host.Open(TestHost.SaveBlankDocument(host, "frame"));
-                host.Click("SeldeZa");
-                for (int i = 0; i < 50 && !File.Exists(opened); i++)
-                    Thread.Sleep(100);
-                Assert.Equal(RevitApp.SUPPORT_URL, File.ReadAllText(opened).Trim());
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-            }
+            Host host = TestHost.Start();
+            host.Open(TestHost.SaveBlankDocument(host, "frame"));
+
+            Assert.Equal(RevitApp.SUPPORT_URL, TestHost.OpenedLink(() => host.Click("SeldeZa")));
         }
     }
 }

@@ -135,8 +135,7 @@ namespace NorteTec.Forms
             {
                 errorLink = "https://help.example/structural-3d/solving/list-of-errors/";
             }
-            // Process.Start with a URL relies on the shell opening the default browser.
-            Process.Start(errorLink);
+            ElleTro.Services.PromptService.OpenTheLink(errorLink);
         }
 
         private void OkButtonClicked(object sender, EventArgs e)

@@ -177,7 +177,7 @@ namespace NorteTec.Forms
             {
                 errorLink = "https://help.example/structural-3d/solving/list-of-errors/";
             }
-            Process.Start(errorLink);
+            ElleTro.Services.PromptService.OpenTheLink(errorLink);
         }
 
         private void OkButtonClicked(object sender, EventArgs e)

@@ -702,7 +702,7 @@ namespace NorteTec.Forms
             if (Uri.TryCreate(link, UriKind.Absolute, out uri)
                 && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
-                System.Diagnostics.Process.Start(uri.AbsoluteUri);
+                PromptService.OpenTheLink(uri.AbsoluteUri);
             }
         }
 
