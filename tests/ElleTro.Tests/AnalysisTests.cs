@@ -52,6 +52,17 @@ namespace ElleTro.Tests
             return AnalysisResultsFile.Read(model);
         }
 
+        /// <summary>Analyses a one-plate model beside a new saved document, opens it and clicks Analysis Results ▸ Tabular.</summary>
+        private S3DResultsForm ShowTabular(out string model)
+        {
+            Host host = TestHost.Start();
+            model = TestHost.SaveBlankDocument(host, "frame");
+            Analyse(model, 1);
+            host.Open(model);
+            host.Click("Analysis Results/Tabular");
+            return Application.OpenForms.OfType<S3DResultsForm>().Last();
+        }
+
         private static DataView Table(Form form, string name)
         {
             return ((DataTable)((DataGridView)form.Controls.Find(name, true).Single()).DataSource).DefaultView;
@@ -105,14 +116,7 @@ namespace ElleTro.Tests
         [Fact]
         public void TabularShowsEachTableWithItsLoadCaseFilter()
         {
-            Host host = TestHost.Start();
-            string model = TestHost.SaveBlankDocument(host, "frame");
-            Analyse(model, 1);
-            host.Open(model);
-
-            host.Click("Analysis Results/Tabular");
-
-            S3DResultsForm form = Application.OpenForms.OfType<S3DResultsForm>().Last();
+            S3DResultsForm form = ShowTabular(out _);
             Assert.Equal(new[] { "Reactions", "Member End Forces", "Nodal Displacements", "Member Displacements", "Member Stresses", "Member Peak Results",
                 "Principal Stress & Von Mises", "Bending & Shear Stress", "Membrane  & Shear Forces", "Plate Global Moments", "Downloads" },
                 form.Controls.OfType<TabControl>().Single().TabPages.Cast<TabPage>().Select(t => t.Text));
@@ -128,12 +132,7 @@ namespace ElleTro.Tests
         [Fact]
         public void ExportToExcelWritesOneSheetPerChosenTableBesideTheModel()
         {
-            Host host = TestHost.Start();
-            string model = TestHost.SaveBlankDocument(host, "frame");
-            Analyse(model, 1);
-            host.Open(model);
-            host.Click("Analysis Results/Tabular");
-            S3DResultsForm form = Application.OpenForms.OfType<S3DResultsForm>().Last();
+            S3DResultsForm form = ShowTabular(out string model);
             TabControl tabs = form.Controls.OfType<TabControl>().Single();
             tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Last();
             ((CheckBox)form.Controls.Find("reactionsCheckBox", true).Single()).Checked = true;
@@ -159,19 +158,14 @@ namespace ElleTro.Tests
         [Fact]
         public void ViewResultsLinkOpensTheResultsPage()
         {
-            Host host = TestHost.Start();
-            string model = TestHost.SaveBlankDocument(host, "frame");
-            AnalysisResultsFile analysis = Analyse(model, 1);
-            host.Open(model);
-            host.Click("Analysis Results/Tabular");
-            S3DResultsForm form = Application.OpenForms.OfType<S3DResultsForm>().Last();
+            S3DResultsForm form = ShowTabular(out string model);
             LinkLabel view = (LinkLabel)form.Controls.Find("view_link", true).Single();
             MethodInfo click = typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance);
 
             string opened = TestHost.OpenedLink(() => click.Invoke(view, new object[] { new LinkLabelLinkClickedEventArgs(view.Links[0]) }));
             form.Close();
 
-            Assert.Equal((string)analysis.report["view_link"], opened);
+            Assert.Equal((string)AnalysisResultsFile.Read(model).report["view_link"], opened);
         }
 
         [Fact]
