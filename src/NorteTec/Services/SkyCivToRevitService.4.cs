@@ -82,7 +82,7 @@ namespace NorteTec.Services
                     finally
                     {
                         //TRANSACTION
-                        if (tr.HasStarted()) tr.Commit();
+                        if (tr.GetStatus() == TransactionStatus.Started) tr.Commit();
                     }
                 }
                 else
@@ -122,7 +122,7 @@ namespace NorteTec.Services
                     finally
                     {
                         //TRANSACTION
-                        if (tr.HasStarted()) tr.Commit();
+                        if (tr.GetStatus() == TransactionStatus.Started) tr.Commit();
                     }
                 }
             }

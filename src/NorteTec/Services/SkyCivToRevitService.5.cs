@@ -95,7 +95,7 @@ namespace NorteTec.Services
                     loadObj.get_Parameter(BuiltInParameter.STRUCTURAL_LOAD_MOMENT_Z).Set(momentVec.Z);
                 }
                 catch (Exception) { if (trans.HasStarted()) trans.RollBack(); }
-                finally { if (trans.HasStarted()) trans.Commit(); }
+                finally { if (trans.GetStatus() == TransactionStatus.Started) trans.Commit(); }
             }
         }
 

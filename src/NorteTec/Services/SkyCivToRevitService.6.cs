@@ -127,7 +127,7 @@ namespace NorteTec.Services
                 }
                 finally
                 {
-                    if (trans.HasStarted())
+                    if (trans.GetStatus() == TransactionStatus.Started)
                         trans.Commit();
                 }
             }

@@ -114,7 +114,7 @@ namespace NorteTec.Services
                 }
                 finally
                 {
-                    if (t1.HasStarted())
+                    if (t1.GetStatus() == TransactionStatus.Started)
                         t1.Commit();
                 }
             }
@@ -232,7 +232,7 @@ namespace NorteTec.Services
             }
             finally
             {
-                if (t1.HasStarted())
+                if (t1.GetStatus() == TransactionStatus.Started)
                     t1.Commit();
             }
         }
@@ -346,7 +346,7 @@ namespace NorteTec.Services
             }
             finally
             {
-                if (t1.HasStarted())
+                if (t1.GetStatus() == TransactionStatus.Started)
                     t1.Commit();
             }
         }
@@ -503,7 +503,7 @@ namespace NorteTec.Services
             }
             finally
             {
-                if (t1.HasStarted())
+                if (t1.GetStatus() == TransactionStatus.Started)
                     t1.Commit();
             }
         }
