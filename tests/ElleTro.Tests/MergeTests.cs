@@ -169,6 +169,42 @@ namespace ElleTro.Tests
         }
 
         [Fact]
+        public void LoadsAndASlabBelowZeroLandWhereTheBundlePutsThem()
+        {
+            Host host = TestHost.Start();
+            LeaveFactorsOfAnEarlierMerge();
+            string zip = CopyBundle("frame_metric");
+            JObject bundle = ReadBundle(zip);
+            // A point load a quarter along member 4 (node 2 to node 3), and a slab sloping down from zero.
+            bundle["point_loads"]["2"] = JObject.Parse("{ type: 'm', member: 4, pos: 25, x_mag: 0, y_mag: 0, z_mag: -1 }");
+            bundle["nodes"]["8"] = JObject.Parse("{ x: 6, y: 4, z: -1 }");
+            bundle["nodes"]["9"] = JObject.Parse("{ x: 0, y: 4, z: -1 }");
+            bundle["plates"]["2"] = JObject.Parse("{ nodes: '1,4,8,9', thickness: 150, offset: 0 }");
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
+            {
+                archive.Entries.First(e => e.Name.EndsWith(".json")).Delete();
+                using (StreamWriter writer = new StreamWriter(archive.CreateEntry("frame_metric.json").Open()))
+                {
+                    writer.Write(bundle.ToString());
+                }
+            }
+
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
+
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(zip), "frame_metric", "frame_metric.rvt"));
+            List<PointLoad> points = new FilteredElementCollector(doc).OfClass(typeof(PointLoad)).Cast<PointLoad>().ToList();
+            // The load on node 3 is hosted by a member that ends there.
+            ElementId hostMember = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc).GetAssociatedElementId(points[0].HostElementId);
+            Curve hostCurve = ((AnalyticalMember)doc.GetElement(hostMember)).GetCurve();
+            Assert.Contains(new[] { hostCurve.GetEndPoint(0), hostCurve.GetEndPoint(1) }, p => p.IsAlmostEqualTo(points[0].Point));
+            Assert.True(new XYZ(1.5, 0, 3).Multiply(1 / 0.3048).IsAlmostEqualTo(points[1].Point));
+            // The line load's end magnitudes are forces, not moments.
+            LineLoad line = new FilteredElementCollector(doc).OfClass(typeof(LineLoad)).Cast<LineLoad>().Single();
+            Assert.Equal(0, line.get_Parameter(BuiltInParameter.STRUCTURAL_LOAD_MOMENT_Z).AsDouble());
+            Assert.Equal(2, new FilteredElementCollector(doc).OfClass(typeof(Floor)).Count());
+        }
+
+        [Fact]
         public void BundleWhoseModelDoesNotParseIsReported()
         {
             Host host = TestHost.Start();

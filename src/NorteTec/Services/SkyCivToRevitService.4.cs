@@ -37,13 +37,13 @@ namespace NorteTec.Services
                     force_conv_factor * load["z_mag"].Value);
                 if (load["type"] == "Member" || load["type"] == "m")
                 {
-                    double eccentricity = load["E"].Value;
-                    // The value in E selects the member from the model. The same number is used as
-                    // the key into member_ids when the load is created.
-                    var node_ids = members[Convert.ToInt32(eccentricity)];
-                    XYZ start_pos = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToInt32(node_ids["0"].Value)], vertical_axis);
-                    XYZ end_pos = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToInt32(node_ids["1"].Value)], vertical_axis);
-                    var node = load["pos"].Value;
+                    double member = load["member"].Value;
+                    // Members and nodes are keyed by the text form of their numbers. The same member
+                    // number is the key into member_ids when the load is created.
+                    var node_ids = members[Convert.ToString(member)];
+                    XYZ start_pos = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(node_ids["node_A"].Value)], vertical_axis);
+                    XYZ end_pos = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(node_ids["node_B"].Value)], vertical_axis);
+                    double node = load["pos"].Value;
                     var mem_len = end_pos.Subtract(start_pos);
                     // pos is a percentage along the member, so it is divided by 100. For a member
                     // from (0,0,0) to (8,0,0), pos 25 gives (2,0,0).
@@ -68,7 +68,7 @@ namespace NorteTec.Services
                         var m = SketchPlane.Create(doc, level.Id);
 
                         ElementId member_id = null;
-                        member_ids.TryGetValue(Convert.ToInt32(eccentricity), out member_id);
+                        member_ids.TryGetValue(Convert.ToInt32(member), out member_id);
                         Autodesk.Revit.DB.Structure.PointLoad new_point_load = null;
                         new_point_load = Autodesk.Revit.DB.Structure.PointLoad.Create(doc, member_id,
                             xyz, point_load_direction, new XYZ(0, 0, 0),
@@ -106,9 +106,18 @@ namespace NorteTec.Services
                         var m = SketchPlane.Create(doc, level.Id);
 
                         ElementId member_id = null;
-                        // The node number is also used as the key into member_ids. If it is
-                        // absent, member_id stays null.
-                        member_ids.TryGetValue(Convert.ToInt32(node), out member_id);
+                        // The load is hosted on the first member that starts or ends at the node. If
+                        // none does, member_id stays null.
+                        int member_number = 0;
+                        foreach (var member in members)
+                        {
+                            if (member.First["node_A"].Value == node || member.First["node_B"].Value == node)
+                            {
+                                member_number = Convert.ToInt32(member.Name);
+                                break;
+                            }
+                        }
+                        member_ids.TryGetValue(member_number, out member_id);
                         Autodesk.Revit.DB.Structure.PointLoad new_point_load = null;
                         new_point_load = Autodesk.Revit.DB.Structure.PointLoad.Create(doc, member_id,
                             node_to_add, point_load_direction, new XYZ(0, 0, 0),

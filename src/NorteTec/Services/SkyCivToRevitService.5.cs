@@ -53,13 +53,8 @@ namespace NorteTec.Services
                     (double)data["y_mag_A"].Value * line_load_conv_factor,
                     (double)data["z_mag_A"].Value * line_load_conv_factor
                 );
-                // The end (B) magnitudes are passed as the moment vector and also written to the
-                // moment parameters.
-                XYZ momentVec = new XYZ(
-                    (double)data["x_mag_B"].Value * line_load_conv_factor,
-                    (double)data["y_mag_B"].Value * line_load_conv_factor,
-                    (double)data["z_mag_B"].Value * line_load_conv_factor
-                );
+                // The end (B) magnitudes are forces, not moments: the load carries no moment.
+                XYZ momentVec = XYZ.Zero;
 
                 if (forceVec.X == 0 && forceVec.Y == 0 && forceVec.Z == 0)
                 {

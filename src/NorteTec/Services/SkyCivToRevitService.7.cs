@@ -202,7 +202,7 @@ namespace NorteTec.Services
 
                 //Changing wall thickness
                 CompoundStructure cs = w.WallType.GetCompoundStructure();
-                int CoreNo = cs.GetFirstCoreLayerIndex();
+                int CoreNo = 0;
 
                 IList<CompoundStructureLayer> layers = cs.GetLayers();
 
@@ -215,7 +215,7 @@ namespace NorteTec.Services
 
                 var width = thickness_ft / num;
 
-                // Widths are written from the first core layer index onward, one index per layer.
+                // Widths are written from the first layer onward, one index per layer.
                 foreach (var layer in layers)
                 {
                     cs.SetLayerWidth(CoreNo, width);
@@ -320,7 +320,7 @@ namespace NorteTec.Services
 
                 //Changing floors thickness
                 CompoundStructure cs = floor.FloorType.GetCompoundStructure();
-                int CoreNo = cs.GetFirstCoreLayerIndex();
+                int CoreNo = 0;
 
                 IList<CompoundStructureLayer> layers = cs.GetLayers();
 
@@ -359,10 +359,9 @@ namespace NorteTec.Services
         {
             bool first_level = false;
             var base_level = 0.0;
-            // These starting bounds mean that a Z at or above 1000 never becomes the lowest point,
-            // and a Z at or below 0 never becomes the highest point.
-            double lowest_height = 1000;
-            double highest_height = 0;
+            // The starting bounds let any Z become the lowest and the highest point.
+            double lowest_height = double.MaxValue;
+            double highest_height = double.MinValue;
             XYZ lowest = null;
             XYZ highest = null;
 
@@ -415,15 +414,15 @@ namespace NorteTec.Services
             }
 
             Line line2 = null;
-            // The direction of the slope arrow depends on which plan offset between the lowest and
-            // highest points is larger.
+            // The slope arrow runs from the lowest towards the highest point along the plan axis
+            // on which they lie farther apart.
             if (Math.Abs(highest.Subtract(lowest).X) >= Math.Abs(highest.Subtract(lowest).Y))
             {
-                line2 = Line.CreateBound(new XYZ(0, lowest.Y, base_level), new XYZ(0, highest.Y, base_level));
+                line2 = Line.CreateBound(new XYZ(lowest.X, 0, base_level), new XYZ(highest.X, 0, base_level));
             }
             else
             {
-                line2 = Line.CreateBound(new XYZ(lowest.X, 0, base_level), new XYZ(highest.X, 0, base_level));
+                line2 = Line.CreateBound(new XYZ(0, lowest.Y, base_level), new XYZ(0, highest.Y, base_level));
             }
 
             CurveLoop curveloop = new CurveLoop();           
@@ -479,7 +478,7 @@ namespace NorteTec.Services
                 // This changes the floor type, so every floor of this type takes the new
                 // thickness.
                 CompoundStructure cs = floor.FloorType.GetCompoundStructure();
-                int CoreNo = cs.GetFirstCoreLayerIndex();
+                int CoreNo = 0;
 
                 IList<CompoundStructureLayer> layers = cs.GetLayers();
 
