@@ -63,9 +63,9 @@ namespace NorteTec.Services
                     }
 
                     // The node index counts null entries too, so it matches the node's position in
-                    // nodes_obj. It stays 0 if no node compares equal.
+                    // nodes_obj. It stays -1, which matches no member, if no node compares equal.
                     int node_iterator = 0;
-                    int is_node = 0;
+                    int is_node = -1;
 
                     foreach (dynamic node in nodes_obj) {
                         if (node != null) {
@@ -97,7 +97,7 @@ namespace NorteTec.Services
                     }
 
                     node_iterator = 0;
-                    int ie_node = 0;
+                    int ie_node = -1;
 
                     foreach (dynamic node in nodes_obj) {
                         if (node != null) {
@@ -128,15 +128,8 @@ namespace NorteTec.Services
                                 // If the element has no "Member Number" parameter, nothing is
                                 // written, but the search still stops at the first match.
                                 if (param_num != null) {
-                                    // For example, with 10 members, k = 2 and position 3, the
-                                    // value written is "23". When k = 0, the position alone is
-                                    // written.
-                                    if (k != 0) {
-                                        param_num.Set((members_count * k + iterator_move_story).ToString());
-                                    }
-                                    else {
-                                        param_num.Set(iterator_move_story.ToString());
-                                    }
+                                    // The member's number is its key, which equals the position.
+                                    param_num.Set(iterator_move_story.ToString());
                                 }
                                 break;
                             }
