@@ -88,9 +88,10 @@ namespace NorteTec.Services
             using (Autodesk.Revit.DB.Transaction transaction = new Autodesk.Revit.DB.Transaction(doc))
             {
                 BoundingBoxXYZ cropBox = v.CropBox;
-                // The midpoint of Min and Max is the crop box centre. For Min (0,0,0) and Max
-                // (10,4,2) the axis passes through (5,2,1).
-                XYZ xyz = 0.5 * (cropBox.Max + cropBox.Min);
+                // The midpoint of Min and Max, which are in the crop box's own coordinates, is its
+                // centre. For Min (0,0,0) and Max (10,4,2) under an identity transform the axis
+                // passes through (5,2,1).
+                XYZ xyz = cropBox.Transform.OfPoint(0.5 * (cropBox.Max + cropBox.Min));
                 Autodesk.Revit.DB.Line line = Autodesk.Revit.DB.Line.CreateBound(xyz, xyz + DB.XYZ.BasisZ);
                 transaction.Start("Rotate crop box element");
                 // Revit measures angles in radians, so 1.5707963267948966 is pi/2: the crop box

@@ -294,6 +294,9 @@ namespace Autodesk.Revit.DB
         public XYZ Min { get; set; }
 
         public XYZ Max { get; set; }
+
+        /// <summary>Maps Min and Max, given in the box's own coordinates, into the model.</summary>
+        public Transform Transform { get; set; } = Transform.Identity;
     }
 
     /// <summary>
