@@ -141,6 +141,8 @@ namespace ElleTro.Tests
             JObject posted = PostedModel();
             Assert.Equal(MemberEnds(bundle, toFeet), MemberEnds(posted, 1));
             Assert.Equal(bundle["nodes"].Count(), posted["nodes"].Count());
+            // The same bundle merges again over the first merge.
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
         }
 
         [Theory]
@@ -166,6 +168,7 @@ namespace ElleTro.Tests
             Assert.Equal(Math.Round((double)bundle["gridlines_and_elevations"][1]["elevation"] * toFeet, 3), Math.Round(new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof_SC").Elevation, 3));
             double[] loads = { (double)bundle["point_loads"]["1"]["z_mag"] * forceToN, (double)bundle["distributed_loads"]["1"]["z_mag_A"] * lineToNm, (double)bundle["pressures"]["1"]["z_mag"] * pressureToPa };
             Assert.Equal(new[] { 1.0, 1.0, 1.0 }, LoadsInSI(doc).Zip(loads, (value, expected) => Math.Round(value / expected, 4)));
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace NorteTec.Services
                     }
 
                     if (completeFileName.StartsWith(destinationDirectoryFullPath, StringComparison.Ordinal))
-                        file.ExtractToFile(completeFileName);
+                        file.ExtractToFile(completeFileName, true);
                 }
 
             }

@@ -145,11 +145,11 @@ namespace NorteTec.Services
             else
             {
                 // The bundled .rvt is moved to <folder>\<folder name>.rvt, so later saves always
-                // write to the same name in both branches. File.Copy throws if a file with that
-                // name already exists.
+                // write to the same name in both branches. A file that an earlier merge left there
+                // is replaced.
                 file_Name = Path.GetFullPath(fName) + "\\" + revitFileName;
                string  newLocFileName =  Path.GetFullPath(fName) + "\\" + Path.GetFileName(fName) + ".rvt";
-               File.Copy(file_Name,newLocFileName);
+               File.Copy(file_Name,newLocFileName,true);
                File.Delete(file_Name);
                file_Name = newLocFileName;
                uidoc = uiapp.OpenAndActivateDocument(file_Name);
