@@ -172,6 +172,33 @@ namespace ElleTro.Tests
         }
 
         [Fact]
+        public void BundleInAFolderGetsItsAslantWallAndAPostEndingBelowTheLevels()
+        {
+            Host host = TestHost.Start();
+            string zip = CopyBundle("frame_metric");
+            JObject bundle = ReadBundle(zip);
+            bundle["nodes"]["8"] = JObject.Parse("{ x: 6, y: 4, z: 0 }");
+            bundle["nodes"]["9"] = JObject.Parse("{ x: 6, y: 4, z: 1.5 }");
+            bundle["members"]["6"] = JObject.Parse("{ node_A: 8, node_B: 9, section_id: 1, rotation_angle: 0 }");
+            bundle["plates"]["2"] = JObject.Parse("{ nodes: '1,8,5,2', thickness: 150, offset: 0, material_id: 1 }");
+            File.Delete(zip);
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("model/");
+                using (StreamWriter writer = new StreamWriter(archive.CreateEntry("model/frame_metric.json").Open()))
+                {
+                    writer.Write(bundle);
+                }
+            }
+
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
+
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(zip), "frame_metric", "frame_metric.rvt"));
+            Dictionary<string, int> counts = new FilteredElementCollector(doc).GroupBy(e => e.GetType().Name).ToDictionary(g => g.Key, g => g.Count());
+            Assert.Equal(new[] { 1, 1, 6 }, new[] { counts.ContainsKey("Wall") ? counts["Wall"] : 0, counts["Floor"], counts["FamilyInstance"] });
+        }
+
+        [Fact]
         public void BundleWhoseModelDoesNotParseIsReported()
         {
             Host host = TestHost.Start();

@@ -91,8 +91,8 @@ namespace NorteTec.Services
                         coordinates[w] = coordinates[w].Add(slab_offset);
                     }
 
-                    // Check for wall orientation
-                    if (Math.Abs(norm_unit.X) == 1 || Math.Abs(norm_unit.Y) == 1)
+                    // Check for wall orientation: upright, facing any way
+                    if (Math.Abs(norm_unit.Z) < tol)
                     {
                         CreateWall(doc, coordinates, matchingLevel, thickness);
                     }

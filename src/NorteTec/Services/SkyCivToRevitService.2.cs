@@ -34,17 +34,21 @@ namespace NorteTec.Services
 
                     if (file.FullName.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
                     {
-                        jsonPath = file.Name;
+                        jsonPath = file.FullName;
                     }
 
 
                     if (file.FullName.EndsWith(".rvt", StringComparison.OrdinalIgnoreCase))
                     {
-                        rvtPath = file.Name;
+                        rvtPath = file.FullName;
                     }
 
-                    if (completeFileName.StartsWith(destinationDirectoryFullPath, StringComparison.Ordinal))
+                    // A folder entry has no name; each file's folder is created before it is written.
+                    if (file.Name != "" && completeFileName.StartsWith(destinationDirectoryFullPath, StringComparison.Ordinal))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(completeFileName));
                         file.ExtractToFile(completeFileName, true);
+                    }
                 }
 
             }

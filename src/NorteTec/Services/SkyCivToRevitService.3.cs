@@ -209,10 +209,16 @@ namespace NorteTec.Services
                                 // A beam never sets sketchLevel, and a column does not when no
                                 // levels are known. Both fall back to the first Level in the
                                 // document, which can still be null in a document with no levels.
+                                // wLevel, unset when no known level lies at node B's height, falls
+                                // back to sketchLevel.
                                 if (sketchLevel == null)
                                 {
                                     var collection = new FilteredElementCollector(doc).OfClass(typeof(Level));
                                     sketchLevel = collection.FirstElement() as Level;
+                                }
+                                if (wLevel == null)
+                                {
+                                    wLevel = sketchLevel;
                                 }
 
 

@@ -34,8 +34,8 @@ namespace NorteTec.Services
         {
             Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject:Entered  ");
             
-            // Item1 is the extract path, Item2 the JSON file name and Item3 the bundled Revit file
-            // name, which may be null or empty.
+            // Item1 is the extract path, Item2 the JSON file's and Item3 the bundled Revit file's
+            // path in the bundle; the Revit file's may be null or empty.
             var paths = UnzipFiles(zipfileName);
 
             var extractPath = paths.Item1;
