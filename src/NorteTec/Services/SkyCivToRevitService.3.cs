@@ -430,15 +430,14 @@ namespace NorteTec.Services
                                     Console.WriteLine("Errored out");
                                     Console.WriteLine(et);
                                     // A failed member is rolled back on its own, so the other
-                                    // members still import. After a rollback HasStarted stays true
-                                    // and the finally block calls Commit on the rolled back
-                                    // transaction.
+                                    // members still import. After a rollback HasStarted stays true,
+                                    // so the finally block commits only a transaction still open.
                                     if (t1.HasStarted()) t1.RollBack();
 
                                 }
                                 finally
                                 {
-                                    if (t1.HasStarted()) t1.Commit();
+                                    if (t1.GetStatus() == TransactionStatus.Started) t1.Commit();
                                 }
                             }
                         }
@@ -446,7 +445,8 @@ namespace NorteTec.Services
                 }
                 catch (Exception e)
                 {
-
+                    System.Console.WriteLine("SkyCivObjectHandler::handleSections:Exception in the member loop");
+                    System.Console.WriteLine(e);
                 }
                 System.Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject: in handleSections : Calling HandleSupports ");
                 // Supports need the physical element ids, so this must run after all members are
