@@ -148,7 +148,8 @@ namespace ElleTro.Tests
         [Theory]
         [InlineData("frame_metric", 1 / 0.3048, 1000, 1000, 1000)]
         [InlineData("frame_imperial", 1.0, 4448.2216, 14593.903, 47880.259)]
-        public void BundleCarryingItsModelReusesItAfterClearingIt(string name, double toFeet, double forceToN, double lineToNm, double pressureToPa)
+        [InlineData("frame_metric", 1 / 0.3048, 1000, 1000, 1000, "frame_metric.rvt")]
+        public void BundleCarryingItsModelReusesItAfterClearingIt(string name, double toFeet, double forceToN, double lineToNm, double pressureToPa, string modelEntry = "model.rvt")
         {
             Host host = TestHost.Start();
             LeaveFactorsOfAnEarlierMerge();
@@ -156,7 +157,7 @@ namespace ElleTro.Tests
             JObject bundle = ReadBundle(zip);
             using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
             {
-                archive.CreateEntryFromFile(Path.Combine(TestHost.BinFolder, "Data", name + ".rvt"), "model.rvt");
+                archive.CreateEntryFromFile(Path.Combine(TestHost.BinFolder, "Data", name + ".rvt"), modelEntry);
             }
 
             Assert.Equal(Result.Succeeded, Merge(host, zip));

@@ -146,11 +146,14 @@ namespace NorteTec.Services
             {
                 // The bundled .rvt is moved to <folder>\<folder name>.rvt, so later saves always
                 // write to the same name in both branches. A file that an earlier merge left there
-                // is replaced.
+                // is replaced; a bundled .rvt already of that name stays where it is.
                 file_Name = Path.GetFullPath(fName) + "\\" + revitFileName;
                string  newLocFileName =  Path.GetFullPath(fName) + "\\" + Path.GetFileName(fName) + ".rvt";
-               File.Copy(file_Name,newLocFileName,true);
-               File.Delete(file_Name);
+               if (file_Name != newLocFileName)
+               {
+                   File.Copy(file_Name,newLocFileName,true);
+                   File.Delete(file_Name);
+               }
                file_Name = newLocFileName;
                uidoc = uiapp.OpenAndActivateDocument(file_Name);
                doc = uidoc.Document;
