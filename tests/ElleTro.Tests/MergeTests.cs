@@ -141,12 +141,15 @@ namespace ElleTro.Tests
             JObject posted = PostedModel();
             Assert.Equal(MemberEnds(bundle, toFeet), MemberEnds(posted, 1));
             Assert.Equal(bundle["nodes"].Count(), posted["nodes"].Count());
+            // The same bundle merges again over the first merge.
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
         }
 
         [Theory]
         [InlineData("frame_metric", 1 / 0.3048, 1000, 1000, 1000)]
         [InlineData("frame_imperial", 1.0, 4448.2216, 14593.903, 47880.259)]
-        public void BundleCarryingItsModelReusesItAfterClearingIt(string name, double toFeet, double forceToN, double lineToNm, double pressureToPa)
+        [InlineData("frame_metric", 1 / 0.3048, 1000, 1000, 1000, "frame_metric.rvt")]
+        public void BundleCarryingItsModelReusesItAfterClearingIt(string name, double toFeet, double forceToN, double lineToNm, double pressureToPa, string modelEntry = "model.rvt")
         {
             Host host = TestHost.Start();
             LeaveFactorsOfAnEarlierMerge();
@@ -154,7 +157,7 @@ namespace ElleTro.Tests
             JObject bundle = ReadBundle(zip);
             using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
             {
-                archive.CreateEntryFromFile(Path.Combine(TestHost.BinFolder, "Data", name + ".rvt"), "model.rvt");
+                archive.CreateEntryFromFile(Path.Combine(TestHost.BinFolder, "Data", name + ".rvt"), modelEntry);
             }
 
             Assert.Equal(Result.Succeeded, Merge(host, zip));
@@ -166,6 +169,34 @@ namespace ElleTro.Tests
             Assert.Equal(Math.Round((double)bundle["gridlines_and_elevations"][1]["elevation"] * toFeet, 3), Math.Round(new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof_SC").Elevation, 3));
             double[] loads = { (double)bundle["point_loads"]["1"]["z_mag"] * forceToN, (double)bundle["distributed_loads"]["1"]["z_mag_A"] * lineToNm, (double)bundle["pressures"]["1"]["z_mag"] * pressureToPa };
             Assert.Equal(new[] { 1.0, 1.0, 1.0 }, LoadsInSI(doc).Zip(loads, (value, expected) => Math.Round(value / expected, 4)));
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
+        }
+
+        [Fact]
+        public void BundleInAFolderGetsItsAslantWallAndAPostEndingBelowTheLevels()
+        {
+            Host host = TestHost.Start();
+            string zip = CopyBundle("frame_metric");
+            JObject bundle = ReadBundle(zip);
+            bundle["nodes"]["8"] = JObject.Parse("{ x: 6, y: 4, z: 0 }");
+            bundle["nodes"]["9"] = JObject.Parse("{ x: 6, y: 4, z: 1.5 }");
+            bundle["members"]["6"] = JObject.Parse("{ node_A: 8, node_B: 9, section_id: 1, rotation_angle: 0 }");
+            bundle["plates"]["2"] = JObject.Parse("{ nodes: '1,8,5,2', thickness: 150, offset: 0, material_id: 1 }");
+            File.Delete(zip);
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("model/");
+                using (StreamWriter writer = new StreamWriter(archive.CreateEntry("model/frame_metric.json").Open()))
+                {
+                    writer.Write(bundle);
+                }
+            }
+
+            Assert.Equal(Result.Succeeded, Merge(host, zip));
+
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(zip), "frame_metric", "frame_metric.rvt"));
+            Dictionary<string, int> counts = new FilteredElementCollector(doc).GroupBy(e => e.GetType().Name).ToDictionary(g => g.Key, g => g.Count());
+            Assert.Equal(new[] { 1, 1, 6 }, new[] { counts.ContainsKey("Wall") ? counts["Wall"] : 0, counts["Floor"], counts["FamilyInstance"] });
         }
 
         [Fact]

@@ -209,10 +209,16 @@ namespace NorteTec.Services
                                 // A beam never sets sketchLevel, and a column does not when no
                                 // levels are known. Both fall back to the first Level in the
                                 // document, which can still be null in a document with no levels.
+                                // wLevel, unset when no known level lies at node B's height, falls
+                                // back to sketchLevel.
                                 if (sketchLevel == null)
                                 {
                                     var collection = new FilteredElementCollector(doc).OfClass(typeof(Level));
                                     sketchLevel = collection.FirstElement() as Level;
+                                }
+                                if (wLevel == null)
+                                {
+                                    wLevel = sketchLevel;
                                 }
 
 
@@ -424,15 +430,14 @@ namespace NorteTec.Services
                                     Console.WriteLine("Errored out");
                                     Console.WriteLine(et);
                                     // A failed member is rolled back on its own, so the other
-                                    // members still import. After a rollback HasStarted stays true
-                                    // and the finally block calls Commit on the rolled back
-                                    // transaction.
+                                    // members still import. After a rollback HasStarted stays true,
+                                    // so the finally block commits only a transaction still open.
                                     if (t1.HasStarted()) t1.RollBack();
 
                                 }
                                 finally
                                 {
-                                    if (t1.HasStarted()) t1.Commit();
+                                    if (t1.GetStatus() == TransactionStatus.Started) t1.Commit();
                                 }
                             }
                         }
@@ -440,7 +445,8 @@ namespace NorteTec.Services
                 }
                 catch (Exception e)
                 {
-
+                    System.Console.WriteLine("SkyCivObjectHandler::handleSections:Exception in the member loop");
+                    System.Console.WriteLine(e);
                 }
                 System.Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject: in handleSections : Calling HandleSupports ");
                 // Supports need the physical element ids, so this must run after all members are

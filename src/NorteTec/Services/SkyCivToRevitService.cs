@@ -34,8 +34,8 @@ namespace NorteTec.Services
         {
             Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject:Entered  ");
             
-            // Item1 is the extract path, Item2 the JSON file name and Item3 the bundled Revit file
-            // name, which may be null or empty.
+            // Item1 is the extract path, Item2 the JSON file's and Item3 the bundled Revit file's
+            // path in the bundle; the Revit file's may be null or empty.
             var paths = UnzipFiles(zipfileName);
 
             var extractPath = paths.Item1;
@@ -145,12 +145,15 @@ namespace NorteTec.Services
             else
             {
                 // The bundled .rvt is moved to <folder>\<folder name>.rvt, so later saves always
-                // write to the same name in both branches. File.Copy throws if a file with that
-                // name already exists.
+                // write to the same name in both branches. A file that an earlier merge left there
+                // is replaced; a bundled .rvt already of that name stays where it is.
                 file_Name = Path.GetFullPath(fName) + "\\" + revitFileName;
                string  newLocFileName =  Path.GetFullPath(fName) + "\\" + Path.GetFileName(fName) + ".rvt";
-               File.Copy(file_Name,newLocFileName);
-               File.Delete(file_Name);
+               if (file_Name != newLocFileName)
+               {
+                   File.Copy(file_Name,newLocFileName,true);
+                   File.Delete(file_Name);
+               }
                file_Name = newLocFileName;
                uidoc = uiapp.OpenAndActivateDocument(file_Name);
                doc = uidoc.Document;
