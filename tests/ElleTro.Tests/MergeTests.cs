@@ -108,6 +108,25 @@ namespace ElleTro.Tests
             return new[] { point.ForceVector.Z * 0.3048, line.ForceVector1.Z, area.ForceVector1.Z / 0.3048 };
         }
 
+        /// <summary>
+        /// A saved column family: its units, its centre planes midway between their sides and its
+        /// solid between Front and Back.
+        /// </summary>
+        private static Element AssertColumnFamily(Host host, string path, UnitSystem units)
+        {
+            Document family = host.Application.OpenDocumentFile(path);
+            Assert.Equal(units, family.DisplayUnitSystem);
+            List<ReferencePlane> planes = new FilteredElementCollector(family).OfClass(typeof(ReferencePlane)).Cast<ReferencePlane>().ToList();
+            double X(string name) => planes.Single(p => p.Name == name).BubbleEnd.X;
+            double Y(string name) => planes.Single(p => p.Name == name).BubbleEnd.Y;
+            Assert.Equal((X("Left") + X("Right")) / 2, X("Center (Left/Right)"), 6);
+            Assert.Equal((Y("Front") + Y("Back")) / 2, Y("Center (Front/Back)"), 6);
+            Element solid = new FilteredElementCollector(family).OfClass(typeof(Extrusion)).Single();
+            BoundingBoxXYZ box = solid.get_BoundingBox(null);
+            Assert.Equal(new[] { Y("Front"), Y("Back") }, new[] { box.Min.Y, box.Max.Y }, (a, b) => Math.Abs(a - b) < 1e-3);
+            return solid;
+        }
+
         [Theory]
         [InlineData("frame_metric", 1 / 0.3048, 1 / 304.8, 1000, 1000, 1000)]
         [InlineData("frame_imperial", 1.0, 1 / 12.0, 4448.2216, 14593.903, 47880.259)]
@@ -141,6 +160,10 @@ namespace ElleTro.Tests
             JObject posted = PostedModel();
             Assert.Equal(MemberEnds(bundle, toFeet), MemberEnds(posted, 1));
             Assert.Equal(bundle["nodes"].Count(), posted["nodes"].Count());
+            foreach (string family in new[] { "W8x31_Column", "R10x10_Column", "P8_Column" })
+            {
+                AssertColumnFamily(host, Path.Combine(Path.GetDirectoryName(zip), name, family + ".rfa"), name == "frame_metric" ? UnitSystem.Metric : UnitSystem.Imperial);
+            }
         }
 
         [Theory]

@@ -94,8 +94,8 @@ namespace CreateRevitFamilies.RvtFamily
 
                 Units unitSettings = new Units(
                     "metric".Equals(unitSystem)
-                    ? UnitSystem.Imperial
-                    : UnitSystem.Metric);
+                    ? UnitSystem.Metric
+                    : UnitSystem.Imperial);
 
                 // SetUnits modifies the family document, so it has to run inside an open
                 // transaction.

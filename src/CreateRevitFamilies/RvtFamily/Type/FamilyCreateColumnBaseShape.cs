@@ -64,7 +64,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             }
             else
             {
-                ConversionFactor = 0.0;
+                ConversionFactor = 0.08333333333333333;
             }
         }
 

@@ -171,17 +171,15 @@ namespace CreateRevitFamilies.RvtFamily.Type
 		    ElementId viewId = extrusion.OwnerViewId;
 		    View view = (View)this._fDoc.GetElement(viewId);
 		    // The bounding box is read in the extrusion's owner view, and its minimum Y sets the
-		    // move below. For metric, the value is scaled by ConversionFactor and rounded to two
-		    // decimals before ConvertValue is applied.
+		    // move below onto the Front plane. The value is taken back to section units by
+		    // ConversionFactor and rounded to two decimals before ConvertValue is applied.
 		    BoundingBoxXYZ box = extrusion.get_BoundingBox(view);
 		    XYZ min = box.Min;
 		    double wp = min.Y;
-		    if (UnitSystem.ToLower() == "metric") {
-		  	    wp = Math.Round(wp * ConversionFactor, 2);
-		    }
+		    wp = Math.Round(wp / ConversionFactor, 2);
 
             dynamic centroidPoint = section["aux"]["centroid_point"];
-            XYZ p = new XYZ(0, -ConvertValue(wp), 0);
+            XYZ p = new XYZ(0, pts.Min(q => q.Y) - ConvertValue(wp), 0);
             Autodesk.Revit.DB.ElementTransformUtils.MoveElement(
                 this._fDoc, extrusion.Id, p);
 		    return extrusion;           

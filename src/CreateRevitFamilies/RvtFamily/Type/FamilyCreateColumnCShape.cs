@@ -140,11 +140,10 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             View lvl_view = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
             ReferencePlane cfb_pre = findElement(typeof(ReferencePlane), "Center (Front/Back)") as ReferencePlane;
-            // The Y of the new plane is half the Y extent, not the mean of min_y and max_y. For
-            // example, an extent of 300 puts it at Y = 150. X and Z are copied from the template
-            // plane so its length and level stay the same.
-            XYZ rPoint = new XYZ(cfb_pre.BubbleEnd.X, (max_y - min_y) / 2d, cfb_pre.BubbleEnd.Z);
-            XYZ lPoint = new XYZ(cfb_pre.FreeEnd.X, (max_y - min_y) / 2d, cfb_pre.FreeEnd.Z);
+            // The Y of the new plane is the mean of min_y and max_y. X and Z are copied from the
+            // template plane so its length and level stay the same.
+            XYZ rPoint = new XYZ(cfb_pre.BubbleEnd.X, (max_y + min_y) / 2d, cfb_pre.BubbleEnd.Z);
+            XYZ lPoint = new XYZ(cfb_pre.FreeEnd.X, (max_y + min_y) / 2d, cfb_pre.FreeEnd.Z);
             // The template plane is deleted and then redrawn with the same name. NewReferencePlane
             // with BasisZ as the cut vector makes a vertical plane through the two ends.
             _fDoc.Delete(cfb_pre.Id);
@@ -152,8 +151,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             cfb.Name = "Center (Front/Back)";
 
             ReferencePlane clr_pre = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
-            rPoint = new XYZ((max_x - min_x) / 2d, clr_pre.BubbleEnd.Y, clr_pre.BubbleEnd.Z);
-            lPoint = new XYZ((max_x - min_x) / 2d, clr_pre.FreeEnd.Y, clr_pre.FreeEnd.Z);
+            rPoint = new XYZ((max_x + min_x) / 2d, clr_pre.BubbleEnd.Y, clr_pre.BubbleEnd.Z);
+            lPoint = new XYZ((max_x + min_x) / 2d, clr_pre.FreeEnd.Y, clr_pre.FreeEnd.Z);
             _fDoc.Delete(clr_pre.Id);
             ReferencePlane clr = _fDoc.FamilyCreate.NewReferencePlane(rPoint, lPoint, XYZ.BasisZ, lvl_view);
             clr.Name = "Center (Left/Right)";
@@ -223,17 +222,14 @@ namespace CreateRevitFamilies.RvtFamily.Type
             XYZ minPoint = bb.Min;
             double newYOffset = minPoint.Y;
 
-            // In metric the bounding-box offset is divided by ConversionFactor and rounded to 2
-            // decimals before ConvertValue is applied again, so the move uses that rounded value.
-            if (UnitSystem.ToLower() == "metric")
-            {
-                newYOffset = Math.Round(newYOffset / ConversionFactor, 2);
-            }
+            // The bounding-box offset is divided by ConversionFactor and rounded to 2 decimals
+            // before ConvertValue is applied again, so the move uses that rounded value.
+            newYOffset = Math.Round(newYOffset / ConversionFactor, 2);
 
             dynamic refPoint = section["aux"]["centroid_point"];
-            // The move is along Y by the negated bounding-box minimum, shifting the solid so its
-            // lowest Y edge lands near zero.
-            XYZ moveVector = new XYZ(0, -ConvertValue(newYOffset, 0d), 0);
+            // The move is along Y, shifting the solid so its lowest Y edge lands on the Front plane
+            // at the lowest Y of the points.
+            XYZ moveVector = new XYZ(0, pts.Min(p => p.Y) - ConvertValue(newYOffset, 0d), 0);
             ElementTransformUtils.MoveElement(_fDoc, pBox.Id, moveVector);
 
 

@@ -133,10 +133,9 @@ namespace CreateRevitFamilies.RvtFamily.Type
             View panel = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
 
             ReferencePlane centerH = findElement(typeof(ReferencePlane), "Center (Front/Back)") as ReferencePlane;
-            // The plane is placed at half the Y extent, measured from zero. With yMin = -150 and
-            // yMax = 150 that puts it at Y = 150.
-            XYZ p0 = new XYZ(centerH.BubbleEnd.X, (yMax - yMin) / 2, centerH.BubbleEnd.Z);
-            XYZ p1 = new XYZ(centerH.FreeEnd.X, (yMax - yMin) / 2, centerH.FreeEnd.Z);
+            // The plane is placed midway between yMin and yMax, where Front and Back go below.
+            XYZ p0 = new XYZ(centerH.BubbleEnd.X, (yMax + yMin) / 2, centerH.BubbleEnd.Z);
+            XYZ p1 = new XYZ(centerH.FreeEnd.X, (yMax + yMin) / 2, centerH.FreeEnd.Z);
             // Deleting and recreating the plane gives it a new element id. Later code finds it
             // again by the name set on the next line, so that name must stay exactly as written.
             _fDoc.Delete(centerH.Id);
@@ -144,8 +143,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             centerH.Name = "Center (Front/Back)";
 
             ReferencePlane centerV = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
-            p0 = new XYZ((xMax - xMin) / 2, centerV.BubbleEnd.Y, centerV.BubbleEnd.Z);
-            p1 = new XYZ((xMax - xMin) / 2, centerV.FreeEnd.Y, centerV.FreeEnd.Z);
+            p0 = new XYZ((xMax + xMin) / 2, centerV.BubbleEnd.Y, centerV.BubbleEnd.Z);
+            p1 = new XYZ((xMax + xMin) / 2, centerV.FreeEnd.Y, centerV.FreeEnd.Z);
             _fDoc.Delete(centerV.Id);
             centerV = _fDoc.FamilyCreate.NewReferencePlane(p0, p1, XYZ.BasisZ, panel);
             centerV.Name = "Center (Left/Right)";
@@ -214,17 +213,15 @@ namespace CreateRevitFamilies.RvtFamily.Type
             XYZ minPt = bbox.Min;
             double ymi = minPt.Y;
 
-            // For metric input, the bounding-box minimum Y is first taken back out of internal
-            // units and rounded to 2 decimals. The move below converts it again before shifting.
-            if (UnitSystem.ToLower() == "metric")
-            {
-                ymi = Math.Round(ymi / ConversionFactor, 2);
-            }
+            // The bounding-box minimum Y is first taken back out of internal units and rounded to
+            // 2 decimals. The move below converts it again before shifting.
+            ymi = Math.Round(ymi / ConversionFactor, 2);
 
             dynamic centroidP = section["aux"]["centroid_point"];
-            XYZ moveP = new XYZ(0, -ConvertValue(ymi, 0), 0);
-            // This shifts the solid by minus its bounding-box minimum Y. It must run after the
-            // extrusion exists, because the bounding box is read from the created element.
+            XYZ moveP = new XYZ(0, yMin - ConvertValue(ymi, 0), 0);
+            // This shifts the solid's bounding-box minimum Y onto the Front plane at yMin. It must
+            // run after the extrusion exists, because the bounding box is read from the created
+            // element.
             ElementTransformUtils.MoveElement(_fDoc, pBox.Id, moveP);
 
             return pBox;

@@ -215,15 +215,14 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             double minBBy = minBB.Y;
 
-            // In metric the minimum Y is divided by ConversionFactor and rounded to two decimals
-            // before ConvertValue, so that rounding limits how precise the shift is.
-            if (UnitSystem.ToLower() == "metric"){
-                minBBy = Math.Round(minBBy / ConversionFactor, 2);
-            }
+            // The minimum Y is divided by ConversionFactor and rounded to two decimals before
+            // ConvertValue, so that rounding limits how precise the shift is.
+            minBBy = Math.Round(minBBy / ConversionFactor, 2);
 
             var centroid_point = section["aux"]["centroid_point"];
-            // The move is along Y only. X and the extrusion height stay as sketched.
-            Autodesk.Revit.DB.XYZ offset = new Autodesk.Revit.DB.XYZ((0), -ConvertValue(minBBy, 0),(0));
+            // The move is along Y only, onto the Front plane at the lowest Y of the points. X and
+            // the extrusion height stay as sketched.
+            Autodesk.Revit.DB.XYZ offset = new Autodesk.Revit.DB.XYZ((0), pts.Min(p => p.Y) - ConvertValue(minBBy, 0),(0));
             Autodesk.Revit.DB.ElementTransformUtils.MoveElement(_fDoc, pBox.Id, offset);
 
             return pBox;

@@ -152,11 +152,10 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             //find center0 plane and set position
             ReferencePlane centerX = findElement(typeof(ReferencePlane), "Center (Front/Back)") as ReferencePlane;
-            // The new plane's Y is half the outline's depth, not the average of its extremes. For
-            // example, min_y 0 and max_y 0.3 give 0.15, but min_y -0.15 and max_y 0.15 also give
-            // 0.15.
-            XYZ start1 = new XYZ(centerX.BubbleEnd.X, ((max_y - min_y) / 2), centerX.BubbleEnd.Z);
-            XYZ end1 = new XYZ(centerX.FreeEnd.X, ((max_y - min_y) / 2), centerX.FreeEnd.Z);
+            // The new plane's Y is the average of the outline's extremes, midway between Front
+            // and Back.
+            XYZ start1 = new XYZ(centerX.BubbleEnd.X, ((max_y + min_y) / 2), centerX.BubbleEnd.Z);
+            XYZ end1 = new XYZ(centerX.FreeEnd.X, ((max_y + min_y) / 2), centerX.FreeEnd.Z);
             // The old plane is deleted before the new one takes its name. findElement returns the
             // first match, so this keeps later lookups on the new plane.
             _fDoc.Delete(centerX.Id);
@@ -166,8 +165,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             //find center1 plane and set position
             ReferencePlane centerY = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
-            XYZ start2 = new XYZ(((max_x - min_x) / 2), centerY.BubbleEnd.Y, centerY.BubbleEnd.Z);
-            XYZ end2 = new XYZ(((max_x - min_x) / 2), centerY.FreeEnd.Y, centerY.FreeEnd.Z);
+            XYZ start2 = new XYZ(((max_x + min_x) / 2), centerY.BubbleEnd.Y, centerY.BubbleEnd.Z);
+            XYZ end2 = new XYZ(((max_x + min_x) / 2), centerY.FreeEnd.Y, centerY.FreeEnd.Z);
             _fDoc.Delete(centerY.Id);
             centerY = _fDoc.FamilyCreate.NewReferencePlane(start2, end2, XYZ.BasisZ, plan_view);
             centerY.Name = "Center (Left/Right)";
@@ -223,18 +222,16 @@ namespace CreateRevitFamilies.RvtFamily.Type
             BoundingBoxXYZ curBb = pBox.get_BoundingBox(v);
             XYZ minima = curBb.Min;
             double minYOfBeam = minima.Y;
-            // In metric, the minimum is turned back into section units and rounded to two
-            // decimals. ConvertValue is then applied again for the move, so the shift can differ
-            // from the raw minimum by that rounding.
-            if (UnitSystem.ToLower() == "metric")
-            {
-                minYOfBeam = Math.Round(minYOfBeam / this.ConversionFactor, 2);
-            }
+            // The minimum is turned back into section units and rounded to two decimals.
+            // ConvertValue is then applied again for the move, so the shift can differ from the
+            // raw minimum by that rounding.
+            minYOfBeam = Math.Round(minYOfBeam / this.ConversionFactor, 2);
 
             var point = section["aux"]["centroid_point"];
 
-            // Moves the extrusion along Y by the negated minimum only; X and Z are left as built.
-            XYZ translation = new XYZ(0, -ConvertValue(minYOfBeam, 0), 0);
+            // Moves the extrusion along Y only, its minimum onto the Front plane at the lowest Y of
+            // the points; X and Z are left as built.
+            XYZ translation = new XYZ(0, pts.Min(p => p.Y) - ConvertValue(minYOfBeam, 0), 0);
             ElementTransformUtils.MoveElement(_fDoc, pBox.Id, translation);
             
             return pBox;

@@ -125,10 +125,9 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             ReferencePlane rp = findElement(typeof(ReferencePlane), "Center (Front/Back)") as ReferencePlane;
             
-            // The new plane is placed at half the Y span, measured from the origin. For example, Y
-            // running from -1.5 to 1.5 ft gives a plane at Y = 1.5.
-            XYZ rpCenterBubbleEnd = new XYZ(rp.BubbleEnd.X, (yMax - yMin) / 2, rp.BubbleEnd.Z);    
-            XYZ rpCenterFreeEnd = new XYZ(rp.FreeEnd.X, (yMax - yMin) / 2, rp.FreeEnd.Z);
+            // The new plane is placed midway between yMin and yMax, where Front and Back go below.
+            XYZ rpCenterBubbleEnd = new XYZ(rp.BubbleEnd.X, (yMax + yMin) / 2, rp.BubbleEnd.Z);    
+            XYZ rpCenterFreeEnd = new XYZ(rp.FreeEnd.X, (yMax + yMin) / 2, rp.FreeEnd.Z);
 
             // The plane is deleted and then recreated through the new endpoints. Its name is set
             // again because every later step finds planes by name.
@@ -140,8 +139,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             ReferencePlane oRefPlaneLeft = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
 
-            XYZ rpCenterL = new XYZ((xMax-xMin)/2, oRefPlaneLeft.BubbleEnd.Y, oRefPlaneLeft.BubbleEnd.Z);
-            XYZ rp2CenterL = new XYZ((xMax - xMin) / 2, oRefPlaneLeft.FreeEnd.Y, oRefPlaneLeft.FreeEnd.Z);
+            XYZ rpCenterL = new XYZ((xMax+xMin)/2, oRefPlaneLeft.BubbleEnd.Y, oRefPlaneLeft.BubbleEnd.Z);
+            XYZ rp2CenterL = new XYZ((xMax + xMin) / 2, oRefPlaneLeft.FreeEnd.Y, oRefPlaneLeft.FreeEnd.Z);
 
             _fDoc.Delete(oRefPlaneLeft.Id);
             oRefPlaneLeft = _fDoc.FamilyCreate.NewReferencePlane(rpCenterL, rp2CenterL, XYZ.BasisZ, oPlanView);
@@ -198,18 +197,15 @@ namespace CreateRevitFamilies.RvtFamily.Type
             BoundingBoxXYZ boundingBox = pBox.get_BoundingBox(view);
             XYZ pmin = boundingBox.Min;
             // The lowest Y of the box in its owner view is treated as the base offset. The box is
-            // then shifted by minus that amount.
+            // then shifted so that it lies on the Front plane, at the lowest Y of the points.
             double zmin = pmin.Y;
-            if (UnitSystem.ToLower() == "metric")
-            {
-                // For metric input the offset goes back to rounded model units, because
-                // ConvertValue converts it again below.
-                zmin = Math.Round(zmin / ConversionFactor, 2);
-            }
+            // The offset goes back to rounded model units, because ConvertValue converts it again
+            // below.
+            zmin = Math.Round(zmin / ConversionFactor, 2);
             var aux = section["aux"];
 
             var point = aux["centroid_point"];
-            XYZ disp = new XYZ(0, -(ConvertValue(zmin, 0)), 0);
+            XYZ disp = new XYZ(0, pts.Min(p => p.Y) - ConvertValue(zmin, 0), 0);
 
             ElementTransformUtils.MoveElement(_fDoc, pBox.Id, disp);
 

@@ -151,11 +151,9 @@ namespace CreateRevitFamilies.RvtFamily.Type
             ReferencePlane plane1 = findElement(typeof(ReferencePlane), "Center (Front/Back)") as ReferencePlane;
 
             // Calculate new coordinates for plane1
-            XYZ startP1 = new XYZ(plane1.BubbleEnd.X, (ymax - ymin) / 2, plane1.BubbleEnd.Z);
-            // The centre plane sits at half the extent, not at the midpoint. With ymin = -1 and
-            // ymax = 3, (ymax - ymin) / 2 gives 2, while the midpoint is 1. The two match only
-            // when ymin is 0.
-            XYZ endP1 = new XYZ(plane1.FreeEnd.X, (ymax - ymin) / 2, plane1.FreeEnd.Z);
+            XYZ startP1 = new XYZ(plane1.BubbleEnd.X, (ymax + ymin) / 2, plane1.BubbleEnd.Z);
+            // The centre plane sits at the midpoint of ymin and ymax.
+            XYZ endP1 = new XYZ(plane1.FreeEnd.X, (ymax + ymin) / 2, plane1.FreeEnd.Z);
 
             // Delete the old plane
             _fDoc.Delete(plane1.Id);
@@ -168,8 +166,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // --- FIND 'CENTER (LEFT/RIGHT)' ---
             ReferencePlane plane2 = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
 
-            XYZ startP2 = new XYZ((xmax - xmin) / 2, plane2.BubbleEnd.Y, plane2.BubbleEnd.Z);
-            XYZ endP2 = new XYZ((xmax - xmin) / 2, plane2.FreeEnd.Y, plane2.FreeEnd.Z);
+            XYZ startP2 = new XYZ((xmax + xmin) / 2, plane2.BubbleEnd.Y, plane2.BubbleEnd.Z);
+            XYZ endP2 = new XYZ((xmax + xmin) / 2, plane2.FreeEnd.Y, plane2.FreeEnd.Z);
 
             _fDoc.Delete(plane2.Id);
             plane2 = _fDoc.FamilyCreate.NewReferencePlane(startP2, endP2, XYZ.BasisZ, view);
@@ -266,20 +264,17 @@ namespace CreateRevitFamilies.RvtFamily.Type
             BoundingBoxXYZ bb = pBox.get_BoundingBox(view);
             XYZ pmin = bb.Min;
             // The bounding box Y of the owner view is taken as the bottom of the solid, and the
-            // solid is then moved by minus that amount. In metric it is first divided by
+            // solid is then moved from there onto the Front plane. It is first divided by
             // ConversionFactor and rounded to 2 places, then converted back by ConvertValue. The
             // rounding can leave a small residual offset.
             double minZ = pmin.Y;
 
-            if (UnitSystem.ToLower() == "metric")
-            {
-                minZ = Math.Round(minZ / ConversionFactor, 2);
-            }
+            minZ = Math.Round(minZ / ConversionFactor, 2);
             dynamic aux = section["aux"];
             dynamic id1 = aux["centroid_point"];
 
             // Move the solid to align with the base plane
-            XYZ moveVec = new XYZ(0, -ConvertValue(minZ, 0), 0);
+            XYZ moveVec = new XYZ(0, pts.Min(p => p.Y) - ConvertValue(minZ, 0), 0);
             ElementTransformUtils.MoveElement(_fDoc, pBox.Id, moveVec);
 
             return pBox;
