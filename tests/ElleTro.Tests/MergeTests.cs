@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -8,6 +9,8 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
+using CreateRevitFamilies.Models;
+using CreateRevitFamilies.RvtFamily;
 using Newtonsoft.Json.Linq;
 using NorteTec.Models;
 using NorteTec.RvtFamily;
@@ -127,6 +130,15 @@ namespace ElleTro.Tests
             return solid;
         }
 
+        /// <summary>The column family S_Column of a section in inches beside the project; sizes as "name=value", points as "x,y".</summary>
+        private static FamilyCreationModel ColumnFamily(Host host, Document project, string shape, string dimensions, string points)
+        {
+            JObject sizes = new JObject(dimensions.Split(' ').Select(d => new JProperty(d.Split('=')[0], new JObject(new JProperty("value", double.Parse(d.Split('=')[1], CultureInfo.InvariantCulture))))));
+            JArray outline = new JArray(points.Split(' ').Select(p => new JArray(p.Split(',').Select(c => (object)double.Parse(c, CultureInfo.InvariantCulture)).Concat(new object[] { "regular" }))));
+            JObject section = new JObject(new JProperty("name", "S"), new JProperty("aux", new JObject(new JProperty("centroid_point", new JArray(0, 0)), new JProperty("polygons", new JArray(new JObject(new JProperty("shape", shape), new JProperty("dimensions", sizes), new JProperty("points_centroid_shifted", outline)))))));
+            return new FamilyCreationModel { RevitApp = host.Application, RevitDoc = project, StructuralType = StructuralType.Column, Section = section, UnitSystem = "imperial", FamilyName = "S_Column" };
+        }
+
         [Theory]
         [InlineData("frame_metric", 1 / 0.3048, 1 / 304.8, 1000, 1000, 1000)]
         [InlineData("frame_imperial", 1.0, 1 / 12.0, 4448.2216, 14593.903, 47880.259)]
@@ -244,6 +256,31 @@ namespace ElleTro.Tests
             List<int> columns = GroupingUtil.GroupByVector(JObject.Parse("{ structure: " + structure + ", unfiltered_ids: null, vector: [ 0, 0, 1 ] }"));
 
             Assert.Equal(new[] { "column", "column", "beam", "column", "beam" }, Enumerable.Range(1, 5).Select(id => BaseUtil.GetStructuralRole(id, columns)));
+        }
+
+        [Theory]
+        [InlineData("channel", "TFw=4 TFt=0.5 BFw=4 BFt=0.5 h=10 Wt=0.3", "-1,-5 3,-5 3,-4.5 -0.7,-4.5 -0.7,4.5 3,4.5 3,5 -1,5")]
+        [InlineData("tbeam", "TFw=6 TFt=0.5 h=8 Wt=0.4", "-3,2 3,2 3,1.5 0.2,1.5 0.2,-6 -0.2,-6 -0.2,1.5 -3,1.5")]
+        [InlineData("lbeam", "BFw=4 BFt=0.5 h=6 LFt=0.5", "-1,-2 3,-2 3,-1.5 -0.5,-1.5 -0.5,4 -1,4")]
+        [InlineData("hollow rectangle", "b=6 h=10", "-3,-5 3,-5 3,5 -3,5")]
+        public void ColumnFamilyOfEachShapeIsCentredOnItsSection(string shape, string dimensions, string points)
+        {
+            Host host = TestHost.Start();
+            string project = TestHost.SaveBlankDocument(host, "shapes");
+
+            Assert.Equal("Success", new CreateFamilyService().CreateFamily(ColumnFamily(host, host.Application.OpenDocumentFile(project), shape, dimensions, points)));
+
+            // A hollow rectangle without its thickness t is drawn solid, with its outer loop alone.
+            Assert.Single(AssertColumnFamily(host, Path.Combine(Path.GetDirectoryName(project), "S_Column.rfa"), UnitSystem.Imperial).get_Geometry(new Options()));
+        }
+
+        [Fact]
+        public void IBeamFamilyThatCannotBeSavedIsAFailure()
+        {
+            Host host = TestHost.Start();
+            FamilyCreationModel model = ColumnFamily(host, host.Application.NewProjectDocument("unsaved"), "ibeam", "TFw=4 TFt=0.5 h=10 Wt=0.3", "-2,-5 2,-5 2,5 -2,5");
+
+            Assert.Throws<Exception>(() => new CreateFamilyService().CreateFamily(model));
         }
 
         [Fact]

@@ -387,7 +387,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
 					
 					foreach (Face face in faceArray)
 					{
-						PlanarFace pFace = (PlanarFace)face;
+						PlanarFace pFace = face as PlanarFace;
 						if ((pFace != null) && (pFace.FaceNormal.IsAlmostEqualTo(normal)))
 						{
 							XYZ p1 = refPlane.BubbleEnd;
@@ -425,7 +425,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
                     foreach (Face face in faceArray)
                     {
-                        PlanarFace pFace = (PlanarFace)face;
+                        PlanarFace pFace = face as PlanarFace;
                         if ((pFace != null) && (pFace.FaceNormal.IsAlmostEqualTo(normal)))
                             return pFace;
                     }

@@ -90,7 +90,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             AddAlignments(pBox);
 
-            ConvertValue(section);
+            AddParameters(section);
 
             AddDimensions();
 

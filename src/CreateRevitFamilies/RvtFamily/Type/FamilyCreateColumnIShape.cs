@@ -97,9 +97,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             {
                 Console.WriteLine("Problem in FamilyCreateColumnIShape ");
                 Console.WriteLine(e.StackTrace + "::" + e.Message);
+                throw;
             }
-            // Result.Succeeded is returned on every path. An exception is visible only through the
-            // console output above.
             return Result.Succeeded;
         }
         private void AddReferencePlanes(dynamic section)

@@ -50,6 +50,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             _rvtDoc = rvtDoc;
             _fDoc = familyDoc;
+            FamilyDoc = familyDoc;
 
             List<string> data = new List<string>();
 

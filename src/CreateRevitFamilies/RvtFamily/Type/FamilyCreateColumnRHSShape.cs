@@ -276,8 +276,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             }
 
             // The inner loop is the outer rectangle inset by t on every side. If the section gives
-            // no t, it stays 0 and both loops coincide. 2t must be smaller than both width and
-            // depth to keep the inner loop inside.
+            // no t, it stays 0 and the profile keeps the outer loop alone. 2t must be smaller than
+            // both width and depth to keep the inner loop inside.
             XYZ[] points_array_1 = new XYZ[]
             {
                     new XYZ(px0 + t, py1 - t, 0.0),
@@ -299,7 +299,10 @@ namespace CreateRevitFamilies.RvtFamily.Type
             CurveArrArray curveArrArray = _rvtApp.Create.NewCurveArrArray();
             curveArrArray.Append(curveArray);
             // A second loop inside the first makes the extrusion hollow.
-            curveArrArray.Append(curveArray2);
+            if (t > 0)
+            {
+                curveArrArray.Append(curveArray2);
+            }
             return curveArrArray;
         }
 
@@ -307,7 +310,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
         {
 
             View view_front = findElement(typeof(View), "Front") as View;
-            Level level = findElement(typeof(Level), "Upper Ref Level") as Level;
+            Level level = findElement(typeof(Level), "Upper Ref. Level") as Level;
             //build first alignment
             Reference planeReference = level.GetPlaneReference();
             // Aligns the top face (normal +Z) to the upper level and the bottom face to the lower

@@ -66,7 +66,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // Build the output file path from the family name.
             string familyName = this.FamilyName;
             // The family file goes into the project's folder. If the project has never been saved,
-            // PathName is empty and the folder part is empty too, so the path ends up relative.
+            // PathName is empty and GetDirectoryName throws, so the creation fails.
             string outpath = Path.GetDirectoryName(_rvtDoc.PathName) + "\\" + familyName + ".rfa";
 
             // Begin a new transaction to create the family elements using the family document
