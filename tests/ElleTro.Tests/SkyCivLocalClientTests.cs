@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using AnalysisService;
 using Newtonsoft.Json.Linq;
@@ -104,6 +105,38 @@ namespace ElleTro.Tests
             Assert.Equal("1", reply.Status);
             Assert.StartsWith("Authentication failed", reply.Msg);
             Assert.Null(reply.LastSessionId);
+        }
+
+        [Fact]
+        public async Task FailedSessionStartGivesTheServiceMessage()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                var failed = Encoding.UTF8.GetBytes(@"{""response"":{""status"":1,""msg"":""Session limit reached.""},""functions"":[{""function"":""S3D.session.start"",""status"":1,""msg"":""Session limit reached.""}]}");
+                var served = Task.Run(() =>
+                {
+                    for (int i = 0; i < 2; i++)
+                    {
+                        var context = listener.GetContext();
+                        context.Response.OutputStream.Write(failed, 0, failed.Length);
+                        context.Response.Close();
+                    }
+                });
+                var failing = new SkyCivLocalClient(url);
+
+                var analysis = await failing.PostForAnalysis(failing.GenerateAnalysisRequestObject(Input(Frame + "}")), 1);
+                var design = await failing.PostForDesign(failing.GenerateDesignModelRequestObject(Input(Frame + "}")), 1);
+
+                Assert.Equal("1:Session limit reached.", analysis.Status + ":" + analysis.Msg);
+                Assert.Equal("1:Session limit reached.", design.Status + ":" + design.Msg);
+                await served;
+            }
         }
 
         [Fact]

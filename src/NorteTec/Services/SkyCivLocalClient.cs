@@ -299,7 +299,7 @@ namespace NorteTec.Services
 								analysisReportStatus = content_jobj["functions"][iter]["status"].ToString();
 							}
 							if ("S3D.session.start".Equals(content_jobj["functions"][iter]["function"].ToString())) {
-								string session_id = content_jobj["functions"][iter]["session_id"].ToString();
+								string session_id = content_jobj["functions"][iter]["session_id"]?.ToString();
 								skyCivAPIResponse.LastSessionId = session_id;
 							}
 						}
@@ -498,7 +498,7 @@ namespace NorteTec.Services
 							}
 							if ("S3D.session.start".Equals(content_jobj["functions"][iter]["function"].ToString()))
 							{
-								string session_id = content_jobj["functions"][iter]["session_id"].ToString();
+								string session_id = content_jobj["functions"][iter]["session_id"]?.ToString();
 								skyCivAPIResponse.LastSessionId = session_id;
 							}
 						}
