@@ -154,5 +154,109 @@ namespace ElleTro.Tests
 
             Assert.Equal("16.67:83.33:-3:-5", Math.Round(dl.Position_A, 2) + ":" + Math.Round(dl.Position_B, 2) + ":" + Math.Round(dl.Z_mag_A, 3) + ":" + Math.Round(dl.Z_mag_B, 3));
         }
+
+        [Fact]
+        public void LineLoadAlongYOnAReversedMemberPutsTheSmallerPositionAtEndA()
+        {
+            Host host = TestHost.Start();
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(TestHost.BinFolder, "Data", "frame_imperial.rvt"));
+            RevitCommandExport.unit_system = "IMPERIAL";
+            LineLoad load;
+            using (var t = new Transaction(doc, "load"))
+            {
+                t.Start();
+                var beam = AnalyticalMember.Create(doc, Line.CreateBound(new XYZ(0, 8, 10), new XYZ(0, 2, 10)));
+                load = LineLoad.Create(doc, beam.Id, new XYZ(0, 0, -1000), null, null);
+                t.Commit();
+            }
+            var nodes = new List<Node> { new Node(1, 0, 10, 10), new Node(2, 0, 0, 10) };
+            var members = new List<Member> { new Member { Index = 1, NodeA = 1, NodeB = 2 } };
+
+            DL dl = load.ToDL(nodes, members, doc, 1, new Dictionary<ElementId, SkyCivAPI.Models.Material>()).Single().Value;
+
+            Assert.Equal("20:80", Math.Round(dl.Position_A, 2) + ":" + Math.Round(dl.Position_B, 2));
+        }
+
+        [Fact]
+        public void LineLoadSplitByANodeGivesEachMemberItsOwnLoad()
+        {
+            Host host = TestHost.Start();
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(TestHost.BinFolder, "Data", "frame_imperial.rvt"));
+            RevitCommandExport.unit_system = "IMPERIAL";
+            var nodes = new List<Node> { new Node(1, 10 / 3.0, 0, 10), new Node(2, 10, 0, 10), new Node(3, 50 / 3.0, 0, 10) };
+            var members = new List<Member> { new Member { Index = 1, NodeA = 1, NodeB = 2 }, new Member { Index = 2, NodeA = 2, NodeB = 3 } };
+            var load = new FilteredElementCollector(doc).OfClass(typeof(LineLoad)).Cast<LineLoad>().Single();
+
+            var dls = load.ToDL(nodes, members, doc, 1, new Dictionary<ElementId, SkyCivAPI.Models.Material>());
+
+            Assert.Equal(new[] { "1:1", "2:2" }, dls.Select(d => d.Key + ":" + d.Value.Member));
+        }
+
+        [Fact]
+        public void ReversedMemberGetsTheCurveStartReleasesAtEndB()
+        {
+            Host host = TestHost.Start();
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(TestHost.BinFolder, "Data", "frame_metric.rvt"));
+            RevitCommandExport.unit_system = "METRIC";
+            var nodes = new List<Node> { new Node(2, 0, 0, 3), new Node(4, 6, 0, 3) };
+            var beam = new Member { Index = 3, NodeA = 4, NodeB = 2 };
+
+            BaseUtil.GetAnalyticalMembers(doc).ToMemberReleases(nodes, new List<Member> { beam });
+
+            Assert.Equal("FFFFFF:FFFFRR", beam.FixityA + ":" + beam.FixityB);
+        }
+
+        [Fact]
+        public void AreaLoadOfArcsIsExportedOnNoPlate()
+        {
+            Host host = StartWithDocument("frame_metric");
+            Document doc = host.UIApplication.ActiveUIDocument.Document;
+            var loop = new CurveLoop();
+            loop.Append(Arc.Create(new XYZ(0, 0, 10), new XYZ(4, 0, 10), new XYZ(2, 2, 10)));
+            loop.Append(Arc.Create(new XYZ(4, 0, 10), new XYZ(0, 0, 10), new XYZ(2, -2, 10)));
+            using (var t = new Transaction(doc, "load"))
+            {
+                t.Start();
+                AreaLoad.Create(doc, new FilteredElementCollector(doc).OfClass(typeof(Floor)).First().Id, new List<CurveLoop> { loop }, new XYZ(0, 0, -100), null);
+                t.Commit();
+            }
+
+            var model = RevitCommandExport.BuildModel(doc);
+
+            Assert.Equal("1:0", model.Pressures["1"].PlateId + ":" + model.Pressures["2"].PlateId);
+        }
+
+        [Fact]
+        public void DoorAtTheWallEndLeavesTheOtherOutlineIds()
+        {
+            Host host = TestHost.Start();
+            JObject file = JObject.Parse(File.ReadAllText(Path.Combine(TestHost.BinFolder, "Data", "frame_metric.rvt")));
+            var door = file["Elements"].Single(e => (int)e["Id"] == 20)["BoundaryRect"];
+            door[0]["X"] = 5 / 0.3048;
+            door[1]["X"] = 6 / 0.3048;
+            string path = Path.Combine(Path.GetTempPath(), "ElleTroTests", Guid.NewGuid().ToString("N") + ".rvt");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, file.ToString());
+            Document doc = host.Application.OpenDocumentFile(path);
+            RevitCommandExport.unit_system = "METRIC";
+            var nodes = new List<Node> { new Node(1, 6, 4, 0), new Node(21, 0, 4, 0) };
+
+            var plate = new FilteredElementCollector(doc).OfClass(typeof(Wall)).First().ToPlate(nodes, new Dictionary<ElementId, SkyCivAPI.Models.Material>(), doc, 1);
+
+            Assert.Equal("21,6,7", plate.Value.Value.nodesStr);
+        }
+
+        [Fact]
+        public void ReferencePointMarkGivesTheNodeIndex()
+        {
+            Host host = TestHost.Start();
+            string path = Path.Combine(Path.GetTempPath(), "ElleTroTests", Guid.NewGuid().ToString("N") + ".rvt");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, @"{""Elements"":[{""$type"":""Autodesk.Revit.DB.ReferencePoint, RevitAPI"",""Id"":1,""Position"":{""X"":0,""Y"":0,""Z"":0},
+                ""Parameters"":{""ALL_MODEL_MARK"":{""StorageType"":""String"",""text"":""7""}}}]}");
+            Document doc = host.Application.OpenDocumentFile(path);
+
+            Assert.Equal(7, ((ReferencePoint)doc.GetElement(new ElementId(1))).ToNode().Index);
+        }
     }
 }

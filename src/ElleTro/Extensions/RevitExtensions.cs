@@ -17,8 +17,8 @@ namespace ElleTro.Extensions
     {
         /// <summary>
         /// Builds a node from a reference point, scaling coordinates only in the metric system. The
-        /// node index comes from the Mark parameter read as an integer and stays 0 when that
-        /// parameter is absent.
+        /// node index comes from the Mark parameter's text read as a number and stays 0 when that
+        /// parameter is absent or not a number.
         /// </summary>
         public static Node ToNode(this ReferencePoint point)
         {
@@ -31,7 +31,7 @@ namespace ElleTro.Extensions
             var nodeNameMark = point.get_Parameter(BuiltInParameter.ALL_MODEL_MARK);
             if (nodeNameMark != null)
             {
-                _node.Index = nodeNameMark.AsInteger();
+                _node.Index = int.TryParse(nodeNameMark.AsString(), out int markIndex) ? markIndex : 0;
             }
 
             return _node;
@@ -449,13 +449,13 @@ namespace ElleTro.Extensions
                                     //Remove from start of plate point string
                                     if (plate.nodesStr.StartsWith(toRemove + ","))
                                     {
-                                        plate.nodesStr = plate.nodesStr.Replace(toRemove + ",", "");
+                                        plate.nodesStr = plate.nodesStr.Substring(toRemove.Length + 1);
                                     }
 
                                     //Remove from end of plate point string
                                     if (plate.nodesStr.EndsWith("," + toRemove))
                                     {
-                                        plate.nodesStr = plate.nodesStr.Replace("," + toRemove, "");
+                                        plate.nodesStr = plate.nodesStr.Substring(0, plate.nodesStr.Length - toRemove.Length - 1);
                                     }
                                 }
                             }
@@ -732,8 +732,6 @@ namespace ElleTro.Extensions
                 unit_conv = 0.00006852176585679177;
             }
 
-            var dl = new DL(DLindex);
-
             var xyzStart = element.StartPoint;
             var xyzEnd = element.EndPoint;
 
@@ -769,6 +767,7 @@ namespace ElleTro.Extensions
 
                 if (member != null)
                 {
+                    var dl = new DL(DLindex);
                     var nodeAIndex = member.NodeA;
                     var nodeBIndex = member.NodeB;
 
@@ -818,7 +817,7 @@ namespace ElleTro.Extensions
                         var dist_per_Start = ((dist_A_Start / dist_B_Start) * 100);
 
                         var dist_A_End = xyzEnd_Conv.Y > nodeA.Y ? xyzEnd_Conv.Y - nodeA.Y : nodeA.Y - xyzEnd_Conv.Y;
-                        var dist_B_End = (nodeB.Y - nodeA.Y);
+                        var dist_B_End = nodeB.Y > nodeA.Y ? nodeB.Y - nodeA.Y : nodeA.Y - nodeB.Y;
                         var dist_per_End = ((dist_A_End / dist_B_End) * 100);
 
                         position_A_Val = dist_per_Start;
@@ -1093,10 +1092,10 @@ namespace ElleTro.Extensions
                 }
 
                 // Sorting the ids lets the load loop be compared with a plate outline regardless
-                // of starting point or direction. A loop that yields no ids would give an empty
-                // string, and int.Parse would then throw.
+                // of starting point or direction. A loop that yields no ids gives an empty string,
+                // which matches no plate.
                 ssss = string.Join(",",
-                        ssss.ToString().Split(Convert.ToChar(",")).Select(
+                        ssss.ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(
                             x => int.Parse(x)).OrderBy(x => x));
 
                 foreach (var plt in plates)
@@ -1342,8 +1341,8 @@ namespace ElleTro.Extensions
 
                 var releaseValues = amsk.GetReleaseConditions();
 
-                // The first release entry is end A and the second is end B. A missing entry leaves
-                // that end fully fixed.
+                // The first release entry is the curve's start and the second its end. A missing
+                // entry leaves that end fully fixed.
                 if (releaseValues != null && releaseValues.Count > 0)
                 {
                     var amskInfo = releaseValues[0];
@@ -1433,13 +1432,13 @@ namespace ElleTro.Extensions
 
                                     //Update member index from Revit
                                     match.Index = memberParamInt;
-
-                                    //Update Member fixity
-                                    match.FixityA = GetReleaseCode(fx1) + GetReleaseCode(fy1) + GetReleaseCode(fz1) + GetReleaseCode(mx1) + GetReleaseCode(my1) + GetReleaseCode(mz1);
-                                    match.FixityB = GetReleaseCode(fx2) + GetReleaseCode(fy2) + GetReleaseCode(fz2) + GetReleaseCode(mx2) + GetReleaseCode(my2) + GetReleaseCode(mz2);
-
-                                    continue;
                                 }
+
+                                //Update Member fixity: the curve runs from node B to node A
+                                match.FixityA = GetReleaseCode(fx2) + GetReleaseCode(fy2) + GetReleaseCode(fz2) + GetReleaseCode(mx2) + GetReleaseCode(my2) + GetReleaseCode(mz2);
+                                match.FixityB = GetReleaseCode(fx1) + GetReleaseCode(fy1) + GetReleaseCode(fz1) + GetReleaseCode(mx1) + GetReleaseCode(my1) + GetReleaseCode(mz1);
+
+                                continue;
                             }
                         }
                     }
