@@ -245,9 +245,8 @@ namespace ElleTro
             if (transaction.Start() == TransactionStatus.Started)
             {
                 string file_path = doc.PathName;
-                // Only the first ".rvt" match matters here; Replace swaps every occurrence, so a
-                // folder name containing ".rvt" is rewritten too. A document with no saved path
-                // gives an empty PathName, so no analysis file is found for it.
+                // A document with no saved path gives an empty PathName, so no analysis file is
+                // found for it.
                 string text_path = NorteTec.Models.AnalysisResultsFile.GetPath(file_path);
                 // The sibling "<model>_analysis.json" file marks a model that has already been
                 // analysed. In that case every item on the SeldeZa panels is enabled, which

@@ -53,10 +53,11 @@ namespace ElleTro.Tests
         }
 
         /// <summary>Analyses a one-plate model beside a new saved document, opens it and clicks Analysis Results ▸ Tabular.</summary>
-        private S3DResultsForm ShowTabular(out string model)
+        private S3DResultsForm ShowTabular(out string model, string extension = ".rvt")
         {
             Host host = TestHost.Start();
-            model = TestHost.SaveBlankDocument(host, "frame");
+            model = Path.ChangeExtension(TestHost.SaveBlankDocument(host, "frame"), extension);
+            host.Application.NewProjectDocument("frame").SaveAs(model);
             Analyse(model, 1);
             host.Open(model);
             host.Click("Analysis Results/Tabular");
@@ -129,10 +130,12 @@ namespace ElleTro.Tests
             form.Close();
         }
 
-        [Fact]
-        public void ExportToExcelWritesOneSheetPerChosenTableBesideTheModel()
+        [Theory]
+        [InlineData(".rvt")]
+        [InlineData(".RVT")]
+        public void ExportToExcelWritesOneSheetPerChosenTableBesideTheModel(string extension)
         {
-            S3DResultsForm form = ShowTabular(out string model);
+            S3DResultsForm form = ShowTabular(out string model, extension);
             TabControl tabs = form.Controls.OfType<TabControl>().Single();
             tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Last();
             ((CheckBox)form.Controls.Find("reactionsCheckBox", true).Single()).Checked = true;

@@ -35,11 +35,11 @@ namespace ElleTro.Tests
         /// Copies Data/Portal.rvt (analytical members 1 and 3 as columns, 2 as the beam between
         /// their tops) into a new folder, with Data/Design.json as its design results when asked.
         /// </summary>
-        private static string SavedPortal(bool designed = false)
+        private static string SavedPortal(bool designed = false, string extension = ".rvt")
         {
             string folder = Path.Combine(Path.GetTempPath(), "ElleTroTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            string model = Path.Combine(folder, "portal.rvt");
+            string model = Path.Combine(folder, "portal" + extension);
             File.Copy(DataFile("Portal.rvt"), model);
             if (designed)
             {
@@ -106,11 +106,13 @@ namespace ElleTro.Tests
             Assert.False(File.Exists(DesignResultsFile.GetPath(model)));
         }
 
-        [Fact]
-        public void TabularShowsARowPerMemberFiltersByStatusDownloadsTheWorkbookAndOpensAReport()
+        [Theory]
+        [InlineData(".rvt")]
+        [InlineData(".RVT")]
+        public void TabularShowsARowPerMemberFiltersByStatusDownloadsTheWorkbookAndOpensAReport(string extension)
         {
             Host host = TestHost.Start();
-            string model = SavedPortal(designed: true);
+            string model = SavedPortal(designed: true, extension);
             host.Open(model);
 
             host.Click("Design Results/Tabular");

@@ -177,10 +177,9 @@ namespace NorteTec.Forms
             exportFileName = exportFileName.Replace("/", "_");
 
             // The output file sits beside the model, e.g. "C:\m\a.rvt" becomes
-            // "C:\m\a_SeldeZa_MemberDesignReport_1_2_2024.xlsx". A path without ".rvt" is left
-            // unchanged.
-            downloadOptions.downloadFileName = fullPath.Replace(
-            ".rvt", "_SeldeZa_MemberDesignReport_"  + exportFileName + ".xlsx");
+            // "C:\m\a_SeldeZa_MemberDesignReport_1_2_2024.xlsx", whatever the model's extension.
+            downloadOptions.downloadFileName = System.IO.Path.ChangeExtension(fullPath, null)
+                + "_SeldeZa_MemberDesignReport_"  + exportFileName + ".xlsx";
 
             ExcelExporterService exporter = new ExcelExporterService();
             exporter.GenerateAndExportExcel(downloadOptions);

@@ -831,10 +831,8 @@ namespace NorteTec.Forms
             // cannot appear in a file name, so 3/7/2024 becomes 3_7_2024.
             String dt = DateTime.Now.ToShortDateString();
             dt = dt.Replace("/", "_");
-            // The report goes next to the model file and takes its name. If fullPath does not
-            // contain ".rvt", Replace leaves it unchanged and the report name equals the model
-            // path.
-            downloadOptions.downloadFileName = fullPath.Replace(".rvt", "_SeldeZa_Report_" + dt + ".xlsx");
+            // The report goes next to the model file and takes its name without the extension.
+            downloadOptions.downloadFileName = System.IO.Path.ChangeExtension(fullPath, null) + "_SeldeZa_Report_" + dt + ".xlsx";
             ExcelExporterService excelExporter = new ExcelExporterService();
             excelExporter.GenerateAndExportExcel(downloadOptions);
         }

@@ -18,7 +18,7 @@ namespace NorteTec.Models
 
         public static string GetPath(string modelPath)
         {
-            return modelPath.Replace(".rvt", "_analysis.json");
+            return Path.ChangeExtension(modelPath, null) + "_analysis.json";
         }
 
         public static void Write(string modelPath, SkyCivAPIResponse response)

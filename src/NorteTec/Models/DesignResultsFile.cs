@@ -15,7 +15,7 @@ namespace NorteTec.Models
 
         public static string GetPath(string modelPath)
         {
-            return modelPath.Replace(".rvt", "_design.json");
+            return Path.ChangeExtension(modelPath, null) + "_design.json";
         }
 
         public static void Write(string modelPath, SkyCivAPIResponse response)
