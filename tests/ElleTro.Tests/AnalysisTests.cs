@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -177,18 +178,38 @@ namespace ElleTro.Tests
             string model = TestHost.SaveBlankDocument(TestHost.Start(), "frame");
             AnalysisResultsFile analysis = Analyse(model, 0);
             JToken forces = analysis.results.Properties().First().Value["member_forces"];
-            forces["torsion"]["2"] = new JObject { ["0.0"] = 6, ["100.0"] = -6 };
+            forces["torsion"]["2"] = new JObject { ["0.0"] = 6.5, ["100.0"] = -6 };
             forces["bending_moment_y"]["2"] = new JObject { ["0.0"] = 7, ["100.0"] = -7 };
             forces["bending_moment_z"]["2"] = new JObject { ["0.0"] = 8, ["100.0"] = -8 };
 
+            // Under a culture with a decimal comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             DataTable table = MemberDisplayUtil.GetMemberForceDataTable(S3DResultDisplayUtil.GetMemberNodeMapping(analysis.model), analysis.results);
+            CultureInfo.CurrentCulture = culture;
 
             Assert.Equal(12, table.Rows.Count);
             DataRow[] member2 = table.Select("[Load Case] = 'LC1' AND [Member Number] = 2");
             Assert.Equal(new object[] { 2.0, 3.0 }, member2.Select(r => r["Node Number"]));
-            Assert.Equal(new object[] { 6.0, -6.0 }, member2.Select(r => r["Torsion (kN-m)"]));
+            Assert.Equal(new object[] { 6.5, -6.0 }, member2.Select(r => r["Torsion (kN-m)"]));
             Assert.Equal(new object[] { 7.0, -7.0 }, member2.Select(r => r["Moment Y (kN-m)"]));
             Assert.Equal(new object[] { 8.0, -8.0 }, member2.Select(r => r["Moment Z (kN-m)"]));
+        }
+
+        [Fact]
+        public void TablesLeaveTheNodesOfAMemberMissingFromTheModelEmpty()
+        {
+            string model = TestHost.SaveBlankDocument(TestHost.Start(), "frame");
+            AnalysisResultsFile analysis = Analyse(model, 0);
+            Dictionary<string, string> memberNodes = S3DResultDisplayUtil.GetMemberNodeMapping(analysis.model);
+            memberNodes["4"] = memberNodes["1"];
+            memberNodes.Remove("1");
+
+            DataTable nodal = NodeDisplayUtil.GetNodalDisplacementsTable(memberNodes, analysis.results);
+
+            Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, nodal.Select("[Load Case] = 'LC1' AND [Member Number] = 1").Select(r => r["Node Number"]));
+            Assert.Equal(new object[] { DBNull.Value, DBNull.Value }, MemberDisplayUtil.GetMemberForceDataTable(memberNodes, analysis.results).Select("[Member Number] = 1").Take(2).Select(r => r["Node Number"]));
+            Assert.NotNull(MemberDisplayUtil.GetMemberStressesDataTable(memberNodes, analysis.results));
         }
 
         [Fact]
@@ -222,6 +243,13 @@ namespace ElleTro.Tests
                 Assert.Equal(2 * 15, Table(form, "plateBenShearStrDataGrid").Table.Select("[Load Case] IS NOT NULL").Length);
                 Assert.Equal(2 * 15, Table(form, "plateMemShearStrDataGrid").Table.Select("[Load Case] IS NOT NULL").Length);
             }
+
+            // Four rows per meshed plate and load case in the nodal tables.
+            Type plates = typeof(S3DResultDisplayUtil).Assembly.GetType("NorteTec.Util.PlateDisplayUtil");
+            Func<string, object[], int> rows = (name, args) => ((DataTable)plates.GetMethod(name).Invoke(null, args)).Rows.Count;
+            Assert.Equal(2 * 28 * 4, rows("GetPlateDisplacementDataTable", new object[] { null, null, analysis.results }));
+            Assert.Equal(2 * 28 * 4, rows("GetPlateForcesDataTable", new object[] { null, analysis.results }));
+            Assert.Equal(2 * 28 * 4, rows("GetPlateNodalMomentsDataTable", new object[] { null, analysis.results }));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -146,6 +147,8 @@ namespace ElleTro.Tests
                 }
             }
 
+            // A click on the header text, which Windows reports with row -1, opens nothing.
+            form.GetType().GetMethod("dataGridView1_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(10, -1) });
             Assert.Equal("http://127.0.0.1/reports/member_3.pdf", TestHost.OpenedLink(() =>
                 typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(grid, new object[] { new DataGridViewCellEventArgs(10, 0) })));
@@ -177,6 +180,20 @@ namespace ElleTro.Tests
             Assert.Equal(new[] { "Pass", "Pass", "Fail" }, rows.Select(r => r[9]));
             Assert.Equal(new Dictionary<string, double> { { "1", 0.45 }, { "2", 1.0 }, { "3", 1.2 } }, max);
             Assert.Equal("http://127.0.0.1/reports/member_3.pdf", reports["3"]);
+
+            // Checks listed in another order, under a culture with a decimal comma.
+            JObject checks = (JObject)design["member_checks"];
+            JProperty axial = checks.Property("axial");
+            axial.Remove();
+            checks.Add(axial);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            DesignDisplayUtil.GetRatioList(design, out List<string> sameColumns, out rows, out reports, out max);
+            CultureInfo.CurrentCulture = culture;
+            Assert.Equal(columns, sameColumns);
+            Assert.Equal(new[] { "2", "0", "0,25", "0,3", "0,35", "0,4", "0,45", "Not Required", "1", "Pass", "Download-2" }, rows[1]);
+            Assert.Equal(new[] { "Pass", "Pass", "Fail" }, rows.Select(r => r[9]));
+            Assert.Equal(1.2, max["3"]);
         }
 
         [Fact]

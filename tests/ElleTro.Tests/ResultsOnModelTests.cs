@@ -11,6 +11,7 @@ using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.UI;
 using ElleTro.Extensions;
 using ElleTro.Models;
+using Newtonsoft.Json.Linq;
 using NorteTec.Models;
 using NorteTec.Services;
 using NorteTec.Util;
@@ -33,6 +34,10 @@ namespace ElleTro.Tests
         public void Visual_PutsThePickedPlateResultOnTheFloorFaceInTheView()
         {
             Host host = OpenSlab(out Document doc);
+            // A result entry without a name is no load case to pick.
+            JObject file = JObject.Parse(File.ReadAllText(AnalysisResultsFile.GetPath(doc.PathName)));
+            file["results"]["extra"] = new JObject();
+            File.WriteAllText(AnalysisResultsFile.GetPath(doc.PathName), file.ToString());
 
             using (new DialogCloser(form => Pick(form, "Displacement Z", "LC2")))
                 Assert.Equal(Result.Succeeded, host.Click("Analysis Results/Visual"));
@@ -81,6 +86,11 @@ namespace ElleTro.Tests
             Assert.All(shown, s => Assert.Equal("Displacement Z - LC2", s.Result));
             AssertValues(shown.ToDictionary(s => s.Point, s => s.Values.Single()),
                 (new XYZ(0, 0, -3), 0), (new XYZ(0, 0, 0), -10), (new XYZ(4, 0, -3), 0), (new XYZ(4, 0, 0), -20));
+
+            // A member missing from the model gets no values.
+            AnalysisResultsFile analysis = AnalysisResultsFile.Read(doc.PathName);
+            ((JObject)analysis.model["members"]).Remove("1");
+            Assert.Equal(new[] { 0.0, -20 }, S3DResultDisplayUtil.GetVisualResults(new VisualizationContext("Displacement Z", "LC2"), analysis.results, analysis.model).Values.OrderByDescending(v => v));
         }
 
         [Fact]
@@ -106,6 +116,7 @@ namespace ElleTro.Tests
         {
             OpenSlab(out Document doc);
             AnalysisResultsFile analysis = AnalysisResultsFile.Read(doc.PathName);
+            analysis.results["LC1"]["plate_displacements"]["displacement_z"]["13"][2] = -1.5;
             VisualizationContext context = new VisualizationContext("Displacement Z", "LC1");
             List<PlanarFace> faces = ((Floor)new FilteredElementCollector(doc).OfClass(typeof(Floor)).First()).GetWallOpeningPlanarFaces();
             PlanarFace top = faces.Single(f => f.FaceNormal.Z > 0.5);
@@ -114,12 +125,15 @@ namespace ElleTro.Tests
             MethodInfo getVisualResults = typeof(S3DResultDisplayUtil).Assembly.GetType("NorteTec.Util.PlateDisplayUtil").GetMethod("GetVisualResults");
             Func<PlanarFace, Dictionary<XYZ, List<double>>> valuesOn = face => (Dictionary<XYZ, List<double>>)getVisualResults.Invoke(null, new object[] { context, analysis.results, analysis.model, face });
 
+            // Under a culture with a decimal comma.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var values = valuesOn(top);
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 
             // Node 9 is corner C, D, A and B of plates 11 to 14 (-9, -5, -7, -8); nodes 5, 6, 7
             // and 8 are each shared by two plates with equal values.
             AssertValues(values.ToDictionary(v => v.Key + top.Origin, v => v.Value.Single()),
-                (new XYZ(0, 0, 0), -1.0), (new XYZ(2, 0, 0), -2), (new XYZ(4, 0, 0), -1), (new XYZ(4, 2, 0), -3), (new XYZ(4, 4, 0), -1),
+                (new XYZ(0, 0, 0), -1.0), (new XYZ(2, 0, 0), -2), (new XYZ(4, 0, 0), -1), (new XYZ(4, 2, 0), -3), (new XYZ(4, 4, 0), -1.5),
                 (new XYZ(2, 4, 0), -3), (new XYZ(0, 4, 0), -1), (new XYZ(0, 2, 0), -4), (new XYZ(2, 2, 0), -5));
             // A side face shares only the edge 1-2 with the plate, the bottom face no node.
             Assert.All(faces.Where(f => f != top), f => Assert.Empty(valuesOn(f)));

@@ -219,11 +219,12 @@ namespace NorteTec.Forms
         }
 
         /// <summary>
-        /// Wired to both single and double click, so a double click opens the link twice.
+        /// Wired to both single and double click, so a double click opens the link twice. A click
+        /// on the column header comes with row -1 and opens nothing.
         /// </summary>
         internal void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == 10)
+            if (e.ColumnIndex == 10 && e.RowIndex >= 0)
             {
                 // The cell's underlying value, not the formatted text, is read; a null value would
                 // throw here.

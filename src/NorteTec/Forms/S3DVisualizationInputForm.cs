@@ -109,7 +109,8 @@ namespace NorteTec.Forms
 
         /// <summary>
         /// Each top-level property value is taken as one load case, read by its "name" entry; one
-        /// without that entry adds null, and an empty object gives an empty list.
+        /// without that entry is left out, as the result displays skip it, and an empty object
+        /// gives an empty list.
         /// </summary>
         private List<string> GetLoadCaseList( JObject analysisJsonModObj)
         {
@@ -121,7 +122,10 @@ namespace NorteTec.Forms
             for (int i = 0; i < combos.Length; i++)
             {
                 string loadCase = (string)combos[i]["name"];
-                localLoadCaseList.Add(loadCase);
+                if (loadCase != null)
+                {
+                    localLoadCaseList.Add(loadCase);
+                }
             }
 
            return localLoadCaseList;

@@ -114,8 +114,10 @@ namespace NorteTec.Util
 
             var prinalObjectItems = designResuObject.Values().ToArray();
             // This takes the same positional item as GetVisualResults. Each child is a JProperty
-            // named after a design check.
-            var resultList = prinalObjectItems[1].ToList();
+            // named after a design check; they are taken in the order the row cells are filled
+            // below, whatever their order in the JSON.
+            string[] fillOrder = { "axial", "axial_tension", "axial_compression", "moment_z", "moment_y", "shear_z", "shear_y", "combined", "slender", "displacement" };
+            var resultList = prinalObjectItems[1].OrderBy(check => System.Array.IndexOf(fillOrder, ((JProperty)check).Name)).ToList();
             List<JToken> axialList = null;
             List<JToken> axialTensionList = null;
             List<JToken> axialCompressionList = null;
@@ -130,8 +132,8 @@ namespace NorteTec.Util
 
             columnNameList = new List<string>();
 
-            // Column order is the first column, then the checks in the order they appear in the
-            // JSON, then Status and Report.
+            // Column order is the first column, then the checks in fill order, then Status and
+            // Report.
             columnNameList.Add("Member ID(s)");
 
             for (int i = 0; i < resultList.Count; i++)
@@ -231,102 +233,101 @@ namespace NorteTec.Util
                         {
                             // A ratio strictly above 1 fails, so exactly 1.0 passes. "Not
                             // Required" entries are skipped for status, and any other non-numeric
-                            // text makes double.Parse throw. Parsing uses the invariant culture,
-                            // so a dot is the decimal separator whatever the user's locale.
-                            if (!axialList[0][memberReport].ToString().Equals("Not Required") && double.Parse(axialList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            // text makes double.Parse throw. The text and its parsing use the
+                            // invariant culture, so a dot is the decimal separator whatever the
+                            // user's locale.
+                            if (!axialList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)axialList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
                             limitValueArray[fixLimit] = GetDoubleFormattedValue(axialList[0][memberReport]);
-                            // Cells are filled in this fixed check order, not in the order the
-                            // column names were added.
-                            eachRow[++fix] = GetStringFormattedValue(axialList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)axialList[0][memberReport]);
                         }
 
                         if (axialTensionList != null && axialTensionList.Count > 0)
                         {
-                            if (!axialTensionList[0][memberReport].ToString().Equals("Not Required") && double.Parse(axialTensionList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!axialTensionList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)axialTensionList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
                             limitValueArray[fixLimit] = GetDoubleFormattedValue(axialTensionList[0][memberReport]);
-                            eachRow[++fix] = GetStringFormattedValue(axialTensionList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)axialTensionList[0][memberReport]);
                         }
 
                         if (axialCompressionList != null && axialCompressionList.Count > 0)
                         {
-                            if (!axialCompressionList[0][memberReport].ToString().Equals("Not Required") && double.Parse(axialCompressionList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!axialCompressionList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)axialCompressionList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
                             limitValueArray[fixLimit] = GetDoubleFormattedValue(axialCompressionList[0][memberReport]);
-                            eachRow[++fix] = GetStringFormattedValue(axialCompressionList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)axialCompressionList[0][memberReport]);
                         }
 
                         if (momentZList != null && momentZList.Count > 0)
                         {
-                            if (!momentZList[0][memberReport].ToString().Equals("Not Required") && double.Parse(momentZList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!momentZList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)momentZList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
                             // From here on the cell is written before the ratio slot, and both
                             // indices advance together.
-                            eachRow[++fix] = GetStringFormattedValue(momentZList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)momentZList[0][memberReport]);
                             limitValueArray[++fixLimit] = GetDoubleFormattedValue(momentZList[0][memberReport]);
                         }
                         if (momentYList != null && momentYList.Count > 0)
                         {
-                            if (!momentYList[0][memberReport].ToString().Equals("Not Required") && double.Parse(momentYList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!momentYList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)momentYList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue(momentYList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)momentYList[0][memberReport]);
                             limitValueArray[++fixLimit] = GetDoubleFormattedValue(momentYList[0][memberReport]);
                         }
                         if (shearZList != null && shearZList.Count > 0)
                         {
-                            if (!shearZList[0][memberReport].ToString().Equals("Not Required") && double.Parse(shearZList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!shearZList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)shearZList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue(shearZList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)shearZList[0][memberReport]);
                             limitValueArray[++fixLimit] = GetDoubleFormattedValue(shearZList[0][memberReport]);
                         }
                         if (shearYList != null && shearYList.Count > 0)
                         {
-                            if (!shearYList[0][memberReport].ToString().Equals("Not Required") && double.Parse(shearYList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!shearYList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)shearYList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue(shearYList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)shearYList[0][memberReport]);
                             limitValueArray[++fixLimit] = GetDoubleFormattedValue(shearYList[0][memberReport]);
                         }
                         if (combinedList != null && combinedList.Count > 0)
                         {
-                            if (!combinedList[0][memberReport].ToString().Equals("Not Required") && double.Parse(combinedList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!combinedList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)combinedList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue(combinedList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)combinedList[0][memberReport]);
                             limitValueArray[++fixLimit] = GetDoubleFormattedValue(combinedList[0][memberReport]);
                         }
                         if (slendernessList != null && slendernessList.Count > 0)
                         {
-                            if (!slendernessList[0][memberReport].ToString().Equals("Not Required") && double.Parse(slendernessList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!slendernessList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)slendernessList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue(slendernessList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)slendernessList[0][memberReport]);
                             limitValueArray[++fixLimit] = GetDoubleFormattedValue(slendernessList[0][memberReport]);
                         }
 
                         if (displacementList != null && displacementList.Count > 0)
                         {
-                            if (!displacementList[0][memberReport].ToString().Equals("Not Required") && double.Parse(displacementList[0][memberReport].ToString(), CultureInfo.InvariantCulture) > 1)
+                            if (!displacementList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)displacementList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
                                 markAsGreen = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue(displacementList[0][memberReport].ToString());
+                            eachRow[++fix] = GetStringFormattedValue((string)displacementList[0][memberReport]);
                             limitValueArray[++fixLimit] = GetDoubleFormattedValue(displacementList[0][memberReport]);
                         }
                         // Status goes after the last present check. It is "Fail" if any check

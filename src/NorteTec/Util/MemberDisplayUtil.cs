@@ -124,10 +124,10 @@ namespace NorteTec.Util
                 // Two rows per member per load case, so the member count in memberNodeDict caps
                 // how many result rows fit.
                 string[,] memberForces = new string[memberNodeDict.Count * 2 * loadCases.Length, columnNames.Length];
-                // node pair of the member, separated by ####
-                string node_str = "";
-                string node_a = "";
-                string node_b = "";
+                // node pair of the member, separated by ####; null until a mapped member is met
+                string node_str = null;
+                string node_a = null;
+                string node_b = null;
                 int nextAxialForceRowIndex = 0;
                 int nextShearYRowIndex = 0, nextShearZRowIndex = 0, nextTorsionRowIndex = 0, nextBendingYRowIndex = 0, nextBendingZRowIndex = 0;
                 for (int i = 0; i < loadCases.Length; i++)
@@ -224,9 +224,10 @@ namespace NorteTec.Util
             string[,] memberStresses = new string[memberNodeDict.Count * 2 * loadCases.Length, columnNamesString.Length];
             int nextAxialForceIndex = 0; int nextTopBendingYIndex = 0; int nextTopBendingZIndex = 0; int nextBottBendingYIndex = 0;
             int nextBottBendingZIndex = 0; int nextYShearIndex = 0; int nextZShearIndex = 0; int nextTorsionIndex = 0;
-            string node_str = "";
-            string node_a = "";
-            string node_b = "";
+            // Null until a mapped member is met, as in the force table.
+            string node_str = null;
+            string node_a = null;
+            string node_b = null;
             for (int i = 0; i < loadCases.Length; i++)
             {
                 string loadCaseName = (string)loadCases[i]["name"];

@@ -42,9 +42,11 @@ namespace NorteTec.Util
             int iCounter4 = 0;
             int iCounter5 = 0;
 
-            string nodeString = "";
-            string nodeNumber = "";
-            string nodeNumber2 = "";
+            // Null until a mapped member is met, so rows of unmapped members leave the node cells
+            // empty.
+            string nodeString = null;
+            string nodeNumber = null;
+            string nodeNumber2 = null;
 
             // Looping all over the objects
             for (var j = 0; j < analysisJsonValues.Length; j++)
@@ -70,8 +72,9 @@ namespace NorteTec.Util
                             dataList1[iCounter, 1] = memberName;
                             if (memberNodeDict.ContainsKey(memberName))
                             {
-                                // nodeString keeps the previous member's value when a member is
-                                // not mapped, so that row repeats the earlier node numbers.
+                                // nodeString keeps the previous member's value when a later
+                                // member is not mapped, so that row repeats the earlier node
+                                // numbers.
                                 memberNodeDict.TryGetValue(memberName, out nodeString);
                             }
                             if (!(nodeString is null))

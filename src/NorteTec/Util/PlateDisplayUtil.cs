@@ -456,13 +456,14 @@ namespace NorteTec.Util
                 "Global Y","Global Z","Total"};
             Dictionary<string, string> headerTypes = new Dictionary<string, string>();
             headerTypes.Add("Load Case", "System.String");
+            headerTypes.Add("Meshed Plate", "System.String");
             headerTypes.Add("Default", "System.Double");
             DataTable objDataTable = null;
 
             var plateJTokens = (analysisResuObject.Values()).ToArray();
-            // Capacity is headers * 4 rows per load case, which is 28 rows for 7 headers, so at
-            // most 7 meshed plates fit in each load case.
-            string[,] plateDisplacement2D = new string[headers.Length * 4 * plateJTokens.Length, headers.Length];
+            // Capacity is 4 rows per meshed plate of each load case, counted on its longest
+            // property.
+            string[,] plateDisplacement2D = new string[4 * plateJTokens.Sum(loadCase => loadCase["plate_displacements"].Values().Select(p => p.Count()).DefaultIfEmpty().Max()), headers.Length];
             int dispXCounter = 0, dispYCounter = 0;
             int dispZCounter = 0, totalDisplacement = 0;
             bool containsValues = false;
@@ -538,12 +539,13 @@ namespace NorteTec.Util
                 "Force XY","Force YZ", "Force XZ"};
             Dictionary<string, string> headerTypes = new Dictionary<string, string>();
             headerTypes.Add("Load Case", "System.String");
+            headerTypes.Add("Meshed Plate", "System.String");
             headerTypes.Add("Default", "System.Double");
             DataTable objDataTable = null;
 
             var plateJTokens = (analysisResuObject.Values()).ToArray();
-            // Capacity is 8 * 4 = 32 rows per load case, so at most 8 meshed plates fit.
-            string[,] plateForces2D = new string[headers.Length * 4 * plateJTokens.Length, headers.Length];
+            // Capacity is 4 rows per meshed plate of each load case, as in the displacement table.
+            string[,] plateForces2D = new string[4 * plateJTokens.Sum(loadCase => loadCase["plate_forces"].Values().Select(p => p.Count()).DefaultIfEmpty().Max()), headers.Length];
             int forceXCounter = 0, forceYCounter = 0;
             int forceXYCounter = 0, forceYZCounter = 0;
             int forceXZCounter = 0;
@@ -605,8 +607,8 @@ namespace NorteTec.Util
 
         /// <summary>
         /// Builds the nodal moment table from "plate_forces", which also carries the moment
-        /// properties, with four rows per meshed plate. "Meshed Plate" is typed as a string here,
-        /// unlike the other nodal tables.
+        /// properties, with four rows per meshed plate. "Meshed Plate" is typed as a string, as
+        /// in the other nodal tables, since only the first row of a plate holds its ID.
         /// </summary>
         public static DataTable GetPlateNodalMomentsDataTable(Dictionary<String, String> memberNodeDict, JObject analysisResuObject)
         {
@@ -620,8 +622,8 @@ namespace NorteTec.Util
             DataTable objDataTable = null;
 
             var plateJTokens = (analysisResuObject.Values()).ToArray();
-            // Capacity is 6 * 4 = 24 rows per load case, so at most 6 meshed plates fit.
-            string[,] plateMoment2D = new string[headers.Length * 4  * plateJTokens.Length, headers.Length];
+            // Capacity is 4 rows per meshed plate of each load case, as in the displacement table.
+            string[,] plateMoment2D = new string[4 * plateJTokens.Sum(loadCase => loadCase["plate_forces"].Values().Select(p => p.Count()).DefaultIfEmpty().Max()), headers.Length];
             int momentXCounter = 0, momentYCounter = 0;
             int momentXYCounter = 0;
             bool containsValues = false;

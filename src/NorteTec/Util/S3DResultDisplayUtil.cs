@@ -200,7 +200,7 @@ namespace NorteTec.Util
 
       if (token != null)
       {
-        // Any text other than these two markers must parse as a number or Double.Parse throws
+        // Any text other than these two markers must be a number or the conversion throws
         // FormatException.
         if (token.ToString().Equals("Non-designable"))
         {
@@ -212,8 +212,8 @@ namespace NorteTec.Util
         }
         else
         {
-          dblValue = Double.Parse(token.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-          // Input is parsed with the invariant culture but printed with the current culture, so
+          dblValue = (double)token;
+          // Input is read with the invariant culture but printed with the current culture, so
           // 1.5 can show as "1,5".
           strVal = Math.Round(dblValue, ROUNDING_DIGITS).ToString();
         }
@@ -248,7 +248,7 @@ namespace NorteTec.Util
       // A null token or "Not Required" gives 0.
       if (token != null && !token.ToString().Equals("Not Required"))
       {      
-        dblValue = Double.Parse(token.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+        dblValue = (double)token;
         
       }
       dblValue = Math.Round(dblValue, ROUNDING_DIGITS);
@@ -263,7 +263,7 @@ namespace NorteTec.Util
       // A null property gives 0. Any other value must parse as a number.
       if (jProperty != null && jProperty.Value != null)
       {
-        dblValue = Double.Parse(jProperty.Value.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+        dblValue = (double)jProperty.Value;
 
       }
       dblValue = Math.Round(dblValue, ROUNDING_DIGITS);
@@ -472,9 +472,10 @@ namespace NorteTec.Util
                 dblEPointExEndAData = GetDoubleFormattedValue(propertyEntity.Value["100.0"]);
 
 
-                if (memberNodeDict.ContainsKey(strMemberName))
+                // A member with no mapping entry has no end nodes to take its values.
+                if (!memberNodeDict.TryGetValue(strMemberName, out strMemberEndpoints))
                 {
-                  memberNodeDict.TryGetValue(strMemberName, out strMemberEndpoints);
+                  continue;
                 }
 
                 if (strMemberEndpoints != null)
