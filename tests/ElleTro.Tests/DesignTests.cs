@@ -11,9 +11,12 @@ using ClosedXML.Excel;
 using Document = Autodesk.Revit.DB.Document;
 using FilteredElementCollector = Autodesk.Revit.DB.FilteredElementCollector;
 using TextNote = Autodesk.Revit.DB.TextNote;
+using XYZ = Autodesk.Revit.DB.XYZ;
+using BuiltInParameter = Autodesk.Revit.DB.BuiltInParameter;
 using ElleTro;
 using Newtonsoft.Json.Linq;
 using NorteTec.Models;
+using NorteTec.Services;
 using NorteTec.Util;
 using RevitHost;
 using Xunit;
@@ -209,22 +212,31 @@ namespace ElleTro.Tests
             using (new DialogCloser(form => form.Controls.OfType<ComboBox>().Single().SelectedItem = "Combined Axial & Moment"))
             {
                 Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.Click("Design Results/Visual"));
-                Assert.Equal(new[] { "(0, 0, 5) 0.45", "(10, 0, 10) 1", "(20, 0, 5) 1.2" }, Labels(doc));
+                Assert.Equal(new[] { "(0, 0, 5) 0.45 blue", "(10, 0, 10) 1 red", "(20, 0, 5) 1.2 red" }, Labels(doc));
+                // A node label of the default note type, which the design labels leave alone.
+                new ModelTaggerService().TagPoints(doc, host.UIApplication.ActiveUIDocument, new Dictionary<string, XYZ> { { "9", XYZ.Zero } }, 0);
 
                 JObject design = DesignResultsFile.Read(model);
                 design["member_checks"]["combined"]["3"] = 0.5;
                 File.WriteAllText(DesignResultsFile.GetPath(model), design.ToString());
                 Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.Click("Design Results/Visual"));
             }
-            Assert.Equal(new[] { "(0, 0, 5) 0.45", "(10, 0, 10) 1", "(20, 0, 5) 0.65" }, Labels(doc));
+            Assert.Equal(new[] { "(0, 0, 5) 0.45 blue", "(10, 0, 10) 1 red", "(20, 0, 5) 0.65 blue" }, Labels(doc));
+            TextNote node = new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>().Single(t => t.Text == "9");
+            Assert.Equal("2.5mm Arial", node.TextNoteType.Name);
+
+            // A member missing from the analysed model gets no node values.
+            JObject analysed = AnalysisResultsFile.Read(model).model;
+            ((JObject)analysed["members"]).Remove("1");
+            Assert.Equal(new[] { 0.65, 1, 1 }, DesignDisplayUtil.GetVisualResults(DesignResultsFile.Read(model), analysed).DisplayDict.Values.OrderBy(v => v));
         }
 
-        /// <summary>The design labels in the document: position in feet, rounded, and text.</summary>
+        /// <summary>The bold design labels in the document: position in feet, rounded, text and colour.</summary>
         private static IEnumerable<string> Labels(Document doc)
         {
             return new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>()
-                .Where(t => t.TextNoteType.Name == "SeldeZaDesignNote")
-                .Select(t => $"({Math.Round(t.Coord.X, 6)}, {Math.Round(t.Coord.Y, 6)}, {Math.Round(t.Coord.Z, 6)}) {t.Text}")
+                .Where(t => t.TextNoteType.Name.StartsWith("SeldeZaDesignNote") && t.TextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).AsInteger() == 1)
+                .Select(t => $"({Math.Round(t.Coord.X, 6)}, {Math.Round(t.Coord.Y, 6)}, {Math.Round(t.Coord.Z, 6)}) {t.Text} {(t.TextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).AsInteger() == 255 ? "red" : "blue")}")
                 .OrderBy(l => l);
         }
     }

@@ -64,6 +64,13 @@ namespace ElleTro.Tests
             List<TextNote> notes = new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>().ToList();
             Assert.Equal(Enumerable.Range(1, 11).Select(i => i.ToString()).Concat(new[] { "1", "2" }).OrderBy(t => t), notes.Select(n => n.Text).OrderBy(t => t));
             Assert.Contains(notes, n => n.Text == "9" && n.Coord.IsAlmostEqualTo(new XYZ(2, 2, 0) / Foot, 1e-9));
+            Assert.All(notes, n => Assert.Equal(1, n.TextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).AsInteger()));
+            Assert.Equal(new[] { 4 }, Shapes(doc));
+
+            // Applying the filters again while the mesh is shown keeps one mesh.
+            for (int i = 0; i < 2; i++)
+                using (new DialogCloser(form => Tick(form, "Nodes")))
+                    Assert.Equal(Result.Succeeded, host.Click("Analysis Results/Visibility of Elements(3D View)"));
             Assert.Equal(new[] { 4 }, Shapes(doc));
 
             // The form opens with the stored choices ticked; unticking them all undoes them.

@@ -111,8 +111,9 @@ namespace NorteTec.Services
         }
 
         /// <summary>
-        /// Builds one DirectShape holding every meshed plate as a separate face. Entries with fewer
-        /// than three points cannot form a face and are skipped.
+        /// Builds one DirectShape holding every meshed plate as a separate face, in place of the
+        /// shapes recorded before. Entries with fewer than three points cannot form a face and are
+        /// skipped.
         /// </summary>
         private void MeshPlates(Document doc, Dictionary<string, List<XYZ>> meshedPlateDict, 
                 ElementId materialId)
@@ -134,6 +135,11 @@ namespace NorteTec.Services
             using (Transaction transaction = new Transaction(doc, "Create tessellated direct shape"))
             {
                 transaction.Start();
+                foreach (var item in ElleTro.Models.VisibilitySettings.MeshElementIdList.Where(id => doc.GetElement(id) != null))
+                {
+                    doc.Delete(item);
+                }
+                ElleTro.Models.VisibilitySettings.MeshElementIdList.Clear();
                 var shape = DirectShape.CreateElement(doc, new ElementId(BuiltInCategory.OST_GenericModel));
                 shape.ApplicationId = "Application id";
                 shape.ApplicationDataId = "Geometry object id";
@@ -245,7 +251,7 @@ namespace NorteTec.Services
                     // Revit lengths are in feet, so 0.00328084 is 1 mm.
                     txt.TextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(0.00328084);
                     txt.TextNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(0.0328084);
-                    txt.TextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).Set("Bold");
+                    txt.TextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).Set(1);
                     string name = txt.Coord.X.ToString() + "/"
                         + txt.Coord.Y.ToString() + txt.Coord.Z.ToString();
 
@@ -344,6 +350,12 @@ namespace NorteTec.Services
                     options.TypeId = doc.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
 
                     transaction.Start();
+                    // Each colour has a note type of its own, copied once from the default type, so
+                    // that the notes of other types keep their name and look.
+                    string typeName = designRatio >= 1 ? "SeldeZaDesignNoteOver" : "SeldeZaDesignNote";
+                    ElementType noteType = new FilteredElementCollector(doc).OfClass(typeof(TextNoteType)).Cast<ElementType>().FirstOrDefault(t => t.Name == typeName)
+                        ?? ((ElementType)doc.GetElement(options.TypeId)).Duplicate(typeName);
+                    options.TypeId = noteType.Id;
                     TextNote txt = TextNote.Create(doc, uiDoc.ActiveView.Id, item.Value, textWidth, Math.Round(designRatio, 3).ToString(), options);
                     // A ratio of exactly 1 already counts as overstressed.
                     if (designRatio >= 1)
@@ -355,12 +367,9 @@ namespace NorteTec.Services
                         txt.TextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).Set(undercolor); //blue
                     }
 
-                    // This renames the shared default note type. The UnTagMembers overloads rely
-                    // on that name to find these labels.
-                    txt.TextNoteType.Name = "SeldeZaDesignNote";
                     txt.TextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(0.00328084);
                     txt.TextNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(0.0328084);
-                    txt.TextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).Set("Bold");
+                    txt.TextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).Set(1);
                     string name = txt.Coord.X.ToString() + "/"
                         + txt.Coord.Y.ToString() + txt.Coord.Z.ToString();
                     Debug.Print(name);
@@ -373,8 +382,8 @@ namespace NorteTec.Services
         }
 
         /// <summary>
-        /// Removes design labels only at the current member midpoints. The note must have the
-        /// design type name and an exactly matching position.
+        /// Removes design labels only at the current member midpoints. The note must have one of
+        /// the design type names and an exactly matching position.
         /// </summary>
         public string UnTagMembers(Document doc, UIDocument uiDoc, Newtonsoft.Json.Linq.JObject inputJsonModelObj, 
             Dictionary<string, double> memberPropertyDict)
@@ -392,7 +401,7 @@ namespace NorteTec.Services
                 foreach (var id in ids)
                 {
                     TextNote text = doc.GetElement(id) as TextNote;
-                    if (text.TextNoteType.Name != null && text.TextNoteType.Name.Equals("SeldeZaDesignNote")) 
+                    if (text.TextNoteType.Name != null && text.TextNoteType.Name.StartsWith("SeldeZaDesignNote")) 
                     {
                         XYZ position = text.Coord;
 
@@ -414,7 +423,7 @@ namespace NorteTec.Services
         }
 
         /// <summary>
-        /// Removes every note of the design type, wherever it sits.
+        /// Removes every note of the design types, wherever it sits.
         /// </summary>
         public string UnTagMembers(Document doc)
         {
@@ -428,7 +437,7 @@ namespace NorteTec.Services
                 foreach (var id in ids)
                 {
                     TextNote text = doc.GetElement(id) as TextNote;
-                    if (text.TextNoteType.Name != null && text.TextNoteType.Name.Equals("SeldeZaDesignNote"))
+                    if (text.TextNoteType.Name != null && text.TextNoteType.Name.StartsWith("SeldeZaDesignNote"))
                     {
                         doc.Delete(id);
                     }

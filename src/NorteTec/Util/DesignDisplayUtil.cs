@@ -49,15 +49,14 @@ namespace NorteTec.Util
                 member = item.Key;
                 value = item.Value;
 
-                // When a member has no mapping entry, nodeString keeps the value from the previous
-                // member, so that member's ratio lands on the previous member's nodes.
-                if (memberNodeMapping.ContainsKey(member))
-                {
-                    memberNodeMapping.TryGetValue(member, out nodeString);
-                }
                 if (!memberMaxPropertyDict.ContainsKey(member))
                 {
                     memberMaxPropertyDict.Add(member, value);
+                }
+                // A member with no mapping entry has no nodes to take its ratio.
+                if (!memberNodeMapping.TryGetValue(member, out nodeString))
+                {
+                    continue;
                 }
 
                 // Node strings have the form "start####end". RemoveEmptyEntries drops empty

@@ -1,5 +1,6 @@
 // Plain stand-in for Revit's API: the element base class and element types. An element belongs to
 // one document; changing it needs a started transaction there.
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace Autodesk.Revit.DB
@@ -28,5 +29,13 @@ namespace Autodesk.Revit.DB
 
     public class ElementType : Element
     {
+        /// <summary>A copy of the type under a new name, with parameter values of its own.</summary>
+        public ElementType Duplicate(string name)
+        {
+            ElementType copy = (ElementType)MemberwiseClone();
+            copy.Name = name;
+            copy.Parameters = Parameters?.ToDictionary(p => p.Key, p => p.Value.Copy());
+            return Document.AddElement(copy);
+        }
     }
 }

@@ -95,6 +95,8 @@ namespace Autodesk.Revit.DB
             return AsString();
         }
 
+        internal Parameter Copy() => (Parameter)MemberwiseClone();
+
         public bool Set(string value)
         {
             Element?.Document?.AssertModifiable();
