@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,9 +11,12 @@ using ClosedXML.Excel;
 using Document = Autodesk.Revit.DB.Document;
 using FilteredElementCollector = Autodesk.Revit.DB.FilteredElementCollector;
 using TextNote = Autodesk.Revit.DB.TextNote;
+using XYZ = Autodesk.Revit.DB.XYZ;
+using BuiltInParameter = Autodesk.Revit.DB.BuiltInParameter;
 using ElleTro;
 using Newtonsoft.Json.Linq;
 using NorteTec.Models;
+using NorteTec.Services;
 using NorteTec.Util;
 using RevitHost;
 using Xunit;
@@ -35,11 +39,11 @@ namespace ElleTro.Tests
         /// Copies Data/Portal.rvt (analytical members 1 and 3 as columns, 2 as the beam between
         /// their tops) into a new folder, with Data/Design.json as its design results when asked.
         /// </summary>
-        private static string SavedPortal(bool designed = false)
+        private static string SavedPortal(bool designed = false, string extension = ".rvt")
         {
             string folder = Path.Combine(Path.GetTempPath(), "ElleTroTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            string model = Path.Combine(folder, "portal.rvt");
+            string model = Path.Combine(folder, "portal" + extension);
             File.Copy(DataFile("Portal.rvt"), model);
             if (designed)
             {
@@ -106,11 +110,13 @@ namespace ElleTro.Tests
             Assert.False(File.Exists(DesignResultsFile.GetPath(model)));
         }
 
-        [Fact]
-        public void TabularShowsARowPerMemberFiltersByStatusDownloadsTheWorkbookAndOpensAReport()
+        [Theory]
+        [InlineData(".rvt")]
+        [InlineData(".RVT")]
+        public void TabularShowsARowPerMemberFiltersByStatusDownloadsTheWorkbookAndOpensAReport(string extension)
         {
             Host host = TestHost.Start();
-            string model = SavedPortal(designed: true);
+            string model = SavedPortal(designed: true, extension);
             host.Open(model);
 
             host.Click("Design Results/Tabular");
@@ -144,6 +150,8 @@ namespace ElleTro.Tests
                 }
             }
 
+            // A click on the header text, which Windows reports with row -1, opens nothing.
+            form.GetType().GetMethod("dataGridView1_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(10, -1) });
             Assert.Equal("http://127.0.0.1/reports/member_3.pdf", TestHost.OpenedLink(() =>
                 typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(grid, new object[] { new DataGridViewCellEventArgs(10, 0) })));
@@ -175,6 +183,20 @@ namespace ElleTro.Tests
             Assert.Equal(new[] { "Pass", "Pass", "Fail" }, rows.Select(r => r[9]));
             Assert.Equal(new Dictionary<string, double> { { "1", 0.45 }, { "2", 1.0 }, { "3", 1.2 } }, max);
             Assert.Equal("http://127.0.0.1/reports/member_3.pdf", reports["3"]);
+
+            // Checks listed in another order, under a culture with a decimal comma.
+            JObject checks = (JObject)design["member_checks"];
+            JProperty axial = checks.Property("axial");
+            axial.Remove();
+            checks.Add(axial);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            DesignDisplayUtil.GetRatioList(design, out List<string> sameColumns, out rows, out reports, out max);
+            CultureInfo.CurrentCulture = culture;
+            Assert.Equal(columns, sameColumns);
+            Assert.Equal(new[] { "2", "0", "0,25", "0,3", "0,35", "0,4", "0,45", "Not Required", "1", "Pass", "Download-2" }, rows[1]);
+            Assert.Equal(new[] { "Pass", "Pass", "Fail" }, rows.Select(r => r[9]));
+            Assert.Equal(1.2, max["3"]);
         }
 
         [Fact]
@@ -190,22 +212,31 @@ namespace ElleTro.Tests
             using (new DialogCloser(form => form.Controls.OfType<ComboBox>().Single().SelectedItem = "Combined Axial & Moment"))
             {
                 Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.Click("Design Results/Visual"));
-                Assert.Equal(new[] { "(0, 0, 5) 0.45", "(10, 0, 10) 1", "(20, 0, 5) 1.2" }, Labels(doc));
+                Assert.Equal(new[] { "(0, 0, 5) 0.45 blue", "(10, 0, 10) 1 red", "(20, 0, 5) 1.2 red" }, Labels(doc));
+                // A node label of the default note type, which the design labels leave alone.
+                new ModelTaggerService().TagPoints(doc, host.UIApplication.ActiveUIDocument, new Dictionary<string, XYZ> { { "9", XYZ.Zero } }, 0);
 
                 JObject design = DesignResultsFile.Read(model);
                 design["member_checks"]["combined"]["3"] = 0.5;
                 File.WriteAllText(DesignResultsFile.GetPath(model), design.ToString());
                 Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.Click("Design Results/Visual"));
             }
-            Assert.Equal(new[] { "(0, 0, 5) 0.45", "(10, 0, 10) 1", "(20, 0, 5) 0.65" }, Labels(doc));
+            Assert.Equal(new[] { "(0, 0, 5) 0.45 blue", "(10, 0, 10) 1 red", "(20, 0, 5) 0.65 blue" }, Labels(doc));
+            TextNote node = new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>().Single(t => t.Text == "9");
+            Assert.Equal("2.5mm Arial", node.TextNoteType.Name);
+
+            // A member missing from the analysed model gets no node values.
+            JObject analysed = AnalysisResultsFile.Read(model).model;
+            ((JObject)analysed["members"]).Remove("1");
+            Assert.Equal(new[] { 0.65, 1, 1 }, DesignDisplayUtil.GetVisualResults(DesignResultsFile.Read(model), analysed).DisplayDict.Values.OrderBy(v => v));
         }
 
-        /// <summary>The design labels in the document: position in feet, rounded, and text.</summary>
+        /// <summary>The bold design labels in the document: position in feet, rounded, text and colour.</summary>
         private static IEnumerable<string> Labels(Document doc)
         {
             return new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>()
-                .Where(t => t.TextNoteType.Name == "SeldeZaDesignNote")
-                .Select(t => $"({Math.Round(t.Coord.X, 6)}, {Math.Round(t.Coord.Y, 6)}, {Math.Round(t.Coord.Z, 6)}) {t.Text}")
+                .Where(t => t.TextNoteType.Name.StartsWith("SeldeZaDesignNote") && t.TextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_BOLD).AsInteger() == 1)
+                .Select(t => $"({Math.Round(t.Coord.X, 6)}, {Math.Round(t.Coord.Y, 6)}, {Math.Round(t.Coord.Z, 6)}) {t.Text} {(t.TextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).AsInteger() == 255 ? "red" : "blue")}")
                 .OrderBy(l => l);
         }
     }

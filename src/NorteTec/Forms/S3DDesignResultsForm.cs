@@ -177,10 +177,9 @@ namespace NorteTec.Forms
             exportFileName = exportFileName.Replace("/", "_");
 
             // The output file sits beside the model, e.g. "C:\m\a.rvt" becomes
-            // "C:\m\a_SeldeZa_MemberDesignReport_1_2_2024.xlsx". A path without ".rvt" is left
-            // unchanged.
-            downloadOptions.downloadFileName = fullPath.Replace(
-            ".rvt", "_SeldeZa_MemberDesignReport_"  + exportFileName + ".xlsx");
+            // "C:\m\a_SeldeZa_MemberDesignReport_1_2_2024.xlsx", whatever the model's extension.
+            downloadOptions.downloadFileName = System.IO.Path.ChangeExtension(fullPath, null)
+                + "_SeldeZa_MemberDesignReport_"  + exportFileName + ".xlsx";
 
             ExcelExporterService exporter = new ExcelExporterService();
             exporter.GenerateAndExportExcel(downloadOptions);
@@ -220,11 +219,12 @@ namespace NorteTec.Forms
         }
 
         /// <summary>
-        /// Wired to both single and double click, so a double click opens the link twice.
+        /// Wired to both single and double click, so a double click opens the link twice. A click
+        /// on the column header comes with row -1 and opens nothing.
         /// </summary>
         internal void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == 10)
+            if (e.ColumnIndex == 10 && e.RowIndex >= 0)
             {
                 // The cell's underlying value, not the formatted text, is read; a null value would
                 // throw here.
