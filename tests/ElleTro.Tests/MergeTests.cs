@@ -246,6 +246,10 @@ namespace ElleTro.Tests
             bundle["nodes"]["8"] = JObject.Parse("{ x: 6, y: 4, z: -1 }");
             bundle["nodes"]["9"] = JObject.Parse("{ x: 0, y: 4, z: -1 }");
             bundle["plates"]["2"] = JObject.Parse("{ nodes: '1,4,8,9', thickness: 150, offset: 0 }");
+            // The line load on member 4 from a quarter to three quarters, doubling along it.
+            bundle["distributed_loads"]["1"]["position_A"] = 25;
+            bundle["distributed_loads"]["1"]["position_B"] = 75;
+            bundle["distributed_loads"]["1"]["z_mag_B"] = -6;
             using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
             {
                 archive.Entries.First(e => e.Name.EndsWith(".json")).Delete();
@@ -264,9 +268,11 @@ namespace ElleTro.Tests
             Curve hostCurve = ((AnalyticalMember)doc.GetElement(hostMember)).GetCurve();
             Assert.Contains(new[] { hostCurve.GetEndPoint(0), hostCurve.GetEndPoint(1) }, p => p.IsAlmostEqualTo(points[0].Point));
             Assert.True(new XYZ(1.5, 0, 3).Multiply(1 / 0.3048).IsAlmostEqualTo(points[1].Point));
-            // The line load's end magnitudes are forces, not moments.
+            // The line load's end magnitudes are forces, not moments, between its positions.
             LineLoad line = new FilteredElementCollector(doc).OfClass(typeof(LineLoad)).Cast<LineLoad>().Single();
             Assert.Equal(0, line.get_Parameter(BuiltInParameter.STRUCTURAL_LOAD_MOMENT_Z).AsDouble());
+            Assert.Equal(2, line.ForceVector2.Z / line.ForceVector1.Z, 6);
+            Assert.True(new XYZ(1.5, 0, 3).Multiply(1 / 0.3048).IsAlmostEqualTo(line.StartPoint) && new XYZ(4.5, 0, 3).Multiply(1 / 0.3048).IsAlmostEqualTo(line.EndPoint));
             Assert.Equal(2, new FilteredElementCollector(doc).OfClass(typeof(Floor)).Count());
         }
 

@@ -10,8 +10,8 @@ namespace NorteTec.Services
     public partial class SkyCivToRevitService
     {
         /// <summary>
-        /// Creates one Revit line load per distributed load on the member's element from
-        /// member_ids; loads with a zero start force vector are skipped.
+        /// Creates one Revit line load per distributed load along its member, between its two
+        /// positions; loads with a zero start force vector are skipped.
         /// </summary>
         public static void HandleLineLoads(Document doc, dynamic structure_obj, Dictionary<double, ElementId> elementLevelDict, Dictionary<int, ElementId> member_ids)
         {
@@ -53,7 +53,12 @@ namespace NorteTec.Services
                     (double)data["y_mag_A"].Value * line_load_conv_factor,
                     (double)data["z_mag_A"].Value * line_load_conv_factor
                 );
-                // The end (B) magnitudes are forces, not moments: the load carries no moment.
+                // The end (B) magnitudes are the force at position B; the load carries no moment.
+                XYZ forceVecB = new XYZ(
+                    (double)data["x_mag_B"].Value * line_load_conv_factor,
+                    (double)data["y_mag_B"].Value * line_load_conv_factor,
+                    (double)data["z_mag_B"].Value * line_load_conv_factor
+                );
                 XYZ momentVec = XYZ.Zero;
 
                 if (forceVec.X == 0 && forceVec.Y == 0 && forceVec.Z == 0)
@@ -79,11 +84,11 @@ namespace NorteTec.Services
                     SketchPlane sp = SketchPlane.Create(doc, lvl.Id);
                     LineLoad loadObj = null;
                     ElementId id;
-                    // If the member has no entry, id stays at its default and creation fails
-                    // inside the try.
                     member_ids.TryGetValue(Convert.ToInt32(member), out id);
                     PointLoad ptLoad = null;
-                    loadObj = LineLoad.Create(doc, id, forceVec, momentVec, null);
+                    // The load lies on the member's line between its two positions, in the level's
+                    // sketch plane.
+                    loadObj = LineLoad.Create(doc, Line.CreateBound(nodeAPos, nodeBPos), forceVec, forceVecB, momentVec, momentVec, null, sp);
                     loadObj.get_Parameter(BuiltInParameter.LOAD_PARAMETER_IS_REVERSED).Set(0);
                     loadObj.get_Parameter(BuiltInParameter.STRUCTURAL_LOAD_MOMENT_X).Set(momentVec.X);
                     loadObj.get_Parameter(BuiltInParameter.STRUCTURAL_LOAD_MOMENT_Y).Set(momentVec.Y);

@@ -432,7 +432,17 @@ namespace Autodesk.Revit.DB.Structure
         public static LineLoad Create(Document document, ElementId hostElemId, XYZ forceVector1, XYZ momentVector1, LineLoadType symbol)
         {
             Curve curve = AnalyticalHost(document, hostElemId).GetCurve();
-            LineLoad load = new LineLoad { HostId = hostElemId, StartPoint = curve.GetEndPoint(0), EndPoint = curve.GetEndPoint(1), ForceVector1 = forceVector1, ForceVector2 = forceVector1 };
+            return Add(document, new LineLoad { HostId = hostElemId, StartPoint = curve.GetEndPoint(0), EndPoint = curve.GetEndPoint(1), ForceVector1 = forceVector1, ForceVector2 = forceVector1 });
+        }
+
+        /// <summary>A load on no element along the curve, varying from the first force at its start to the second at its end.</summary>
+        public static LineLoad Create(Document document, Curve curve, XYZ forceVector1, XYZ forceVector2, XYZ momentVector1, XYZ momentVector2, LineLoadType symbol, SketchPlane plane)
+        {
+            return Add(document, new LineLoad { StartPoint = curve.GetEndPoint(0), EndPoint = curve.GetEndPoint(1), ForceVector1 = forceVector1, ForceVector2 = forceVector2 });
+        }
+
+        private static LineLoad Add(Document document, LineLoad load)
+        {
             load.Parameters = Parameter.Of(StorageType.Double, BuiltInParameter.STRUCTURAL_LOAD_MOMENT_X, BuiltInParameter.STRUCTURAL_LOAD_MOMENT_Y, BuiltInParameter.STRUCTURAL_LOAD_MOMENT_Z);
             load.Parameters[BuiltInParameter.LOAD_PARAMETER_IS_REVERSED] = new Parameter(StorageType.Integer);
             return document.AddElement(load);
