@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
@@ -27,7 +29,7 @@ namespace ElleTro.Tests
             Environment.SetEnvironmentVariable("S3D_API_URL", fixture.Server.Url + "v3");
         }
 
-        private Host StartWithDocument(string name, string username = "tester")
+        private Host StartWithDocument(string name, string username = "tester", Action<JArray> edit = null)
         {
             Host host = TestHost.Start();
             RevitApp.box_settings = new DialogSettings { username = username, token_ID = "key", launch_seldeza = false };
@@ -36,8 +38,31 @@ namespace ElleTro.Tests
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, name + ".rvt");
             File.Copy(Path.Combine(TestHost.BinFolder, "Data", name + ".rvt"), path);
+            if (edit != null)
+            {
+                JObject document = JObject.Parse(File.ReadAllText(path));
+                edit((JArray)document["Elements"]);
+                File.WriteAllText(path, document.ToString());
+            }
             host.Open(path);
             return host;
+        }
+
+        private static JObject Element(JArray elements, int id) => (JObject)elements.Single(e => (int)e["Id"] == id);
+
+        /// <summary>Runs action under a culture whose digit grouping is a dot.</summary>
+        private static void UnderDotGroupingCulture(Action action)
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         /// <summary>The model the service keeps for the last session.</summary>
@@ -153,6 +178,99 @@ namespace ElleTro.Tests
             DL dl = load.ToDL(nodes, members, doc, 1, new Dictionary<ElementId, SkyCivAPI.Models.Material>()).Single().Value;
 
             Assert.Equal("16.67:83.33:-3:-5", Math.Round(dl.Position_A, 2) + ":" + Math.Round(dl.Position_B, 2) + ":" + Math.Round(dl.Z_mag_A, 3) + ":" + Math.Round(dl.Z_mag_B, 3));
+        }
+
+        [Fact]
+        public void ColumnOffsetsAppliedByTheMergeComeBackOnExport()
+        {
+            string[] offsets = { "COLUMN_LOCATION_MARK", "COLUMN_TOP_LEVEL_MARK", "COLUMN_TOP_OFFSET_FROM_TAG", "COLUMN_BASE_OFFSET_FROM_TAG", "STRUCTURAL_ANALYTICAL_MODEL_JUSTIFICATION_X", "STRUCTURAL_ANALYTICAL_MODEL_JUSTIFICATION_Y" };
+            Host host = StartWithDocument("frame_metric", edit: elements =>
+            {
+                JObject parameters = new JObject(offsets.Select(p => new JProperty(p, new JObject { ["StorageType"] = "Double" })));
+                parameters["COLUMN_ATTACHMENT_JUSTIFICATION"] = new JObject { ["StorageType"] = "String" };
+                Element(elements, 8)["Parameters"] = parameters;
+            });
+            Document doc = host.UIApplication.ActiveUIDocument.Document;
+            // The column's flange width, 150 mm, as the merge gives it.
+            JObject section = JObject.Parse("{ aux: { polygons: [ { dimensions: { TFw: { value: 150 } } } ] } }");
+            using (Transaction t = new Transaction(doc, "Offsets"))
+            {
+                t.Start();
+                UnderDotGroupingCulture(() => OffsetUtil.ApplyOffsets(doc, null, 1 / 0.3048, doc.GetElement(new ElementId(8)), section, StructuralType.Column,
+                    new MemberOffsets { Offset_Ax = "0.5", Offset_Bx = "0.25", Offset_Az = "0.2", Offset_Bz = "0.1" }));
+                t.Commit();
+            }
+
+            Assert.Equal(Result.Succeeded, host.Click("Export"));
+
+            JToken member = PostedModel()["members"]["1"];
+            Assert.Equal(new[] { 0.5, 0.25, 0.2, 0.1 }, new[] { "Ax", "Bx", "Az", "Bz" }.Select(k => D(member["offset_" + k])));
+        }
+
+        [Fact]
+        public void ConcreteColumnWithoutSectionIsSizedFromItsName()
+        {
+            Host host = StartWithDocument("frame_imperial", edit: elements =>
+            {
+                Element(elements, 6).Remove("StructuralSection");
+                Element(elements, 8)["Name"] = "11 1/2x12";
+                Element(elements, 8)["StructuralMaterialId"] = 4;
+            });
+
+            using (new DialogCloser())
+            {
+                Assert.Equal(Result.Succeeded, host.Click("Export"));
+            }
+
+            JToken section = PostedModel()["sections"].Values().Single(s => (string)s["name"] == "11 1/2x12");
+            Assert.Equal(new[] { 138, 1656.0 }, new[] { D(section["area"]), D(section["Iy"]) });
+        }
+
+        [Fact]
+        public void DensityIsReadAsShownUnderADotGroupingCulture()
+        {
+            Host host = StartWithDocument("frame_metric");
+            Document doc = host.UIApplication.ActiveUIDocument.Document;
+            RevitCommandExport.unit_system = "METRIC";
+            var steel = (Autodesk.Revit.DB.Material)doc.GetElement(new ElementId(2));
+            ((PropertySetElement)doc.GetElement(steel.StructuralAssetId)).GetStructuralAsset().Density = UnitUtils.ConvertToInternalUnits(7850.5, UnitTypeId.KilogramsPerCubicMeter);
+            double density = 0;
+
+            UnderDotGroupingCulture(() => density = MaterialUtil.GetMaterial(doc, 1, steel.Id).Density);
+
+            Assert.Equal(7850.5, density);
+        }
+
+        [Fact]
+        public void PlatePointsInOnePlaneAreTold()
+        {
+            // In mm: node 6 is off the plane by a rounding error, node 7 by 10 mm; there is no node 9.
+            var nodes = new List<Node> { new Node(1, 0, 0, 0), new Node(2, 6000, 0, 0), new Node(3, 6000, 3000, 0), new Node(4, 0, 3000, 0), new Node(5, 3000, 0, 0), new Node(6, 0, 3000, 0.0001), new Node(7, 0, 3000, 10) };
+
+            Assert.True(PlateUtil.IsPlatePointsInSamePlane("1, 2, 3, 4, 9", nodes));
+            Assert.False(PlateUtil.IsPlatePointsInSamePlane("1, 2, 3, 7", nodes));
+            Assert.True(PlateUtil.IsPlatePointsInSamePlane("1,5,2,3,4", nodes));
+            Assert.True(PlateUtil.IsPlatePointsInSamePlane("1,2,3,6", nodes));
+        }
+
+        [Fact]
+        public void OpeningCornersAreTakenOntoTheWallPlaneOnce()
+        {
+            // Opening and wall on y = 2 up to rounding errors; a wall line along x shares y and z.
+            var opening = new List<XYZ> { new XYZ(1, 2, 1), new XYZ(2, 2 + 1e-12, 1), new XYZ(2, 2, 2), new XYZ(1, 2 - 1e-12, 2) };
+            var wall = new List<XYZ> { new XYZ(0, 2, 0), new XYZ(6, 2 + 1e-12, 0), new XYZ(6, 2, 3), new XYZ(0, 2 - 1e-12, 3) };
+            var line = new List<XYZ> { new XYZ(0, 2, 0), new XYZ(6, 2, 0) };
+
+            foreach (var outline in new[] { wall, line })
+            {
+                Assert.Equal("1 2 1;2 2 1;2 2 2;1 2 2", string.Join(";", OpeningUtil.GetCenterlinesPoints(outline, opening).Select(p => p.X + " " + Math.Round(p.Y, 6) + " " + p.Z)));
+            }
+        }
+
+        [Fact]
+        public void PointWhosePartsSumWithRoundingErrorIsOnTheMember()
+        {
+            Assert.True(MemberUtil.IsPointOnLine(XYZ.Zero, new XYZ(0.3, 0, 0), new XYZ(0.1, 0, 0)));
         }
     }
 }

@@ -1,6 +1,7 @@
 using Constants = ElleTro.Constant.Constants;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using NorteTec.Services;
@@ -97,8 +98,9 @@ namespace NorteTec.Util
                     }
 
                     // Density is kept as the number the user sees in the model's display units,
-                    // not in internal units; if parsing fails, TryParse leaves Density at 0.
-                    double.TryParse(densityFormatted, out SeldeZaMaterial.Density);
+                    // not in internal units; if parsing fails, TryParse leaves Density at 0. The
+                    // string now has a dot decimal, so it is read the same under any culture.
+                    double.TryParse(densityFormatted, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out SeldeZaMaterial.Density);
                 }
             }
 
@@ -189,12 +191,12 @@ namespace NorteTec.Util
             // check if material with same name exists
             var materialName = seldezaMaterial.name.Value;
             var materialClass = seldezaMaterial["class"].Value;
-            // An existing name match is duplicated with an "_new" suffix; if that name is already
-            // taken, Duplicate can fail.
+            // An existing name match is duplicated with an "_new" suffix; the copy an earlier
+            // import made under that name is taken again.
             Autodesk.Revit.DB.Material existMaterial = GetRevitMaterialFromName(doc, materialName);
             if (existMaterial != null)
             {
-                newMaterial = existMaterial.Duplicate(existMaterial.Name + "_new");
+                newMaterial = GetRevitMaterialFromName(doc, existMaterial.Name + "_new") ?? existMaterial.Duplicate(existMaterial.Name + "_new");
                 Debug.WriteLine(existMaterial.MaterialClass);
             }
             else

@@ -90,9 +90,10 @@ namespace NorteTec.Util
             double length2 = Math.Round(Math.Sqrt(((x2 - x0) * (x2 - x0)) + ((y2 - y0) * (y2 - y0)) +
                 ((z2 - z0) * (z2 - z0))), 2);
 
-            // Exact equality after rounding. Rounding the two parts on their own can still make
-            // the sum off by 0.01 from the full length and miss a point that lies on the line.
-            if (lengthFull == length1 + length2)
+            // The sum is rounded too, so that the comparison is of two 2-decimal values. Rounding
+            // the two parts on their own can still make the sum off by 0.01 from the full length
+            // and miss a point that lies on the line.
+            if (lengthFull == Math.Round(length1 + length2, 2))
                 return true;
             return false;
         }

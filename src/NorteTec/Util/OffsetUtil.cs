@@ -6,6 +6,7 @@ using NorteTec.Models;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace NorteTec.Util
 {
@@ -22,12 +23,12 @@ namespace NorteTec.Util
 
       // A string that fails to parse leaves its offset at 0.0, so a bad or missing value means no
       // offset rather than an error.
-      double.TryParse(memberOffsets.Offset_Ax, out offset_Ax);
-      double.TryParse(memberOffsets.Offset_Ay, out offset_Ay);
-      double.TryParse(memberOffsets.Offset_Az, out offset_Az);
-      double.TryParse(memberOffsets.Offset_Bx, out offset_Bx);
-      double.TryParse(memberOffsets.Offset_By, out offset_By);
-      double.TryParse(memberOffsets.Offset_Bz, out offset_Bz);
+      double.TryParse(memberOffsets.Offset_Ax, NumberStyles.Float, CultureInfo.InvariantCulture, out offset_Ax);
+      double.TryParse(memberOffsets.Offset_Ay, NumberStyles.Float, CultureInfo.InvariantCulture, out offset_Ay);
+      double.TryParse(memberOffsets.Offset_Az, NumberStyles.Float, CultureInfo.InvariantCulture, out offset_Az);
+      double.TryParse(memberOffsets.Offset_Bx, NumberStyles.Float, CultureInfo.InvariantCulture, out offset_Bx);
+      double.TryParse(memberOffsets.Offset_By, NumberStyles.Float, CultureInfo.InvariantCulture, out offset_By);
+      double.TryParse(memberOffsets.Offset_Bz, NumberStyles.Float, CultureInfo.InvariantCulture, out offset_Bz);
 
       switch (sType)
       {
@@ -212,7 +213,7 @@ namespace NorteTec.Util
               {
                 distance = endOffsetA.AsDouble();
                 distance *= unit_factor_distance;
-                offset_Az = 1.0 * distance;
+                offset_Az = -1.0 * distance;
               }
 
               // end Bz
@@ -221,7 +222,7 @@ namespace NorteTec.Util
               {
                 distance = endOffsetB.AsDouble();
                 distance *= unit_factor_distance;
-                offset_Bz = 1.0 * distance;
+                offset_Bz = -1.0 * distance;
               }
             }
           }
@@ -238,7 +239,7 @@ namespace NorteTec.Util
           {
             // Section width is chosen with the same width, TFw, b priority as ApplyOffsets so the
             // half-width shift matches in both directions.
-            Dictionary<string, double> dim = section.SectionSubItem.Dimensions;
+            Dictionary<string, double> dim = section.SectionSubItem?.Dimensions;
             if (dim != null)
             {
               if (dim.ContainsKey("width"))
@@ -268,9 +269,9 @@ namespace NorteTec.Util
           if (paramz2 != null)
           {
               cl_y = paramz2.AsDouble();
-              // Only the justification value is scaled by unit_factor_distance; the half width is
-              // added as is, and the whole sum is negated.
-              cl_y = (-1.0 * (0.5 * distance_x + cl_y * unit_factor_distance));
+              // ApplyOffsets writes -(Bx - half width), so the scaled value is negated and the half
+              // width added back.
+              cl_y = 0.5 * distance_x - cl_y * unit_factor_distance;
               offset_Bx = cl_y;
           }
           break;

@@ -26,17 +26,16 @@ namespace NorteTec.Util
 
       for (int i = 1; i < wall_points.Count; i++)
       {
-        // Exact floating-point comparison, so a wall point off by any rounding error makes that
-        // axis count as not constant.
-        if (wall_points[i].X != firstX)
+        // Coordinates within a rounding error of the first point's count as the same.
+        if (Math.Abs(wall_points[i].X - firstX) > 1e-6)
         {
           isSameX = false;
         }
-        if (wall_points[i].Y != firstY)
+        if (Math.Abs(wall_points[i].Y - firstY) > 1e-6)
         {
           isSameY = false;
         }
-        if (wall_points[i].Z != firstZ)
+        if (Math.Abs(wall_points[i].Z - firstZ) > 1e-6)
         {
           isSameZ = false;
         }
@@ -45,7 +44,7 @@ namespace NorteTec.Util
       List<XYZ> centeredPoints = new List<XYZ>();
       if (isSameY){
         // x-z constant
-        List<XYZ> sameY = openingPoints.Where(p => p.Y == firstY).ToList();
+        List<XYZ> sameY = openingPoints.Where(p => Math.Abs(p.Y - firstY) < 1e-6).ToList();
         if (sameY.Count==0)
         {
           // calculate 
@@ -59,11 +58,10 @@ namespace NorteTec.Util
           centeredPoints = sameY;
         }
       }
-      // Later constant axes overwrite or extend the result, so when several axes are constant the
-      // result mixes or replaces earlier ones.
-      if (isSameX)
+      // Only the first constant axis is used, so points on a line along one axis are projected once.
+      else if (isSameX)
       {
-        List<XYZ> sameX = openingPoints.Where(p => p.X == firstX).ToList();
+        List<XYZ> sameX = openingPoints.Where(p => Math.Abs(p.X - firstX) < 1e-6).ToList();
         if (sameX.Count == 0)
         {
           // calculate 
@@ -78,10 +76,10 @@ namespace NorteTec.Util
           centeredPoints = sameX;
         }
       }
-      if (isSameZ)
+      else if (isSameZ)
       {
         // X-Y constant
-        List<XYZ> sameZ = openingPoints.Where(p => p.Z == firstZ).ToList();
+        List<XYZ> sameZ = openingPoints.Where(p => Math.Abs(p.Z - firstZ) < 1e-6).ToList();
         if (sameZ.Count == 0)
         {
           // calculate 

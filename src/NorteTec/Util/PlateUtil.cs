@@ -14,8 +14,8 @@ namespace NorteTec.Util
   public class PlateUtil
   {
     /// <summary>
-    /// Names are split on commas without trimming and matched to nodes in order, so "1, 2" looks up
-    /// " 2". A name missing from nodes puts a null Node in the list.
+    /// Names are split on commas, trimmed and matched to nodes in order; a name missing from nodes
+    /// is left out.
     /// </summary>
     public static bool IsPlatePointsInSamePlane(string plateNodesStr, List<Node> nodes)
     {
@@ -23,14 +23,16 @@ namespace NorteTec.Util
       List<Node> plateNodesList = new List<Node>();
       foreach(var plateNode in plateNodeNames)
       {
-        var currentNode = nodes.Where(x => x.name == plateNode).FirstOrDefault();
-        plateNodesList.Add(currentNode);
+        var currentNode = nodes.Where(x => x.name == plateNode.Trim()).FirstOrDefault();
+        if (currentNode != null)
+          plateNodesList.Add(currentNode);
       }
       if (plateNodesList.Count > 3)
       {
 
         // Each point from the fourth on is tested against the plane of the three points before it,
-        // so the result depends on point order.
+        // so the result depends on point order; three points in a line give no plane and are
+        // passed over.
         for (int i = 0; i + 3 < plateNodesList.Count; i++)
         {
           Node p1 = plateNodesList[i];
@@ -39,7 +41,15 @@ namespace NorteTec.Util
 
           Node p4 = plateNodesList[i + 3];
 
-          Plane3D plane = new Plane3D(p1, p2, p3);
+          Plane3D plane;
+          try
+          {
+            plane = new Plane3D(p1, p2, p3);
+          }
+          catch (ArgumentException)
+          {
+            continue;
+          }
           bool doContain = plane.Contains(p4);
           if (!doContain)
             return false;
@@ -102,13 +112,14 @@ namespace NorteTec.Util
       // Three collinear consecutive points throw here.
       if (Normal.Magnitude < TOLERANCE)
         throw new ArgumentException("Specified points do not define a valid plane.");
+      Normal = new Vector3D(Normal.X / Normal.Magnitude, Normal.Y / Normal.Magnitude, Normal.Z / Normal.Magnitude);
 
       independentTerm = -(Normal.X * p1.X + Normal.Y * p1.Y + Normal.Z * p1.Z);
     }
 
     public bool Contains(Node p)
     {
-      // Normal is not unit length, so the tolerance bounds the distance times Normal.Magnitude.
+      // Normal is unit length, so the tolerance bounds the distance from the plane.
       return Math.Abs(Normal.X * p.X + Normal.Y * p.Y + Normal.Z * p.Z + independentTerm) < TOLERANCE;
     }
   }

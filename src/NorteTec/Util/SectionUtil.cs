@@ -130,11 +130,14 @@ namespace NorteTec.Util
             }
             // The name-derived dimensions are used only when both values are still 0. TryGetValue
             // writes 0 for a missing key, so a dictionary without "depth" or "width" leaves that
-            // value at 0.
+            // value at 0. They are in millimetres or inches, so they are taken back to internal
+            // units, which the factors below convert from.
             if (depth == 0.0 && width == 0.0)
             {
                 dimensions.TryGetValue("depth", out depth);
                 dimensions.TryGetValue("width", out width);
+                depth /= convert;
+                width /= convert;
             }
 
             var section = new SectionProperties();
@@ -463,7 +466,7 @@ namespace NorteTec.Util
                     foreach (string v in val_split)
                     {
                         double parsedVal_temp;
-                        bool is_val = double.TryParse(v, out parsedVal_temp);
+                        bool is_val = double.TryParse(v, out parsedVal_temp) || Regex.IsMatch(v, @"^\d+/\d+$");
                         if (is_val)
                         {
                             if (v.Contains("/"))
