@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
+using CreateRevitFamilies.Models;
 using Newtonsoft.Json.Linq;
 using NorteTec.Models;
 using NorteTec.RvtFamily;
@@ -186,8 +187,10 @@ namespace ElleTro.Tests
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(zip), "broken", "broken.rvt")));
         }
 
-        [Fact]
-        public void LevelsComeFromElevationsScaledAndAnExistingLevelIsReused()
+        [Theory]
+        [InlineData("Z", "3.281 0 0 - 3.281 19.685 0")]
+        [InlineData("Y", "0 3.281 0 - 19.685 3.281 0")]
+        public void LevelsComeFromElevationsScaledAndAnExistingLevelIsReused(string verticalAxis, string gridEnds)
         {
             Host host = TestHost.Start();
             Document doc = host.Application.NewProjectDocument("levels");
@@ -200,14 +203,14 @@ namespace ElleTro.Tests
             }
             JObject model = JObject.Parse("{ gridlines_and_elevations: [ { name: 'Base', elevation: 0, gridlines: [] }, { name: 'Roof', elevation: 3, gridlines: [ { grid_id: 'A', start_x: 0, start_z: 1, end_x: 6, end_z: 1 } ] } ] }");
 
-            Dictionary<double, ElementId> byElevation = LevelUtil.CreateLevels(doc, model, 1 / 0.3048, "Z", out List<Level> levels);
+            Dictionary<double, ElementId> byElevation = LevelUtil.CreateLevels(doc, model, 1 / 0.3048, verticalAxis, out List<Level> levels);
 
             Assert.Equal(new[] { ground.Id, levels[1].Id }, byElevation.Values);
             Assert.Equal(new[] { ground.Name, "Roof_SC" }, levels.Select(l => l.Name));
             Assert.Equal(9.843, levels[1].Elevation, 3);
-            // With Z up, a gridline's x runs along the model's Y axis and its z along X.
+            // With Z up, a gridline's x runs along the model's Y axis and its z along X; with Y up, x along X and z along Y.
             Line grid = (Line)new FilteredElementCollector(doc).OfClass(typeof(Grid)).Cast<Grid>().Single(g => g.Name == "A_SC").Curve;
-            Assert.Equal("3.281 0 0 - 3.281 19.685 0", string.Join(" - ", new[] { grid.GetEndPoint(0), grid.GetEndPoint(1) }.Select(p => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(c => Math.Round(c, 3))))));
+            Assert.Equal(gridEnds, string.Join(" - ", new[] { grid.GetEndPoint(0), grid.GetEndPoint(1) }.Select(p => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(c => Math.Round(c, 3))))));
         }
 
         [Fact]
@@ -230,6 +233,44 @@ namespace ElleTro.Tests
 
             Assert.Equal(shapes.Length, shapes.Select(s => ShapeCreatorFactory.Instance.GetShapeCreatorInstance(s, "metric", s + "_Column").GetType()).Distinct().Count());
             Assert.Throws<Exception>(() => ShapeCreatorFactory.Instance.GetShapeCreatorInstance("circle", "metric", "circle_Column"));
+        }
+
+        [Fact]
+        public void SteelMaterialImportedAgainTakesTheCopyOfTheFirstImport()
+        {
+            Host host = TestHost.Start();
+            Document doc = host.Application.NewProjectDocument("materials");
+            JObject steel = JObject.Parse("{ name: 'Structural Steel', class: 'steel' }");
+            using (Transaction t = new Transaction(doc, "Materials"))
+            {
+                t.Start();
+                Autodesk.Revit.DB.Material.Create(doc, "Structural Steel");
+
+                Assert.Equal(MaterialUtil.CreateSteelMaterial(doc, steel).Id, MaterialUtil.CreateSteelMaterial(doc, steel).Id);
+                t.Commit();
+            }
+        }
+
+        [Fact]
+        public void HollowCircleBeamFamilyIsAVoidedTubeSavedInTheBundleFolder()
+        {
+            Host host = TestHost.Start();
+            string path = TestHost.SaveBlankDocument(host, "families");
+            SkyCivToRevitService.extractPathInst = Path.GetDirectoryName(path) + Path.DirectorySeparatorChar;
+            SkyCivToRevitService.unit_system = "METRIC";
+            JObject section = JObject.Parse("{ name: 'CHS 100/5', aux: { polygons: [ { shape: 'hollow circle', dimensions: { D: { value: 100 }, t: { value: 5 } } } ] } }");
+
+            Document doc = host.Open(path);
+            Transaction t = new Transaction(doc, "Family");
+            t.Start();
+            var (file, family) = SectionToFamilyUtil.MakeFamily(new FamilyCreationModel { RevitDoc = doc, Section = section, StructuralType = StructuralType.Beam });
+            t.Commit();
+
+            Assert.Equal(Path.Combine(Path.GetDirectoryName(path), "CHS 100_5_Beam.rfa"), file);
+            Assert.Equal("CHS 100_5_Beam", family?.Name);
+            // The outer circle is swept solid, the inner one, 5 mm in, as a void; widths in mm.
+            var sweeps = new FilteredElementCollector(host.Application.OpenDocumentFile(file)).OfClass(typeof(Sweep)).Cast<Sweep>();
+            Assert.Equal(new[] { "True 100", "False 90" }, sweeps.Select(s => s.IsSolid + " " + Math.Round((s.get_BoundingBox(null).Max.Y - s.get_BoundingBox(null).Min.Y) * 304.8, 3)));
         }
     }
 }

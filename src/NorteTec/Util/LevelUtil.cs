@@ -107,12 +107,12 @@ namespace NorteTec.Util
                                                 if (vertical_axis == "Y")
                                                 {
                                                     start_x = (double)gridline["start_x"].Value;
-                                                    start_z = (double)gridline["start_z"].Value;
-                                                    start_y = 0.0;
+                                                    start_y = (double)gridline["start_z"].Value;
+                                                    start_z = 0.0;
 
                                                     end_x = (double)gridline["end_x"].Value;
-                                                    end_z = (double)gridline["end_z"].Value;
-                                                    end_y = 0.0;
+                                                    end_y = (double)gridline["end_z"].Value;
+                                                    end_z = 0.0;
                                                 }
                                                 else
                                                 {

@@ -33,7 +33,7 @@ namespace NorteTec.Util
             }
             else
             {
-                MakeFamily(familyCreationModel.RevitDoc, familyCreationModel.FamilyDoc, familyCreationModel.Section, (string)familyCreationModel.StructuralType.ToString());
+                (contents, family) = MakeFamily(familyCreationModel.RevitDoc, familyCreationModel.FamilyDoc, familyCreationModel.Section, (string)familyCreationModel.StructuralType.ToString());
             }
 
             if (contents != null && contents == "Success")
@@ -51,6 +51,7 @@ namespace NorteTec.Util
             
             List<string> formed_filled = new List<string>();
             string file_name = (string)(section["name"] + "_" + structuralType);
+            file_name = System.Text.RegularExpressions.Regex.Replace(file_name, @"[\\/:*?""<>|]", "_");
             
             string family_path = SkyCivToRevitService.extractPathInst + file_name+".rfa";
             
@@ -61,7 +62,6 @@ namespace NorteTec.Util
                 fdoc = doc.Application.NewFamilyDocument(RevitApp.FAMILY_BEAM_TEMPLATE);
                 Transaction transaction = new Transaction(fdoc, "Create Sectional Family");
 
-                file_name = System.Text.RegularExpressions.Regex.Replace(file_name, @"(?!\.\w+$)[\W_]", "_");
                 if (!formed_filled.Contains(file_name))
 
                 {
@@ -161,10 +161,10 @@ namespace NorteTec.Util
             {
                 CurveArray prof1 = new CurveArray();
                 double t = (double)(section_data_display["dimensions"]["t"]["value"]) * conv_factor;
-                basex = new XYZ((d1 - t) / 2, 0, 0);
-                basey = new XYZ(-(d1 - t) / 2, 0, 0);
-                basey1 = new XYZ(0, (d1 - t) / 2, 0); 
-                basey2 = new XYZ(0, -(d1 - t) / 2, 0); 
+                basex = new XYZ(d1 / 2 - t, 0, 0);
+                basey = new XYZ(-(d1 / 2 - t), 0, 0);
+                basey1 = new XYZ(0, d1 / 2 - t, 0); 
+                basey2 = new XYZ(0, -(d1 / 2 - t), 0); 
 
                 rc1 = Arc.Create(basey, basex, basey1);
                 rc2 = Arc.Create(basex, basey, basey2);
@@ -172,7 +172,7 @@ namespace NorteTec.Util
                 prof1.Append(rc1);
                 prof1.Append(rc2);
 
-                CreateSweep(doc, prof1);
+                CreateSweep(doc, prof1, false);
             }
             
 
@@ -288,7 +288,7 @@ namespace NorteTec.Util
             return extrusionFeature;
         }
 
-        public static Sweep CreateSweep(Document doc, CurveArray polygon)
+        public static Sweep CreateSweep(Document doc, CurveArray polygon, bool isSolid = true)
         {
             var factory = doc.FamilyCreate;
             XYZ profilePointRef = XYZ.BasisZ;
@@ -309,7 +309,7 @@ namespace NorteTec.Util
             path.Append(Line.CreateBound(origin1, origin2));
             try
             {
-                Sweep sweep = factory.NewSweep(true, path, profileSketch, prof, 0, ProfilePlaneLocation.Start);
+                Sweep sweep = factory.NewSweep(isSolid, path, profileSketch, prof, 0, ProfilePlaneLocation.Start);
 
                 var mgr = doc.FamilyManager;
                 if (!FamilyHasParameter(mgr, "extrusion_length"))
@@ -327,6 +327,7 @@ namespace NorteTec.Util
                 }
             }catch (System.Exception e) { 
                 Console.WriteLine(e);  
+                throw;
             }
             return null;
         }
