@@ -176,8 +176,10 @@ namespace ElleTro.Tests
             {
                 AssertColumnFamily(host, Path.Combine(Path.GetDirectoryName(zip), name, family + ".rfa"), name == "frame_metric" ? UnitSystem.Metric : UnitSystem.Imperial);
             }
-            // The same bundle merges again over the first merge.
+            // The same bundle merges again over the first merge, with all its members.
             Assert.Equal(Result.Succeeded, Merge(host, zip));
+            doc = host.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(zip), name, name + ".rvt"));
+            Assert.Equal(5, new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Count());
         }
 
         [Theory]

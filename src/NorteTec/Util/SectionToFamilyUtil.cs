@@ -91,6 +91,11 @@ namespace NorteTec.Util
 
                 }
             }
+            else
+            {
+                // The family an earlier merge saved is loaded into this project as it is.
+                doc.LoadFamily(family_path, out family);
+            }
             formed_filled.Add(file_name);
             return (family_path, family);
 
