@@ -202,13 +202,15 @@ namespace ElleTro.Tests
             Assert.Equal("20:80", Math.Round(dl.Position_A, 2) + ":" + Math.Round(dl.Position_B, 2));
         }
 
-        [Fact]
-        public void LineLoadSplitByANodeGivesEachMemberItsOwnLoad()
+        [Theory]
+        [InlineData("frame_imperial", "IMPERIAL", 10 / 3.0, 10)]
+        [InlineData("frame_metric", "METRIC", 1, 3)]
+        public void LineLoadSplitByANodeGivesEachMemberItsOwnLoad(string name, string units, double step, double z)
         {
             Host host = TestHost.Start();
-            Document doc = host.Application.OpenDocumentFile(Path.Combine(TestHost.BinFolder, "Data", "frame_imperial.rvt"));
-            RevitCommandExport.unit_system = "IMPERIAL";
-            var nodes = new List<Node> { new Node(1, 10 / 3.0, 0, 10), new Node(2, 10, 0, 10), new Node(3, 50 / 3.0, 0, 10) };
+            Document doc = host.Application.OpenDocumentFile(Path.Combine(TestHost.BinFolder, "Data", name + ".rvt"));
+            RevitCommandExport.unit_system = units;
+            var nodes = new List<Node> { new Node(1, step, 0, z), new Node(2, 3 * step, 0, z), new Node(3, 5 * step, 0, z) };
             var members = new List<Member> { new Member { Index = 1, NodeA = 1, NodeB = 2 }, new Member { Index = 2, NodeA = 2, NodeB = 3 } };
             var load = new FilteredElementCollector(doc).OfClass(typeof(LineLoad)).Cast<LineLoad>().Single();
 

@@ -163,7 +163,8 @@ namespace NorteTec.Util
 
             if (intermediateNodes != null && intermediateNodes.Count > 0)
             {
-                var sortStartPoint = startPoint;
+                // Sorted from the start point in the nodes' unit.
+                var sortStartPoint = startPoint.Multiply(unit_factor);
                 var sortNodes = NodeUtil.SortNodes(intermediateNodes, 
                     shapeType:ShapeType.LINE, sortStartPoint);
                 // Only neighbouring sorted nodes joined directly by a member count; pairs with no
