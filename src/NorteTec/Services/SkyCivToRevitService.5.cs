@@ -83,8 +83,6 @@ namespace NorteTec.Services
                     trans.Start();
                     SketchPlane sp = SketchPlane.Create(doc, lvl.Id);
                     LineLoad loadObj = null;
-                    ElementId id;
-                    member_ids.TryGetValue(Convert.ToInt32(member), out id);
                     PointLoad ptLoad = null;
                     // The load lies on the member's line between its two positions, in the level's
                     // sketch plane.
