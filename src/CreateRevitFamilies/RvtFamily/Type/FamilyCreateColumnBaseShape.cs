@@ -35,7 +35,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
                 else
                 {
                     // This is 1/12, feet per inch, so 24 in gives 2 ft.
-                    ConversionFactor = 0.08333333333333333 / 1;
+                    ConversionFactor = 0.08333333333333333;
                 }
             }
 
@@ -75,12 +75,11 @@ namespace CreateRevitFamilies.RvtFamily.Type
             var elements = new Autodesk.Revit.DB.FilteredElementCollector(FamilyDoc);
             elements.WherePasses(elemTypes);
             // Dots are stripped from both names before comparing, so "C1.5" matches "C15".
-            var names1 = from Element element in elements where element.Name == targetName || element.Name.Replace(".", "") == targetName.Replace(".", "") select element;
-            var otherNames1 = names1.Cast<Element>().ToList();
+            var matches = from Element element in elements where element.Name == targetName || element.Name.Replace(".", "") == targetName.Replace(".", "") select element;
+            var matchList = matches.ToList();
             // This throws when no element matches. When several match, the first in collector
             // order is returned.
-            Element ee = otherNames1[0];
-            return ee;
+            return matchList[0];
         }
 
     }
