@@ -116,8 +116,7 @@ namespace CreateRevitFamilies.RvtFamily
 
                 // The shape string read from the first polygon picks the concrete creator; it
                 // draws into the FamilyDoc set just above.
-                var instance = ShapeCreatorFactory.Instance;
-                IFamilyCreateColumnShape shapecreator = instance.GetShapeCreatorInstance(shape, unitSystem, familyName);
+                IFamilyCreateColumnShape shapecreator = ShapeCreatorFactory.Instance.GetShapeCreatorInstance(shape, unitSystem, familyName);
 
                 // call the execute method within the child class of the IFamilyShape generic interface
                 shapecreator.Execute(familyCreationModel);
