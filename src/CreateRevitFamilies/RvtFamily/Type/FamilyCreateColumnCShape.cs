@@ -53,7 +53,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             _fDoc = familyCreationModel.FamilyDoc;
             // Section is read as dynamic JSON, so a missing key or polygon shows up only at run
             // time as a binder or null failure.
-            dynamic section = familyCreationModel.Section as dynamic;
+            dynamic section = familyCreationModel.Section;
             FamilyDoc = _fDoc;
             var output = new List<string>();
             string family_file_name;
@@ -213,8 +213,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // column height.
             double height = ConvertValue(UnitSystem == "metric" ? 4000 : 157.4803d, 0d);
             // The first argument of NewExtrusion chooses solid over void, and true makes a solid.
-            bool isSymbolic = true;
-            Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(isSymbolic, curveArr, skplane, height);
+            bool isSolid = true;
+            Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(isSolid, curveArr, skplane, height);
 
             ElementId viewId = pBox.OwnerViewId;
             View hostView = _fDoc.GetElement(viewId) as View;
@@ -443,10 +443,10 @@ namespace CreateRevitFamilies.RvtFamily.Type
                         PlanarFace planarFace = (PlanarFace)face;
                         if (planarFace != null && planarFace.FaceNormal.IsAlmostEqualTo(normal))
                         {
-                            XYZ roofdart1 = refPlane.BubbleEnd;
-                            XYZ roofdart2 = refPlane.FreeEnd;
+                            XYZ p1 = refPlane.BubbleEnd;
+                            XYZ p2 = refPlane.FreeEnd;
 
-                            Line line = Line.CreateBound(roofdart1, roofdart2);
+                            Line line = Line.CreateBound(p1, p2);
 
                             // Among faces with the requested normal, this keeps only the one that
                             // contains the line through the plane's two ends.
