@@ -326,7 +326,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             Reference smallfaceRef2 = smallFace2.Reference;
             _fDoc.FamilyCreate.NewAlignment(view_front, planeReference2, smallfaceRef2);
 
-            View cor = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
+            View planView = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
             ReferencePlane refPlaneRight = findElement(typeof(ReferencePlane), "Right") as ReferencePlane;
             ReferencePlane refPlaneLeft = findElement(typeof(ReferencePlane), "Left") as ReferencePlane;
             ReferencePlane refPlaneFront = findElement(typeof(ReferencePlane), "Front") as ReferencePlane;
@@ -354,7 +354,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
         private void AddDimensions()
         {
 
-            View cor = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
+            View planView = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
 
 
             ReferencePlane lf = findElement(typeof(ReferencePlane), "Left") as ReferencePlane;
@@ -364,14 +364,14 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
 
             // The dimension line runs between the planes' free ends, so it lies in the lower-level
-            // plan view passed as cor.
+            // plan view passed as planView.
             XYZ startPoint = lf.FreeEnd;
             XYZ endPoint = rt.FreeEnd;
             Autodesk.Revit.DB.Line dimeLine1 = Autodesk.Revit.DB.Line.CreateBound(startPoint, endPoint);
             ReferenceArray refArray1 = new ReferenceArray();
             refArray1.Append(lf.GetReference());
             refArray1.Append(rt.GetReference());
-            Autodesk.Revit.DB.Dimension dime1 = _fDoc.FamilyCreate.NewDimension(cor, dimeLine1, refArray1);
+            Autodesk.Revit.DB.Dimension dime1 = _fDoc.FamilyCreate.NewDimension(planView, dimeLine1, refArray1);
 
             FamilyParameter fpb = _fDoc.FamilyManager.get_Parameter("b");
             // Labelling with b makes the Left-to-Right distance follow the parameter.
@@ -384,7 +384,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             ReferenceArray refArray3 = new ReferenceArray();
             refArray3.Append(fr.GetReference());
             refArray3.Append(bk.GetReference());
-            Autodesk.Revit.DB.Dimension dime2 = _fDoc.FamilyCreate.NewDimension(cor, dimeLine2, refArray3);
+            Autodesk.Revit.DB.Dimension dime2 = _fDoc.FamilyCreate.NewDimension(planView, dimeLine2, refArray3);
 
             FamilyParameter fph = _fDoc.FamilyManager.get_Parameter("h");
             // h drives the Front-to-Back distance.
@@ -520,17 +520,16 @@ namespace CreateRevitFamilies.RvtFamily.Type
             ElementClassFilter filter = new ElementClassFilter(targetType);
             FilteredElementCollector collector = new FilteredElementCollector(_fDoc);
             collector.WherePasses(filter);
-            IEnumerable<Element> target_1 =
+            IEnumerable<Element> named_targets =
                 from element in collector
                 where element.Name == targetName
                 select element;
-            IEnumerable<Element> target_all = (IEnumerable<Element>)from element in collector
+            IEnumerable<Element> target_all = from element in collector
                                                                     where element is Element
                                                                     select element;
-            var target_all_array = target_all.Cast<Element>().ToList();
-            var target_1_list = target_1.Cast<Element>().ToList();
-            Element elem = target_1_list[0];
-            return elem;
+            var target_all_array = target_all.ToList();
+            var named_targets_list = named_targets.ToList();
+            return named_targets_list[0];
         }
 
         private double mmToFeet(double mmVal)
