@@ -76,8 +76,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // AddDimensions look up OffsetH and OffsetV, which are created here. AddDimensions
             // also finds its labels by the names that AddParameters creates.
             this.AddReferencePlanes(section);
-            var solidTr = this.CreateSolid(section);
-            this.AddAlignments(solidTr);
+            var extrusion = this.CreateSolid(section);
+            this.AddAlignments(extrusion);
             this.AddParameters(section);
             this.AddDimensions();
             // The commit comes before SaveAs because Revit refuses to save a document while a
@@ -114,7 +114,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             double xmin = pts.Select(p => p.X).Min();
             double xmax = pts.Select(p => p.X).Max();
 
-            Autodesk.Revit.DB.View lowRefLevelCmw = findElement(typeof(Autodesk.Revit.DB.ViewPlan), "Lower Ref. Level") as Autodesk.Revit.DB.View;
+            Autodesk.Revit.DB.View lowRefLevelView = findElement(typeof(Autodesk.Revit.DB.ViewPlan), "Lower Ref. Level") as Autodesk.Revit.DB.View;
 
             Autodesk.Revit.DB.ReferencePlane centFrontBackRef = findElement(typeof(Autodesk.Revit.DB.ReferencePlane), "Center (Front/Back)") as Autodesk.Revit.DB.ReferencePlane;
             // Center (Front/Back) moves to mid-depth. For example, with h = 900 mm (2.953 ft) and
@@ -125,7 +125,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // lookups by name find only the new plane.
             _fDoc.Delete(centFrontBackRef.Id);
 
-            centFrontBackRef = _fDoc.FamilyCreate.NewReferencePlane(centFBBubble, centFBFree, XYZ.BasisZ, lowRefLevelCmw);
+            centFrontBackRef = _fDoc.FamilyCreate.NewReferencePlane(centFBBubble, centFBFree, XYZ.BasisZ, lowRefLevelView);
             centFrontBackRef.Name = "Center (Front/Back)";
 
             Autodesk.Revit.DB.ReferencePlane centLeftRightRef = findElement(typeof(Autodesk.Revit.DB.ReferencePlane), "Center (Left/Right)") as Autodesk.Revit.DB.ReferencePlane;
@@ -135,18 +135,18 @@ namespace CreateRevitFamilies.RvtFamily.Type
             XYZ centLRFree = new XYZ(xmin + (BFw / 2), centLeftRightRef.FreeEnd.Y, centLeftRightRef.FreeEnd.Z);
             _fDoc.Delete(centLeftRightRef.Id);
 
-            centLeftRightRef = _fDoc.FamilyCreate.NewReferencePlane(centLRBubble, centLRFree, XYZ.BasisZ, lowRefLevelCmw);
+            centLeftRightRef = _fDoc.FamilyCreate.NewReferencePlane(centLRBubble, centLRFree, XYZ.BasisZ, lowRefLevelView);
             centLeftRightRef.Name = "Center (Left/Right)";
 
 
 
             Autodesk.Revit.DB.ReferencePlane backReferencePlane = findElement(typeof(Autodesk.Revit.DB.ReferencePlane), "Back") as Autodesk.Revit.DB.ReferencePlane;
             // The plane named Back is rebuilt at ymax, which is the far side of the depth h.
-            XYZ frontBubble = new XYZ(backReferencePlane.BubbleEnd.X, ymax, backReferencePlane.BubbleEnd.Z);
-            XYZ frontFree = new XYZ(backReferencePlane.FreeEnd.X, ymax, backReferencePlane.FreeEnd.Z);
+            XYZ backBubble = new XYZ(backReferencePlane.BubbleEnd.X, ymax, backReferencePlane.BubbleEnd.Z);
+            XYZ backFree = new XYZ(backReferencePlane.FreeEnd.X, ymax, backReferencePlane.FreeEnd.Z);
             _fDoc.Delete(backReferencePlane.Id);
 
-            backReferencePlane = _fDoc.FamilyCreate.NewReferencePlane(frontBubble, frontFree, XYZ.BasisZ, lowRefLevelCmw);
+            backReferencePlane = _fDoc.FamilyCreate.NewReferencePlane(backBubble, backFree, XYZ.BasisZ, lowRefLevelView);
             backReferencePlane.Name = "Back";
 
 
@@ -161,7 +161,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             XYZ backEndBubble = new XYZ(frontReferencePlane.BubbleEnd.X, frontReferencePlane.BubbleEnd.Y + BFt, frontReferencePlane.BubbleEnd.Z);
             XYZ backEndFree = new XYZ(frontReferencePlane.FreeEnd.X, frontReferencePlane.FreeEnd.Y + BFt, frontReferencePlane.FreeEnd.Z);
 
-            var offseth = _fDoc.FamilyCreate.NewReferencePlane(backEndBubble, backEndFree, XYZ.BasisZ, lowRefLevelCmw);
+            var offseth = _fDoc.FamilyCreate.NewReferencePlane(backEndBubble, backEndFree, XYZ.BasisZ, lowRefLevelView);
             offseth.Name = "OffsetH";
 
 
@@ -170,7 +170,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             XYZ leftFree = new XYZ(xmin, leftReferencePlane.FreeEnd.Y, leftReferencePlane.FreeEnd.Z);
             _fDoc.Delete(leftReferencePlane.Id);
 
-            leftReferencePlane = _fDoc.FamilyCreate.NewReferencePlane(leftBubble, leftFree, XYZ.BasisZ, lowRefLevelCmw);
+            leftReferencePlane = _fDoc.FamilyCreate.NewReferencePlane(leftBubble, leftFree, XYZ.BasisZ, lowRefLevelView);
             leftReferencePlane.Name = "Left";
 
             backEndBubble = new XYZ(leftReferencePlane.BubbleEnd.X, leftReferencePlane.BubbleEnd.Y + LFt, frontReferencePlane.BubbleEnd.Z);
@@ -181,7 +181,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             XYZ rightFree = new XYZ(xmax, rightReferencePlane.FreeEnd.Y, rightReferencePlane.FreeEnd.Z);
             _fDoc.Delete(rightReferencePlane.Id);
 
-            rightReferencePlane = _fDoc.FamilyCreate.NewReferencePlane(rightBubble, rightFree, XYZ.BasisZ, lowRefLevelCmw);
+            rightReferencePlane = _fDoc.FamilyCreate.NewReferencePlane(rightBubble, rightFree, XYZ.BasisZ, lowRefLevelView);
             rightReferencePlane.Name = "Right";
 
             // OffsetV lies LFt right of Left, at xmin + LFt. The LFt dimension later measures
@@ -189,7 +189,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             XYZ bBubble = new XYZ(leftReferencePlane.BubbleEnd.X + LFt, leftReferencePlane.BubbleEnd.Y, leftReferencePlane.BubbleEnd.Z);
             XYZ bFree = new XYZ(leftReferencePlane.FreeEnd.X + LFt, leftReferencePlane.FreeEnd.Y, leftReferencePlane.FreeEnd.Z);
 
-            var offsetv = _fDoc.FamilyCreate.NewReferencePlane(bBubble, bFree, XYZ.BasisZ, lowRefLevelCmw);
+            var offsetv = _fDoc.FamilyCreate.NewReferencePlane(bBubble, bFree, XYZ.BasisZ, lowRefLevelView);
             offsetv.Name = "OffsetV";
         }
 
@@ -223,7 +223,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             var centroid_point = section["aux"]["centroid_point"];
             // The move is along Y only, onto the Front plane at the lowest Y of the points. X and
             // the extrusion height stay as sketched.
-            Autodesk.Revit.DB.XYZ offset = new Autodesk.Revit.DB.XYZ((0), pts.Min(p => p.Y) - ConvertValue(minBBy, 0),(0));
+            Autodesk.Revit.DB.XYZ offset = new Autodesk.Revit.DB.XYZ(0, pts.Min(p => p.Y) - ConvertValue(minBBy, 0), 0);
             Autodesk.Revit.DB.ElementTransformUtils.MoveElement(_fDoc, pBox.Id, offset);
 
             return pBox;
