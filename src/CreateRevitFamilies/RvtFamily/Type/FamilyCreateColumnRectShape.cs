@@ -137,14 +137,14 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             //Center Left/Right
 
-            ReferencePlane oRefPlaneLeft = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
+            ReferencePlane oRefPlaneCenterLR = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
 
-            XYZ rpCenterL = new XYZ((xMax+xMin)/2, oRefPlaneLeft.BubbleEnd.Y, oRefPlaneLeft.BubbleEnd.Z);
-            XYZ rp2CenterL = new XYZ((xMax + xMin) / 2, oRefPlaneLeft.FreeEnd.Y, oRefPlaneLeft.FreeEnd.Z);
+            XYZ rpCenterL = new XYZ((xMax+xMin)/2, oRefPlaneCenterLR.BubbleEnd.Y, oRefPlaneCenterLR.BubbleEnd.Z);
+            XYZ rp2CenterL = new XYZ((xMax + xMin) / 2, oRefPlaneCenterLR.FreeEnd.Y, oRefPlaneCenterLR.FreeEnd.Z);
 
-            _fDoc.Delete(oRefPlaneLeft.Id);
-            oRefPlaneLeft = _fDoc.FamilyCreate.NewReferencePlane(rpCenterL, rp2CenterL, XYZ.BasisZ, oPlanView);
-            oRefPlaneLeft.Name = "Center (Left/Right)";
+            _fDoc.Delete(oRefPlaneCenterLR.Id);
+            oRefPlaneCenterLR = _fDoc.FamilyCreate.NewReferencePlane(rpCenterL, rp2CenterL, XYZ.BasisZ, oPlanView);
+            oRefPlaneCenterLR.Name = "Center (Left/Right)";
 
             //Find Reference Planes
 
@@ -221,21 +221,20 @@ namespace CreateRevitFamilies.RvtFamily.Type
             XYZ[] ptsp = points.ToArray();
             // The profile is the bounding rectangle of the filtered points, so fillet corners
             // collapse to square corners.
-            double zmin = ptsp.Select(p => p.Y).Min();
-            double zmax = ptsp.Select(p => p.Y).Max();
-            double ymin = ptsp.Select(p => p.X).Min();
-            double ymax = ptsp.Select(p => p.X).Max();
-            //z is actually Y, x is actually Z, y is actually X 
+            double ymin = ptsp.Select(p => p.Y).Min();
+            double ymax = ptsp.Select(p => p.Y).Max();
+            double xmin = ptsp.Select(p => p.X).Min();
+            double xmax = ptsp.Select(p => p.X).Max();
             int n;
             // Five points with the first one repeated give a closed loop. n = 4, so four bound
             // lines join consecutive corners.
             var pntsX = new []
                 {      
-                    new XYZ(ymin, zmax, 0),
-                    new XYZ(ymin, zmin, 0),
-                    new XYZ(ymax, zmin, 0),
-                    new XYZ(ymax, zmax, 0),
-                    new XYZ(ymin, zmax, 0)
+                    new XYZ(xmin, ymax, 0),
+                    new XYZ(xmin, ymin, 0),
+                    new XYZ(xmax, ymin, 0),
+                    new XYZ(xmax, ymax, 0),
+                    new XYZ(xmin, ymax, 0)
                 };
             n = pntsX.Length - 1;
 
@@ -325,8 +324,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // The label "b" must already exist, otherwise get_Parameter returns null. That is why
             // AddParameters runs before AddDimensions.
             Dimension p1 = _fDoc.FamilyCreate.NewDimension(view, line1, rArray1);
-            FamilyParameter paramH1 = _fDoc.FamilyManager.get_Parameter("b");
-            p1.FamilyLabel = paramH1;
+            FamilyParameter paramB = _fDoc.FamilyManager.get_Parameter("b");
+            p1.FamilyLabel = paramB;
 
             XYZ ptsF = oRefPlaneFront.FreeEnd;
             XYZ ptsB = oRefPlaneBack.FreeEnd;
@@ -338,8 +337,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             rArray2.Append(oRefPlaneBack.GetReference());
 
             Dimension p2 = _fDoc.FamilyCreate.NewDimension(view, line2, rArray2);
-            FamilyParameter paramW2 = _fDoc.FamilyManager.get_Parameter("h");
-            p2.FamilyLabel = paramW2;
+            FamilyParameter paramH = _fDoc.FamilyManager.get_Parameter("h");
+            p2.FamilyLabel = paramH;
         }
 
         private void addTypes()
