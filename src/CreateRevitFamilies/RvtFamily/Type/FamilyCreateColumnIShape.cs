@@ -269,14 +269,14 @@ namespace CreateRevitFamilies.RvtFamily.Type
             Dimension align2 = _fDoc.FamilyCreate.NewAlignment(panel, referenceLevel2, planeFaceRef2);
             //Side
             View panelV = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
-            ReferencePlane centerV = findElement(typeof(ReferencePlane), "Right") as ReferencePlane;
+            ReferencePlane refr = findElement(typeof(ReferencePlane), "Right") as ReferencePlane;
             ReferencePlane refl = findElement(typeof(ReferencePlane), "Left") as ReferencePlane;
             ReferencePlane refF = findElement(typeof(ReferencePlane), "Front") as ReferencePlane;
             ReferencePlane refB = findElement(typeof(ReferencePlane), "Back") as ReferencePlane;
             ReferencePlane ofB = findElement(typeof(ReferencePlane), "OffsetH-Back") as ReferencePlane;
             ReferencePlane ofF = findElement(typeof(ReferencePlane), "OffsetH-Front") as ReferencePlane;
 
-            PlanarFace sideFaceV = findFace(pBox, new XYZ(1, 0, 0), centerV);
+            PlanarFace sideFaceV = findFace(pBox, new XYZ(1, 0, 0), refr);
             PlanarFace sideFaceL = findFace(pBox, new XYZ(-1, 0, 0));
             PlanarFace sideFaceF = findFace(pBox, new XYZ(0, -1, 0));
             PlanarFace sideFaceB = findFace(pBox, new XYZ(0, 1, 0), refB);
@@ -290,23 +290,23 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // type parameters, because the instance flag is false.
             if (_fDoc.FamilyManager.get_Parameter("TFt") == null)
             {
-                FamilyParameter S1 = _fDoc.FamilyManager.AddParameter("TFt", GroupTypeId.Geometry, SpecTypeId.Length, false);
-                _fDoc.FamilyManager.Set(S1, TFt);
+                FamilyParameter paramTFt = _fDoc.FamilyManager.AddParameter("TFt", GroupTypeId.Geometry, SpecTypeId.Length, false);
+                _fDoc.FamilyManager.Set(paramTFt, TFt);
             }
             if (_fDoc.FamilyManager.get_Parameter("Wt") == null)
             {
-                FamilyParameter S2 = _fDoc.FamilyManager.AddParameter("Wt", GroupTypeId.Geometry, SpecTypeId.Length, false);
-                _fDoc.FamilyManager.Set(S2, Wt);
+                FamilyParameter paramWt = _fDoc.FamilyManager.AddParameter("Wt", GroupTypeId.Geometry, SpecTypeId.Length, false);
+                _fDoc.FamilyManager.Set(paramWt, Wt);
             }
             if (_fDoc.FamilyManager.get_Parameter("TFw") == null)
             {
-                FamilyParameter S3 = _fDoc.FamilyManager.AddParameter("TFw", GroupTypeId.Geometry, SpecTypeId.Length, false);
-                _fDoc.FamilyManager.Set(S3, TFw);
+                FamilyParameter paramTFw = _fDoc.FamilyManager.AddParameter("TFw", GroupTypeId.Geometry, SpecTypeId.Length, false);
+                _fDoc.FamilyManager.Set(paramTFw, TFw);
             }
             if (_fDoc.FamilyManager.get_Parameter("h") == null)
             {
-                FamilyParameter S4 = _fDoc.FamilyManager.AddParameter("h", GroupTypeId.Geometry, SpecTypeId.Length, false);
-                _fDoc.FamilyManager.Set(S4, h);
+                FamilyParameter paramh = _fDoc.FamilyManager.AddParameter("h", GroupTypeId.Geometry, SpecTypeId.Length, false);
+                _fDoc.FamilyManager.Set(paramh, h);
             }
         }
         /// <summary>
