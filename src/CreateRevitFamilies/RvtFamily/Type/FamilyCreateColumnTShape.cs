@@ -81,10 +81,10 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // Section dimensions are read as millimetres and kept in feet, because the Revit API
             // works internally in feet. These four fields must be set before AddReferencePlanes
             // runs, since the offset planes are placed from them.
-            this.TFw = (double)mmToFeet(dims["TFw"]["value"].Value);
-            this.TFt = (double)mmToFeet(dims["TFt"]["value"].Value);
-            this.h = (double)mmToFeet(dims["h"]["value"].Value);
-            this.Wt = (double)mmToFeet(dims["Wt"]["value"].Value);
+            this.TFw = mmToFeet(dims["TFw"]["value"].Value);
+            this.TFt = mmToFeet(dims["TFt"]["value"].Value);
+            this.h = mmToFeet(dims["h"]["value"].Value);
+            this.Wt = mmToFeet(dims["Wt"]["value"].Value);
 
             // --- CREATE REFERENCE PLANES ---
             // The AddReferencePlanes method uses the section’s polygon data and the family document.
@@ -338,15 +338,15 @@ namespace CreateRevitFamilies.RvtFamily.Type
         {
             // These parameters are type parameters, because the last argument false means not
             // instance. The initial values are the converted section sizes in feet.
-            FamilyParameter tfp = _fDoc.FamilyManager.AddParameter("TFt", GroupTypeId.Geometry, SpecTypeId.Length, false);
-            FamilyParameter fp = _fDoc.FamilyManager.AddParameter("TFw", GroupTypeId.Geometry, SpecTypeId.Length, false);
-            FamilyParameter Wt = _fDoc.FamilyManager.AddParameter("Wt", GroupTypeId.Geometry, SpecTypeId.Length, false);
-            FamilyParameter h = _fDoc.FamilyManager.AddParameter("h", GroupTypeId.Geometry, SpecTypeId.Length, false);
+            FamilyParameter tftParam = _fDoc.FamilyManager.AddParameter("TFt", GroupTypeId.Geometry, SpecTypeId.Length, false);
+            FamilyParameter tfwParam = _fDoc.FamilyManager.AddParameter("TFw", GroupTypeId.Geometry, SpecTypeId.Length, false);
+            FamilyParameter wtParam = _fDoc.FamilyManager.AddParameter("Wt", GroupTypeId.Geometry, SpecTypeId.Length, false);
+            FamilyParameter hParam = _fDoc.FamilyManager.AddParameter("h", GroupTypeId.Geometry, SpecTypeId.Length, false);
 
-            _fDoc.FamilyManager.Set(tfp, TFt);
-            _fDoc.FamilyManager.Set(fp, TFw);
-            _fDoc.FamilyManager.Set(Wt, this.Wt);
-            _fDoc.FamilyManager.Set(h, this.h);
+            _fDoc.FamilyManager.Set(tftParam, TFt);
+            _fDoc.FamilyManager.Set(tfwParam, TFw);
+            _fDoc.FamilyManager.Set(wtParam, this.Wt);
+            _fDoc.FamilyManager.Set(hParam, this.h);
         }
 
         private void AddDimensions()
@@ -393,8 +393,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             dim1 = _fDoc.FamilyCreate.NewDimension(dimView, line, references);
 
             // Attach to parameter 
-            FamilyParameter TFt = _fDoc.FamilyManager.get_Parameter("TFt");
-            dim1.FamilyLabel = TFt;
+            FamilyParameter tftParam = _fDoc.FamilyManager.get_Parameter("TFt");
+            dim1.FamilyLabel = tftParam;
 
             // vertical dimension 
             p1 = front.FreeEnd;
