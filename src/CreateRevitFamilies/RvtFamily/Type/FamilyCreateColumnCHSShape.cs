@@ -106,31 +106,31 @@ namespace CreateRevitFamilies.RvtFamily.Type
             points.Add(w);
             points.Add(n);
 		    pts = points.ToArray();
-		    // For D = 0.5 these give wmin = nmin = -0.25 and emax = smax = 0.25, the outer extents
+		    // For D = 0.5 these give ymin = xmin = -0.25 and ymax = xmax = 0.25, the outer extents
 		    // of the circle in Y and X.
-		    double wmin = (from XYZ p in pts select p.Y).Min();
-		    double emax = (from XYZ p in pts select p.Y).Max();
-		    double nmin = (from XYZ p in pts select p.X).Min();
-		    double smax = (from XYZ p in pts select p.X).Max();
+		    double ymin = (from XYZ p in pts select p.Y).Min();
+		    double ymax = (from XYZ p in pts select p.Y).Max();
+		    double xmin = (from XYZ p in pts select p.X).Min();
+		    double xmax = (from XYZ p in pts select p.X).Max();
 
             View lvlView = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
 
             // make sure dimension constraints are respected using Left and Right ref planes as bounds
             // west
             ReferencePlane refPlane = findElement(typeof(ReferencePlane), "Back") as ReferencePlane;
-            // Back is rebuilt at Y = emax (D/2) and keeps its X and Z extents. It is renamed
+            // Back is rebuilt at Y = ymax (D/2) and keeps its X and Z extents. It is renamed
             // "Back" so that AddDimensions can find the new plane by name.
-            XYZ p1 = new XYZ(refPlane.BubbleEnd.X, emax, refPlane.BubbleEnd.Z);
-            XYZ p2 = new XYZ(refPlane.FreeEnd.X,  emax, refPlane.FreeEnd.Z);
+            XYZ p1 = new XYZ(refPlane.BubbleEnd.X, ymax, refPlane.BubbleEnd.Z);
+            XYZ p2 = new XYZ(refPlane.FreeEnd.X,  ymax, refPlane.FreeEnd.Z);
             _fDoc.Delete(refPlane.Id);
             refPlane = this._fDoc.FamilyCreate.NewReferencePlane(p1, p2, XYZ.BasisZ, lvlView);
             refPlane.Name = "Back";
 
             // east
             ReferencePlane refPlaneE = findElement(typeof(ReferencePlane), "Front") as ReferencePlane;
-            // Front is moved in place to Y = wmin (-D/2) rather than being recreated.
-            refPlaneE.BubbleEnd = new XYZ(refPlaneE.BubbleEnd.X, wmin, refPlaneE.BubbleEnd.Z);
-            refPlaneE.FreeEnd = new XYZ(refPlaneE.FreeEnd.X, wmin, refPlaneE.FreeEnd.Z);
+            // Front is moved in place to Y = ymin (-D/2) rather than being recreated.
+            refPlaneE.BubbleEnd = new XYZ(refPlaneE.BubbleEnd.X, ymin, refPlaneE.BubbleEnd.Z);
+            refPlaneE.FreeEnd = new XYZ(refPlaneE.FreeEnd.X, ymin, refPlaneE.FreeEnd.Z);
 
             // OffsetH is the new Back plane shifted by t toward the centre. With D = 0.5 and t =
             // 0.02 it sits at Y = 0.23 and gives the wall-thickness dimension.
@@ -142,16 +142,16 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // south
             ReferencePlane refPlaneS = findElement(typeof(ReferencePlane), "Left") as ReferencePlane;
             // Left and Right are rebuilt at X = -D/2 and X = D/2 in the same way as Back.
-            XYZ p3 = new XYZ(nmin, refPlaneS.BubbleEnd.Y, refPlaneS.BubbleEnd.Z);
-            XYZ p4 = new XYZ(nmin, refPlaneS.FreeEnd.Y, refPlaneS.FreeEnd.Z);
+            XYZ p3 = new XYZ(xmin, refPlaneS.BubbleEnd.Y, refPlaneS.BubbleEnd.Z);
+            XYZ p4 = new XYZ(xmin, refPlaneS.FreeEnd.Y, refPlaneS.FreeEnd.Z);
             _fDoc.Delete(refPlaneS.Id);
             refPlaneS = this._fDoc.FamilyCreate.NewReferencePlane(p3, p4, XYZ.BasisZ, lvlView);
             refPlaneS.Name = "Left";
 
             // north
             ReferencePlane refPlaneN = findElement(typeof(ReferencePlane), "Right") as ReferencePlane;
-            XYZ p5 = new XYZ(smax, refPlaneN.BubbleEnd.Y, refPlaneN.BubbleEnd.Z);
-            XYZ p6 = new XYZ(smax, refPlaneN.FreeEnd.Y, refPlaneN.FreeEnd.Z);
+            XYZ p5 = new XYZ(xmax, refPlaneN.BubbleEnd.Y, refPlaneN.BubbleEnd.Z);
+            XYZ p6 = new XYZ(xmax, refPlaneN.FreeEnd.Y, refPlaneN.FreeEnd.Z);
             _fDoc.Delete(refPlaneN.Id);
             refPlaneN = this._fDoc.FamilyCreate.NewReferencePlane(p5, p6, XYZ.BasisZ, lvlView);
             refPlaneN.Name = "Right";
@@ -206,8 +206,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // closes.
             Arc arc1 = Arc.Create(o, s, n);
             Arc arc2 = Arc.Create(s, o, w);
-            p1.Append((Curve)arc1);
-            p1.Append((Curve)arc2);
+            p1.Append(arc1);
+            p1.Append(arc2);
             // open CHS
             CurveArray p2 = new CurveArray();
             double t = this.t;
@@ -217,8 +217,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             w = new XYZ(0, -(D - 2 * t) / 2, 0);
             arc1 = Arc.Create(o, s, n);
             arc2 = Arc.Create(s, o, w);
-            p2.Append((Curve)arc1);
-            p2.Append((Curve)arc2);
+            p2.Append(arc1);
+            p2.Append(arc2);
 
             // The outer loop is appended first, followed by the inner loop.
             CurveArrArray profile = this._rvtApp.Create.NewCurveArrArray();
@@ -285,27 +285,27 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             ReferencePlane refWest = findElement(typeof(ReferencePlane), "Left") as ReferencePlane;
             ReferencePlane refEast = findElement(typeof(ReferencePlane), "Right") as ReferencePlane;
-            ReferencePlane refNorth = findElement(typeof(ReferencePlane), "Front") as ReferencePlane;
-            ReferencePlane refSouth = findElement(typeof(ReferencePlane), "Back") as ReferencePlane;
+            ReferencePlane refFront = findElement(typeof(ReferencePlane), "Front") as ReferencePlane;
+            ReferencePlane refBack = findElement(typeof(ReferencePlane), "Back") as ReferencePlane;
             ReferencePlane refHeightOffset = findElement(typeof(ReferencePlane), "OffsetH") as ReferencePlane;
 
             // make wall offset represent width proper value
-            XYZ p1 = refSouth.FreeEnd;
+            XYZ p1 = refBack.FreeEnd;
             XYZ p2 = refHeightOffset.FreeEnd;
             Line lineH = Line.CreateBound(p1, p2);
             ReferenceArray refArrH = new ReferenceArray();
-            refArrH.Append(refSouth.GetReference());
+            refArrH.Append(refBack.GetReference());
             refArrH.Append(refHeightOffset.GetReference());
             Dimension dimH = this._fDoc.FamilyCreate.NewDimension(viewPlan, lineH, refArrH);
             FamilyParameter famTH = _fDoc.FamilyManager.get_Parameter("t");
             dimH.FamilyLabel = famTH;
 
-            p1 = refNorth.FreeEnd;
-            p2 = refSouth.FreeEnd;
+            p1 = refFront.FreeEnd;
+            p2 = refBack.FreeEnd;
             Line lineV = Line.CreateBound(p1, p2);
             ReferenceArray refArrV = new ReferenceArray();
-            refArrV.Append(refNorth.GetReference());
-            refArrV.Append(refSouth.GetReference());
+            refArrV.Append(refFront.GetReference());
+            refArrV.Append(refBack.GetReference());
             Dimension dimV = this._fDoc.FamilyCreate.NewDimension(viewPlan, lineV, refArrV);
             FamilyParameter famTV = _fDoc.FamilyManager.get_Parameter("D");
             dimV.FamilyLabel = famTV;
