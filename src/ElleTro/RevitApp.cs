@@ -145,7 +145,7 @@ namespace ElleTro
                 BitmapImage logo = new BitmapImage(new Uri(seldeza_main_logo_path));
 
                 string descLogoButton = "For more help contact SeldeZa Support at https://support.example/docs/plugins/revit/";
-                var contextHelpLogoButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+                var contextHelpLogoButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
                 // Every button loads its command class by full type name from this same assembly,
                 // so renaming or moving a command class breaks the button without a compile error.
@@ -288,7 +288,7 @@ namespace ElleTro
 
         private void AddAnalysisButtons(RibbonPanel panel)
         {
-            var contextHelpAnalyButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+            var contextHelpAnalyButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
             var AnalyDropDownData = new PulldownButtonData("Analysis", "Analysis");
             AnalyDropDownData.LargeImage = new BitmapImage(new Uri(run_analysis_logo_path));
@@ -326,7 +326,7 @@ namespace ElleTro
 
         private void AddAnalysisResultButtons(RibbonPanel panel)
         {
-            var contextHelpResultButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+            var contextHelpResultButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
             var resultsDropDownDataSpl = new PulldownButtonData("anaResSplButton", "Analysis Results");
             resultsDropDownDataSpl.LargeImage = new BitmapImage(new Uri(analysis_results_logo_path));
@@ -372,7 +372,7 @@ namespace ElleTro
 
         private void AddDesignButtons(RibbonPanel panel)
         {
-            var contextHelpDesignButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+            var contextHelpDesignButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
             var designDropDownDataSpl = new PulldownButtonData("runDesignSplitBu1", "Design");
             designDropDownDataSpl.LargeImage = new BitmapImage(new Uri(run_design_logo_path));
@@ -429,7 +429,7 @@ namespace ElleTro
 
         private void AddDesignResultButtons(RibbonPanel panel)
         {
-            var contextHelpResultButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+            var contextHelpResultButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
             var resultsDropDownDataSpl = new PulldownButtonData("desResSplButton", "Design Results");
             resultsDropDownDataSpl.LargeImage = new BitmapImage(new Uri(analysis_results_logo_path));
