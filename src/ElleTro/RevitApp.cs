@@ -397,15 +397,13 @@ namespace ElleTro
         {
             var pushToS3DButton = new PushButtonData("Push To S3D", "Push to S3D", Assembly.GetExecutingAssembly().Location, typeof(PushToS3DCommand).FullName);
             pushToS3DButton.ToolTip = "Push Revit Data to S3D ";
-            BitmapImage imagePushToS3d = new BitmapImage(new Uri(push_to_S3d_logo_path));
-            pushToS3DButton.LargeImage = imagePushToS3d;
+            pushToS3DButton.LargeImage = new BitmapImage(new Uri(push_to_S3d_logo_path));
 
             panel.AddItem(pushToS3DButton);
 
             var mergetoRevitButton = new PushButtonData("Merge Into Revit", "Merge Into Revit", Assembly.GetExecutingAssembly().Location, typeof(MergeToRevitCommand).FullName);
             mergetoRevitButton.ToolTip = "Merge Model Data to Revit ";
-            BitmapImage imageMergeRevit = new BitmapImage(new Uri(merge_to_revit_logo_path));
-            mergetoRevitButton.LargeImage = imageMergeRevit;
+            mergetoRevitButton.LargeImage = new BitmapImage(new Uri(merge_to_revit_logo_path));
             // The availability class decides when Merge Into Revit can be used, including when no
             // document is open. The other buttons use Revit's default availability.
             mergetoRevitButton.AvailabilityClassName = typeof(ZeroDocAvailability).FullName;
