@@ -17,10 +17,10 @@ namespace ElleTro
           ref string message,
           Autodesk.Revit.DB.ElementSet elements)
         {
-            ElleTro.Graphics.SettingsForm revitDataForm = new ElleTro.Graphics.SettingsForm();
+            ElleTro.Graphics.SettingsForm settingsForm = new ElleTro.Graphics.SettingsForm();
             // Show is modeless, so Execute returns Succeeded at once, before the user touches the
             // form.
-            revitDataForm.Show();
+            settingsForm.Show();
             return Result.Succeeded;
         }
     }
