@@ -716,15 +716,15 @@ namespace ElleTro.Extensions
             Document doc, int DLindex, Dictionary<ElementId, SkyCivAPI.Models.Material> materials)
         {
             double unit_conv = 1;
-            double unit_conv_load = 1;
+            double unit_conv_length = 1;
             var dlList = new List<KeyValuePair<string, DL>>();
 
             if (RevitCommandExport.unit_system == "METRIC")
             {
-                // Note the naming here: unit_conv scales forces and unit_conv_load scales
+                // Note the naming here: unit_conv scales forces and unit_conv_length scales
                 // coordinates.
                 unit_conv = BaseUtil.GetConversionUnit("KilonewtonsPerMeter", "from");
-                unit_conv_load = BaseUtil.GetConversionUnit("Meters", "from");
+                unit_conv_length = BaseUtil.GetConversionUnit("Meters", "from");
             }
             else
             {
@@ -735,8 +735,8 @@ namespace ElleTro.Extensions
             var xyzStart = element.StartPoint;
             var xyzEnd = element.EndPoint;
 
-            var xyzStart_Conv = new XYZ(element.StartPoint.X * unit_conv_load, element.StartPoint.Y * unit_conv_load, element.StartPoint.Z * unit_conv_load);
-            var xyzEnd_Conv = new XYZ(element.EndPoint.X * unit_conv_load, element.EndPoint.Y * unit_conv_load, element.EndPoint.Z * unit_conv_load);
+            var xyzStart_Conv = new XYZ(element.StartPoint.X * unit_conv_length, element.StartPoint.Y * unit_conv_length, element.StartPoint.Z * unit_conv_length);
+            var xyzEnd_Conv = new XYZ(element.EndPoint.X * unit_conv_length, element.EndPoint.Y * unit_conv_length, element.EndPoint.Z * unit_conv_length);
 
             // FindMember returns -1 when no single member joins the two end nodes. In that case,
             // the members lying between the ends are collected instead.
@@ -785,8 +785,8 @@ namespace ElleTro.Extensions
                     else
                     {
                         //Use original drawn DL member coordinates
-                        xyzStart_Conv = new XYZ(element.StartPoint.X * unit_conv_load, element.StartPoint.Y * unit_conv_load, element.StartPoint.Z * unit_conv_load);
-                        xyzEnd_Conv = new XYZ(element.EndPoint.X * unit_conv_load, element.EndPoint.Y * unit_conv_load, element.EndPoint.Z * unit_conv_load);
+                        xyzStart_Conv = new XYZ(element.StartPoint.X * unit_conv_length, element.StartPoint.Y * unit_conv_length, element.StartPoint.Z * unit_conv_length);
+                        xyzEnd_Conv = new XYZ(element.EndPoint.X * unit_conv_length, element.EndPoint.Y * unit_conv_length, element.EndPoint.Z * unit_conv_length);
                     }
 
                     bool PositionA = false;
