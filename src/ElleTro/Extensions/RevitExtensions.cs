@@ -1039,7 +1039,7 @@ namespace ElleTro.Extensions
         /// load's boundary. Only the first force vector is used.
         /// </summary>
         public static KeyValuePair<string, PlatePressure>? ToPlatePressure(this AreaLoad element, List<Node> nodes, IDictionary<ElementId, SkyCivAPI.Models.Material> materials,
-            Document doc, int plateIndex, List<KeyValuePair<string, Plate>> plates)
+            Document doc, int pressureIndex, List<KeyValuePair<string, Plate>> plates)
         {
             double unit_conv = 1;
             if (RevitCommandExport.unit_system == "METRIC")
@@ -1052,7 +1052,7 @@ namespace ElleTro.Extensions
                 //lb/ft2 to kip/ft2
                 unit_conv = BaseUtil.GetConversionUnit("KipsPerSquareFoot", "from");
             }
-            var platePressure = new PlatePressure(plateIndex);
+            var platePressure = new PlatePressure(pressureIndex);
 
             var vec = element.ForceVector1;
 
@@ -1063,12 +1063,12 @@ namespace ElleTro.Extensions
             platePressure.LoadGroup = (element.LoadCase != null ? element.LoadCase.Name : "");
             platePressure.Axes = "global";
 
-            var crv = element.GetLoops();
+            var loops = element.GetLoops();
 
-            foreach (var curve in crv)
+            foreach (var loop in loops)
             {
-                var sss = new StringBuilder("");
-                var crvIter = curve.GetCurveLoopIterator();
+                var loopNodeIds = new StringBuilder("");
+                var crvIter = loop.GetCurveLoopIterator();
                 crvIter.Reset();
 
                 while (crvIter.MoveNext())
@@ -1080,22 +1080,22 @@ namespace ElleTro.Extensions
                     if (currentCurve is Autodesk.Revit.DB.Line)
                     {
                         var le = (Autodesk.Revit.DB.Line)currentCurve;
-                        sss.Append(findID(le.Origin.X, le.Origin.Y, le.Origin.Z, nodes).ToString() + ",");
+                        loopNodeIds.Append(findID(le.Origin.X, le.Origin.Y, le.Origin.Z, nodes).ToString() + ",");
                     }
                 }
 
-                var ssss = sss.ToString();
+                var loopNodesStr = loopNodeIds.ToString();
 
-                if (ssss.EndsWith(","))
+                if (loopNodesStr.EndsWith(","))
                 {
-                    ssss = ssss.Substring(0, ssss.LastIndexOf(","));
+                    loopNodesStr = loopNodesStr.Substring(0, loopNodesStr.LastIndexOf(","));
                 }
 
                 // Sorting the ids lets the load loop be compared with a plate outline regardless
                 // of starting point or direction. A loop that yields no ids gives an empty string,
                 // which matches no plate.
-                ssss = string.Join(",",
-                        ssss.ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(
+                loopNodesStr = string.Join(",",
+                        loopNodesStr.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(
                             x => int.Parse(x)).OrderBy(x => x));
 
                 foreach (var plt in plates)
@@ -1113,26 +1113,25 @@ namespace ElleTro.Extensions
 
                     // Plates with an empty outline are skipped, because parsing their ids would
                     // throw.
-                    if (compareWithPl.ToString() == "")
+                    if (compareWithPl == "")
                     {
                         continue;
                     }
 
                     var compareWithPlString = string.Join(",",
-                        compareWithPl.ToString().Split(Convert.ToChar(",")).Select(
+                        compareWithPl.Split(Convert.ToChar(",")).Select(
                             x => int.Parse(x)).OrderBy(x => x));
 
                     // Every matching plate overwrites PlateId, so the last match wins. With no
                     // match, PlateId keeps its constructed value.
-                    if (ssss == compareWithPlString)
+                    if (loopNodesStr == compareWithPlString)
                     {
                         platePressure.PlateId = int.Parse(plt.Key);
                     }
                 }
             }
 
-            var areaLoadParStr = new KeyValuePair<string, PlatePressure>(Convert.ToString(plateIndex), platePressure);
-            return areaLoadParStr;
+            return new KeyValuePair<string, PlatePressure>(Convert.ToString(pressureIndex), platePressure);
         }
 
         #region extra codes useful for our future work in Axis Local Plate
