@@ -1344,28 +1344,28 @@ namespace ElleTro.Extensions
                 // entry leaves that end fully fixed.
                 if (releaseValues != null && releaseValues.Count > 0)
                 {
-                    var amskInfo = releaseValues[0];
+                    var startRelease = releaseValues[0];
 
                     if (releaseValues != null)
                     {
-                        fx1 = amskInfo.Fx;
-                        fy1 = amskInfo.Fy;
-                        fz1 = amskInfo.Fz;
-                        mx1 = amskInfo.Mx;
-                        my1 = amskInfo.My;
-                        mz1 = amskInfo.Mz;
+                        fx1 = startRelease.Fx;
+                        fy1 = startRelease.Fy;
+                        fz1 = startRelease.Fz;
+                        mx1 = startRelease.Mx;
+                        my1 = startRelease.My;
+                        mz1 = startRelease.Mz;
                     }
 
                     if (releaseValues.Count > 1)
                     {
-                        var amskInfo_ = releaseValues[1];
+                        var endRelease = releaseValues[1];
 
-                        fx2 = amskInfo_.Fx;
-                        fy2 = amskInfo_.Fy;
-                        fz2 = amskInfo_.Fz;
-                        mx2 = amskInfo_.Mx;
-                        my2 = amskInfo_.My;
-                        mz2 = amskInfo_.Mz;
+                        fx2 = endRelease.Fx;
+                        fy2 = endRelease.Fy;
+                        fz2 = endRelease.Fz;
+                        mx2 = endRelease.Mx;
+                        my2 = endRelease.My;
+                        mz2 = endRelease.Mz;
                     }
                 }
                 //........Use Startpoint and Endpoint of the Analytical Member
@@ -1386,14 +1386,14 @@ namespace ElleTro.Extensions
                             if (memberParamInt != 0)
                             {
                                 //Exisiting index needs to be changed
-                                var existingMemberIndex = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
+                                var existingMember = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
 
-                                if (existingMemberIndex != null)
+                                if (existingMember != null)
                                 {
-                                    if (!existingMemberIndex.Equals(match))
+                                    if (!existingMember.Equals(match))
                                     {
                                         //Reindex Old Member
-                                        existingMemberIndex.Index = members.Max(x => x.Index) + 1;
+                                        existingMember.Index = members.Max(x => x.Index) + 1;
                                     }
                                 }
 
@@ -1421,12 +1421,12 @@ namespace ElleTro.Extensions
                                 if (memberParamInt != 0)
                                 {
                                     //Exisiting index needs to be changed
-                                    var existingMemberIndex = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
+                                    var existingMember = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
 
-                                    if (existingMemberIndex != null)
+                                    if (existingMember != null)
                                     {
                                         //Reindex Old Member
-                                        existingMemberIndex.Index = members.Max(x => x.Index) + 1;
+                                        existingMember.Index = members.Max(x => x.Index) + 1;
                                     }
 
                                     //Update member index from Revit
