@@ -230,7 +230,7 @@ namespace ElleTro.Extensions
 
                 materials.TryGetValue(materialId, out material);
 
-                var ss = fi.Symbol.GetStructuralSection();
+                var structuralSection = fi.Symbol.GetStructuralSection();
 
                 Section section = null;
                 SectionSubItem sectionSubItem = new SectionSubItem();
@@ -250,32 +250,29 @@ namespace ElleTro.Extensions
 
                 sectionSubItem.selection = FindSectionSelection(fi);
 
-                var dict_1 = new Dictionary<string, double>();
                 //Extract member dimensions.
-                dict_1 = SectionUtil.GetDimensions(fi);
-                sectionSubItem.Dimensions = dict_1;
+                var dimensions = SectionUtil.GetDimensions(fi);
+                sectionSubItem.Dimensions = dimensions;
 
                 if (material != null)
                 {
                     section.MaterialId = material.Index;
                 }
 
-                var sectionProps = SectionUtil.GetSectionProperties(element, fi, doc, material, dict_1);
+                var sectionProps = SectionUtil.GetSectionProperties(element, fi, doc, material, dimensions);
                 section.Iy = sectionProps.Iy;
                 section.Iz = sectionProps.Iz;
                 section.J = sectionProps.J;
                 section.Area = sectionProps.Area;
                 sectionSubItem.Shape = sectionProps.shape;
 
-                string CommandExportText;
-
                 // When the family has a structural section, its section-wise dimensions replace the
                 // values computed above. Otherwise no sub-item is sent and the section is referred
                 // to by name through LoadSection.
-                if (ss != null)
+                if (structuralSection != null)
                 {
                     //Get Section properties for composite sections.
-                    DimensionInfo dim_info = SectionUtil.GetSectionWiseDims(fi, ss, sectionProps);
+                    DimensionInfo dim_info = SectionUtil.GetSectionWiseDims(fi, structuralSection, sectionProps);
                     sectionSubItem.Dimensions = dim_info.DimsDict;
                     sectionSubItem.Shape = dim_info.Shape;
                     section.SectionSubItem = sectionSubItem;
@@ -285,8 +282,6 @@ namespace ElleTro.Extensions
                     section.SectionSubItem = null;
                     section.LoadSection = fi.Name;
                 }
-
-                CommandExportText = "Section " + fi.Name + " translated successful";
 
                 // The key combines the type id and the material id, so instances of one type with
                 // one material share a key.
