@@ -156,8 +156,7 @@ namespace ElleTro.Extensions
                 Parameter paramStiffness = bc.get_Parameter(builtInParameter);
                 if (paramStiffness != null)
                 {
-                    double stiffness = paramStiffness.AsDouble();
-                    AxisStiffness = stiffness;
+                    AxisStiffness = paramStiffness.AsDouble();
                 }
             }
             return AxisStiffness;
@@ -799,7 +798,6 @@ namespace ElleTro.Extensions
                         var position_per_distStart = ((dist_A_Start / dist_B_End) * 100);
 
                         var dist_A_End = xyzEnd_Conv.X > nodeA.X ? xyzEnd_Conv.X - nodeA.X : nodeA.X - xyzEnd_Conv.X;
-                        var dist_B_End_ = (nodeB.X - nodeA.X);
                         var position_per_distEnd = ((dist_A_End / dist_B_End) * 100);
 
                         position_A_Val = position_per_distStart;
@@ -901,9 +899,7 @@ namespace ElleTro.Extensions
             // No existing member joins the two nodes, so the members are split along the load
             // line. The resulting index is returned, and -1 sends the caller to the
             // intermediate-member path.
-            var memberIndex = MemberUtil.SplitMembers(startPoint, endPoint, nodes, members);
-
-            return memberIndex;
+            return MemberUtil.SplitMembers(startPoint, endPoint, nodes, members);
         }
 
         /// <summary>
@@ -956,8 +952,7 @@ namespace ElleTro.Extensions
 
         public static int findID(double x, double y, double z, List<Node> nodes)
         {
-            var ID = NodeUtil.findID(x, y, z, nodes, true);
-            return ID;
+            return NodeUtil.findID(x, y, z, nodes, true);
         }
 
         /// <summary>
@@ -973,7 +968,6 @@ namespace ElleTro.Extensions
             }
 
             double tol = 0.01;
-            int ID = 0;
             bool contains_id = false;
             for (int i = 0; i < nodes.Count(); i++)
             {
@@ -981,7 +975,6 @@ namespace ElleTro.Extensions
                 
                 if (Math.Abs(node.X - x * unit_conv) < tol && Math.Abs(node.Y - y * unit_conv) < tol && Math.Abs(node.Z - z * unit_conv) < tol)
                 {
-                    ID = node.Index;
                     contains_id = true;
                     break;
                 }
