@@ -1122,8 +1122,6 @@ namespace ElleTro.Extensions
             return new KeyValuePair<string, PlatePressure>(Convert.ToString(pressureIndex), platePressure);
         }
 
-        #region extra codes useful for our future work in Axis Local Plate
-
         /// <summary>
         /// Collects every planar face of the floor's solids from the default geometry options.
         /// </summary>
@@ -1171,7 +1169,6 @@ namespace ElleTro.Extensions
             swList.Add(1, new SelfWeight(1, "LW1"));
             return swList;
         }        
-        #endregion
 
         private static List<Autodesk.Revit.DB.XYZ> GetDistinctPoints(List<Autodesk.Revit.DB.XYZ> lstxyz)
         {
