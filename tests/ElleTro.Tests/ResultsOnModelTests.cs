@@ -125,7 +125,7 @@ namespace ElleTro.Tests
             AnalysisResultsFile analysis = AnalysisResultsFile.Read(doc.PathName);
             analysis.results["LC1"]["plate_displacements"]["displacement_z"]["13"][2] = -1.5;
             VisualizationContext context = new VisualizationContext("Displacement Z", "LC1");
-            List<PlanarFace> faces = ((Floor)new FilteredElementCollector(doc).OfClass(typeof(Floor)).First()).GetWallOpeningPlanarFaces();
+            List<PlanarFace> faces = ((Floor)new FilteredElementCollector(doc).OfClass(typeof(Floor)).First()).GetPlanarFaces();
             PlanarFace top = faces.Single(f => f.FaceNormal.Z > 0.5);
 
             // PlateDisplayUtil is internal to the add-in.

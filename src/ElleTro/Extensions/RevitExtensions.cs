@@ -1125,7 +1125,7 @@ namespace ElleTro.Extensions
         /// <summary>
         /// Collects every planar face of the floor's solids from the default geometry options.
         /// </summary>
-        public static List<Autodesk.Revit.DB.PlanarFace> GetWallOpeningPlanarFaces(this Floor floor)
+        public static List<Autodesk.Revit.DB.PlanarFace> GetPlanarFaces(this Floor floor)
         {
             var PlanarFaceList = new List<Autodesk.Revit.DB.PlanarFace>();
 
