@@ -50,52 +50,52 @@ namespace ElleTro.Extensions
             if (bc.GetBoundaryConditionsType() != BoundaryConditionsType.Point)
                 return null;
 
-            var Tx_option2 = new StringBuilder("");
-            var Ty_option2 = new StringBuilder("");
-            var Tz_option2 = new StringBuilder("");
-            var Rx_option2 = new StringBuilder("");
-            var Ry_option2 = new StringBuilder("");
-            var Rz_option2 = new StringBuilder("");
+            var Tx_code = new StringBuilder("");
+            var Ty_code = new StringBuilder("");
+            var Tz_code = new StringBuilder("");
+            var Rx_code = new StringBuilder("");
+            var Ry_code = new StringBuilder("");
+            var Rz_code = new StringBuilder("");
 
             var sp_tx = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_TRANSLATION_X);
-            Tx_option2.Append(GetSupportParameter(sp_tx));
+            Tx_code.Append(GetSupportParameter(sp_tx));
             var Rz = 0.0;
 
             // The builder holds only this axis's letter at this point, so the stiffness is read
             // only when this axis is a spring. Non-spring axes get 0.
-            var Tx = GetStiffNess(Tx_option2, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_X);
+            var Tx = GetStiffNess(Tx_code, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_X);
 
             var sp_ty = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_TRANSLATION_Y);
-            Ty_option2.Append(GetSupportParameter(sp_ty));
-            var Ty = GetStiffNess(Ty_option2, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_Y);
+            Ty_code.Append(GetSupportParameter(sp_ty));
+            var Ty = GetStiffNess(Ty_code, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_Y);
 
             var sp_tz = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_TRANSLATION_Z);
-            Tz_option2.Append(GetSupportParameter(sp_tz));
-            var Tz = GetStiffNess(Tz_option2, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_Z);
+            Tz_code.Append(GetSupportParameter(sp_tz));
+            var Tz = GetStiffNess(Tz_code, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_Z);
 
             var sp_rx = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_ROTATION_X);
-            Rx_option2.Append(GetSupportParameter(sp_rx));
-            var Rx = GetStiffNess(Rx_option2, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_X);
+            Rx_code.Append(GetSupportParameter(sp_rx));
+            var Rx = GetStiffNess(Rx_code, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_X);
 
             var sp_ry = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_ROTATION_Y);
-            Ry_option2.Append(GetSupportParameter(sp_ry));
-            var Ry = GetStiffNess(Ry_option2, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_Y);
+            Ry_code.Append(GetSupportParameter(sp_ry));
+            var Ry = GetStiffNess(Ry_code, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_Y);
 
             var sp_rz = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_ROTATION_Z);
-            Rz_option2.Append(GetSupportParameter(sp_rz));
-            Rz = GetStiffNess(Rz_option2, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_Z);
+            Rz_code.Append(GetSupportParameter(sp_rz));
+            Rz = GetStiffNess(Rz_code, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_Z);
 
             var restraint_code = new StringBuilder("");
             // The restraint code is built in the order Tx, Ty, Tz, Rx, Ry, Rz, one letter (F, R or
             // S) per axis. An axis whose parameter is missing adds nothing, so the code can be
             // shorter than six characters.
             restraint_code
-                .Append(Tx_option2)
-                .Append(Ty_option2)
-                .Append(Tz_option2)
-                .Append(Rx_option2)
-                .Append(Ry_option2)
-                .Append(Rz_option2);
+                .Append(Tx_code)
+                .Append(Ty_code)
+                .Append(Tz_code)
+                .Append(Rx_code)
+                .Append(Ry_code)
+                .Append(Rz_code);
 
             var location = bc.Point * unit_conv;
             // Every node within 0.01 of the support point gets its own Support, numbered from 1
