@@ -145,7 +145,7 @@ namespace ElleTro
                 BitmapImage logo = new BitmapImage(new Uri(seldeza_main_logo_path));
 
                 string descLogoButton = "For more help contact SeldeZa Support at https://support.example/docs/plugins/revit/";
-                var contextHelpLogoButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+                var contextHelpLogoButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
                 // Every button loads its command class by full type name from this same assembly,
                 // so renaming or moving a command class breaks the button without a compile error.
@@ -288,7 +288,7 @@ namespace ElleTro
 
         private void AddAnalysisButtons(RibbonPanel panel)
         {
-            var contextHelpAnalyButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+            var contextHelpAnalyButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
             var AnalyDropDownData = new PulldownButtonData("Analysis", "Analysis");
             AnalyDropDownData.LargeImage = new BitmapImage(new Uri(run_analysis_logo_path));
@@ -326,7 +326,7 @@ namespace ElleTro
 
         private void AddAnalysisResultButtons(RibbonPanel panel)
         {
-            var contextHelpResultButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+            var contextHelpResultButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
             var resultsDropDownDataSpl = new PulldownButtonData("anaResSplButton", "Analysis Results");
             resultsDropDownDataSpl.LargeImage = new BitmapImage(new Uri(analysis_results_logo_path));
@@ -372,7 +372,7 @@ namespace ElleTro
 
         private void AddDesignButtons(RibbonPanel panel)
         {
-            var contextHelpDesignButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+            var contextHelpDesignButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
             var designDropDownDataSpl = new PulldownButtonData("runDesignSplitBu1", "Design");
             designDropDownDataSpl.LargeImage = new BitmapImage(new Uri(run_design_logo_path));
@@ -397,15 +397,13 @@ namespace ElleTro
         {
             var pushToS3DButton = new PushButtonData("Push To S3D", "Push to S3D", Assembly.GetExecutingAssembly().Location, typeof(PushToS3DCommand).FullName);
             pushToS3DButton.ToolTip = "Push Revit Data to S3D ";
-            BitmapImage imagePushToS3d = new BitmapImage(new Uri(push_to_S3d_logo_path));
-            pushToS3DButton.LargeImage = imagePushToS3d;
+            pushToS3DButton.LargeImage = new BitmapImage(new Uri(push_to_S3d_logo_path));
 
             panel.AddItem(pushToS3DButton);
 
             var mergetoRevitButton = new PushButtonData("Merge Into Revit", "Merge Into Revit", Assembly.GetExecutingAssembly().Location, typeof(MergeToRevitCommand).FullName);
             mergetoRevitButton.ToolTip = "Merge Model Data to Revit ";
-            BitmapImage imageMergeRevit = new BitmapImage(new Uri(merge_to_revit_logo_path));
-            mergetoRevitButton.LargeImage = imageMergeRevit;
+            mergetoRevitButton.LargeImage = new BitmapImage(new Uri(merge_to_revit_logo_path));
             // The availability class decides when Merge Into Revit can be used, including when no
             // document is open. The other buttons use Revit's default availability.
             mergetoRevitButton.AvailabilityClassName = typeof(ZeroDocAvailability).FullName;
@@ -429,7 +427,7 @@ namespace ElleTro
 
         private void AddDesignResultButtons(RibbonPanel panel)
         {
-            var contextHelpResultButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, "https://support.example/docs/plugins/revit/");
+            var contextHelpResultButton = new Autodesk.Revit.UI.ContextualHelp(Autodesk.Revit.UI.ContextualHelpType.Url, SUPPORT_URL);
 
             var resultsDropDownDataSpl = new PulldownButtonData("desResSplButton", "Design Results");
             resultsDropDownDataSpl.LargeImage = new BitmapImage(new Uri(analysis_results_logo_path));

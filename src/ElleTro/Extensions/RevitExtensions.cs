@@ -50,52 +50,52 @@ namespace ElleTro.Extensions
             if (bc.GetBoundaryConditionsType() != BoundaryConditionsType.Point)
                 return null;
 
-            var Tx_option2 = new StringBuilder("");
-            var Ty_option2 = new StringBuilder("");
-            var Tz_option2 = new StringBuilder("");
-            var Rx_option2 = new StringBuilder("");
-            var Ry_option2 = new StringBuilder("");
-            var Rz_option2 = new StringBuilder("");
+            var Tx_code = new StringBuilder("");
+            var Ty_code = new StringBuilder("");
+            var Tz_code = new StringBuilder("");
+            var Rx_code = new StringBuilder("");
+            var Ry_code = new StringBuilder("");
+            var Rz_code = new StringBuilder("");
 
             var sp_tx = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_TRANSLATION_X);
-            Tx_option2.Append(GetSupportParameter(sp_tx));
+            Tx_code.Append(GetSupportParameter(sp_tx));
             var Rz = 0.0;
 
             // The builder holds only this axis's letter at this point, so the stiffness is read
             // only when this axis is a spring. Non-spring axes get 0.
-            var Tx = GetStiffNess(Tx_option2, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_X);
+            var Tx = GetStiffNess(Tx_code, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_X);
 
             var sp_ty = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_TRANSLATION_Y);
-            Ty_option2.Append(GetSupportParameter(sp_ty));
-            var Ty = GetStiffNess(Ty_option2, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_Y);
+            Ty_code.Append(GetSupportParameter(sp_ty));
+            var Ty = GetStiffNess(Ty_code, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_Y);
 
             var sp_tz = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_TRANSLATION_Z);
-            Tz_option2.Append(GetSupportParameter(sp_tz));
-            var Tz = GetStiffNess(Tz_option2, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_Z);
+            Tz_code.Append(GetSupportParameter(sp_tz));
+            var Tz = GetStiffNess(Tz_code, bc, BuiltInParameter.SUPPORT_TRANSLATIONAL_STIFFNESS_Z);
 
             var sp_rx = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_ROTATION_X);
-            Rx_option2.Append(GetSupportParameter(sp_rx));
-            var Rx = GetStiffNess(Rx_option2, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_X);
+            Rx_code.Append(GetSupportParameter(sp_rx));
+            var Rx = GetStiffNess(Rx_code, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_X);
 
             var sp_ry = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_ROTATION_Y);
-            Ry_option2.Append(GetSupportParameter(sp_ry));
-            var Ry = GetStiffNess(Ry_option2, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_Y);
+            Ry_code.Append(GetSupportParameter(sp_ry));
+            var Ry = GetStiffNess(Ry_code, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_Y);
 
             var sp_rz = bc.get_Parameter(BuiltInParameter.SUPPORT_PARAM_ROTATION_Z);
-            Rz_option2.Append(GetSupportParameter(sp_rz));
-            Rz = GetStiffNess(Rz_option2, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_Z);
+            Rz_code.Append(GetSupportParameter(sp_rz));
+            Rz = GetStiffNess(Rz_code, bc, BuiltInParameter.SUPPORT_ROTATIONAL_STIFFNESS_Z);
 
             var restraint_code = new StringBuilder("");
             // The restraint code is built in the order Tx, Ty, Tz, Rx, Ry, Rz, one letter (F, R or
             // S) per axis. An axis whose parameter is missing adds nothing, so the code can be
             // shorter than six characters.
             restraint_code
-                .Append(Tx_option2)
-                .Append(Ty_option2)
-                .Append(Tz_option2)
-                .Append(Rx_option2)
-                .Append(Ry_option2)
-                .Append(Rz_option2);
+                .Append(Tx_code)
+                .Append(Ty_code)
+                .Append(Tz_code)
+                .Append(Rx_code)
+                .Append(Ry_code)
+                .Append(Rz_code);
 
             var location = bc.Point * unit_conv;
             // Every node within 0.01 of the support point gets its own Support, numbered from 1
@@ -156,8 +156,7 @@ namespace ElleTro.Extensions
                 Parameter paramStiffness = bc.get_Parameter(builtInParameter);
                 if (paramStiffness != null)
                 {
-                    double stiffness = paramStiffness.AsDouble();
-                    AxisStiffness = stiffness;
+                    AxisStiffness = paramStiffness.AsDouble();
                 }
             }
             return AxisStiffness;
@@ -230,7 +229,7 @@ namespace ElleTro.Extensions
 
                 materials.TryGetValue(materialId, out material);
 
-                var ss = fi.Symbol.GetStructuralSection();
+                var structuralSection = fi.Symbol.GetStructuralSection();
 
                 Section section = null;
                 SectionSubItem sectionSubItem = new SectionSubItem();
@@ -250,32 +249,29 @@ namespace ElleTro.Extensions
 
                 sectionSubItem.selection = FindSectionSelection(fi);
 
-                var dict_1 = new Dictionary<string, double>();
                 //Extract member dimensions.
-                dict_1 = SectionUtil.GetDimensions(fi);
-                sectionSubItem.Dimensions = dict_1;
+                var dimensions = SectionUtil.GetDimensions(fi);
+                sectionSubItem.Dimensions = dimensions;
 
                 if (material != null)
                 {
                     section.MaterialId = material.Index;
                 }
 
-                var sectionProps = SectionUtil.GetSectionProperties(element, fi, doc, material, dict_1);
+                var sectionProps = SectionUtil.GetSectionProperties(element, fi, doc, material, dimensions);
                 section.Iy = sectionProps.Iy;
                 section.Iz = sectionProps.Iz;
                 section.J = sectionProps.J;
                 section.Area = sectionProps.Area;
                 sectionSubItem.Shape = sectionProps.shape;
 
-                string CommandExportText;
-
                 // When the family has a structural section, its section-wise dimensions replace the
                 // values computed above. Otherwise no sub-item is sent and the section is referred
                 // to by name through LoadSection.
-                if (ss != null)
+                if (structuralSection != null)
                 {
                     //Get Section properties for composite sections.
-                    DimensionInfo dim_info = SectionUtil.GetSectionWiseDims(fi, ss, sectionProps);
+                    DimensionInfo dim_info = SectionUtil.GetSectionWiseDims(fi, structuralSection, sectionProps);
                     sectionSubItem.Dimensions = dim_info.DimsDict;
                     sectionSubItem.Shape = dim_info.Shape;
                     section.SectionSubItem = sectionSubItem;
@@ -285,8 +281,6 @@ namespace ElleTro.Extensions
                     section.SectionSubItem = null;
                     section.LoadSection = fi.Name;
                 }
-
-                CommandExportText = "Section " + fi.Name + " translated successful";
 
                 // The key combines the type id and the material id, so instances of one type with
                 // one material share a key.
@@ -716,15 +710,15 @@ namespace ElleTro.Extensions
             Document doc, int DLindex, Dictionary<ElementId, SkyCivAPI.Models.Material> materials)
         {
             double unit_conv = 1;
-            double unit_conv_load = 1;
+            double unit_conv_length = 1;
             var dlList = new List<KeyValuePair<string, DL>>();
 
             if (RevitCommandExport.unit_system == "METRIC")
             {
-                // Note the naming here: unit_conv scales forces and unit_conv_load scales
+                // Note the naming here: unit_conv scales forces and unit_conv_length scales
                 // coordinates.
                 unit_conv = BaseUtil.GetConversionUnit("KilonewtonsPerMeter", "from");
-                unit_conv_load = BaseUtil.GetConversionUnit("Meters", "from");
+                unit_conv_length = BaseUtil.GetConversionUnit("Meters", "from");
             }
             else
             {
@@ -735,8 +729,8 @@ namespace ElleTro.Extensions
             var xyzStart = element.StartPoint;
             var xyzEnd = element.EndPoint;
 
-            var xyzStart_Conv = new XYZ(element.StartPoint.X * unit_conv_load, element.StartPoint.Y * unit_conv_load, element.StartPoint.Z * unit_conv_load);
-            var xyzEnd_Conv = new XYZ(element.EndPoint.X * unit_conv_load, element.EndPoint.Y * unit_conv_load, element.EndPoint.Z * unit_conv_load);
+            var xyzStart_Conv = new XYZ(element.StartPoint.X * unit_conv_length, element.StartPoint.Y * unit_conv_length, element.StartPoint.Z * unit_conv_length);
+            var xyzEnd_Conv = new XYZ(element.EndPoint.X * unit_conv_length, element.EndPoint.Y * unit_conv_length, element.EndPoint.Z * unit_conv_length);
 
             // FindMember returns -1 when no single member joins the two end nodes. In that case,
             // the members lying between the ends are collected instead.
@@ -785,8 +779,8 @@ namespace ElleTro.Extensions
                     else
                     {
                         //Use original drawn DL member coordinates
-                        xyzStart_Conv = new XYZ(element.StartPoint.X * unit_conv_load, element.StartPoint.Y * unit_conv_load, element.StartPoint.Z * unit_conv_load);
-                        xyzEnd_Conv = new XYZ(element.EndPoint.X * unit_conv_load, element.EndPoint.Y * unit_conv_load, element.EndPoint.Z * unit_conv_load);
+                        xyzStart_Conv = new XYZ(element.StartPoint.X * unit_conv_length, element.StartPoint.Y * unit_conv_length, element.StartPoint.Z * unit_conv_length);
+                        xyzEnd_Conv = new XYZ(element.EndPoint.X * unit_conv_length, element.EndPoint.Y * unit_conv_length, element.EndPoint.Z * unit_conv_length);
                     }
 
                     bool PositionA = false;
@@ -804,7 +798,6 @@ namespace ElleTro.Extensions
                         var position_per_distStart = ((dist_A_Start / dist_B_End) * 100);
 
                         var dist_A_End = xyzEnd_Conv.X > nodeA.X ? xyzEnd_Conv.X - nodeA.X : nodeA.X - xyzEnd_Conv.X;
-                        var dist_B_End_ = (nodeB.X - nodeA.X);
                         var position_per_distEnd = ((dist_A_End / dist_B_End) * 100);
 
                         position_A_Val = position_per_distStart;
@@ -906,9 +899,7 @@ namespace ElleTro.Extensions
             // No existing member joins the two nodes, so the members are split along the load
             // line. The resulting index is returned, and -1 sends the caller to the
             // intermediate-member path.
-            var memberIndex = MemberUtil.SplitMembers(startPoint, endPoint, nodes, members);
-
-            return memberIndex;
+            return MemberUtil.SplitMembers(startPoint, endPoint, nodes, members);
         }
 
         /// <summary>
@@ -961,8 +952,7 @@ namespace ElleTro.Extensions
 
         public static int findID(double x, double y, double z, List<Node> nodes)
         {
-            var ID = NodeUtil.findID(x, y, z, nodes, true);
-            return ID;
+            return NodeUtil.findID(x, y, z, nodes, true);
         }
 
         /// <summary>
@@ -978,7 +968,6 @@ namespace ElleTro.Extensions
             }
 
             double tol = 0.01;
-            int ID = 0;
             bool contains_id = false;
             for (int i = 0; i < nodes.Count(); i++)
             {
@@ -986,7 +975,6 @@ namespace ElleTro.Extensions
                 
                 if (Math.Abs(node.X - x * unit_conv) < tol && Math.Abs(node.Y - y * unit_conv) < tol && Math.Abs(node.Z - z * unit_conv) < tol)
                 {
-                    ID = node.Index;
                     contains_id = true;
                     break;
                 }
@@ -1039,7 +1027,7 @@ namespace ElleTro.Extensions
         /// load's boundary. Only the first force vector is used.
         /// </summary>
         public static KeyValuePair<string, PlatePressure>? ToPlatePressure(this AreaLoad element, List<Node> nodes, IDictionary<ElementId, SkyCivAPI.Models.Material> materials,
-            Document doc, int plateIndex, List<KeyValuePair<string, Plate>> plates)
+            Document doc, int pressureIndex, List<KeyValuePair<string, Plate>> plates)
         {
             double unit_conv = 1;
             if (RevitCommandExport.unit_system == "METRIC")
@@ -1052,7 +1040,7 @@ namespace ElleTro.Extensions
                 //lb/ft2 to kip/ft2
                 unit_conv = BaseUtil.GetConversionUnit("KipsPerSquareFoot", "from");
             }
-            var platePressure = new PlatePressure(plateIndex);
+            var platePressure = new PlatePressure(pressureIndex);
 
             var vec = element.ForceVector1;
 
@@ -1063,12 +1051,12 @@ namespace ElleTro.Extensions
             platePressure.LoadGroup = (element.LoadCase != null ? element.LoadCase.Name : "");
             platePressure.Axes = "global";
 
-            var crv = element.GetLoops();
+            var loops = element.GetLoops();
 
-            foreach (var curve in crv)
+            foreach (var loop in loops)
             {
-                var sss = new StringBuilder("");
-                var crvIter = curve.GetCurveLoopIterator();
+                var loopNodeIds = new StringBuilder("");
+                var crvIter = loop.GetCurveLoopIterator();
                 crvIter.Reset();
 
                 while (crvIter.MoveNext())
@@ -1080,22 +1068,22 @@ namespace ElleTro.Extensions
                     if (currentCurve is Autodesk.Revit.DB.Line)
                     {
                         var le = (Autodesk.Revit.DB.Line)currentCurve;
-                        sss.Append(findID(le.Origin.X, le.Origin.Y, le.Origin.Z, nodes).ToString() + ",");
+                        loopNodeIds.Append(findID(le.Origin.X, le.Origin.Y, le.Origin.Z, nodes).ToString() + ",");
                     }
                 }
 
-                var ssss = sss.ToString();
+                var loopNodesStr = loopNodeIds.ToString();
 
-                if (ssss.EndsWith(","))
+                if (loopNodesStr.EndsWith(","))
                 {
-                    ssss = ssss.Substring(0, ssss.LastIndexOf(","));
+                    loopNodesStr = loopNodesStr.Substring(0, loopNodesStr.LastIndexOf(","));
                 }
 
                 // Sorting the ids lets the load loop be compared with a plate outline regardless
                 // of starting point or direction. A loop that yields no ids gives an empty string,
                 // which matches no plate.
-                ssss = string.Join(",",
-                        ssss.ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(
+                loopNodesStr = string.Join(",",
+                        loopNodesStr.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(
                             x => int.Parse(x)).OrderBy(x => x));
 
                 foreach (var plt in plates)
@@ -1113,34 +1101,31 @@ namespace ElleTro.Extensions
 
                     // Plates with an empty outline are skipped, because parsing their ids would
                     // throw.
-                    if (compareWithPl.ToString() == "")
+                    if (compareWithPl == "")
                     {
                         continue;
                     }
 
                     var compareWithPlString = string.Join(",",
-                        compareWithPl.ToString().Split(Convert.ToChar(",")).Select(
+                        compareWithPl.Split(Convert.ToChar(",")).Select(
                             x => int.Parse(x)).OrderBy(x => x));
 
                     // Every matching plate overwrites PlateId, so the last match wins. With no
                     // match, PlateId keeps its constructed value.
-                    if (ssss == compareWithPlString)
+                    if (loopNodesStr == compareWithPlString)
                     {
                         platePressure.PlateId = int.Parse(plt.Key);
                     }
                 }
             }
 
-            var areaLoadParStr = new KeyValuePair<string, PlatePressure>(Convert.ToString(plateIndex), platePressure);
-            return areaLoadParStr;
+            return new KeyValuePair<string, PlatePressure>(Convert.ToString(pressureIndex), platePressure);
         }
-
-        #region extra codes useful for our future work in Axis Local Plate
 
         /// <summary>
         /// Collects every planar face of the floor's solids from the default geometry options.
         /// </summary>
-        public static List<Autodesk.Revit.DB.PlanarFace> GetWallOpeningPlanarFaces(this Floor floor)
+        public static List<Autodesk.Revit.DB.PlanarFace> GetPlanarFaces(this Floor floor)
         {
             var PlanarFaceList = new List<Autodesk.Revit.DB.PlanarFace>();
 
@@ -1184,7 +1169,6 @@ namespace ElleTro.Extensions
             swList.Add(1, new SelfWeight(1, "LW1"));
             return swList;
         }        
-        #endregion
 
         private static List<Autodesk.Revit.DB.XYZ> GetDistinctPoints(List<Autodesk.Revit.DB.XYZ> lstxyz)
         {
@@ -1345,28 +1329,28 @@ namespace ElleTro.Extensions
                 // entry leaves that end fully fixed.
                 if (releaseValues != null && releaseValues.Count > 0)
                 {
-                    var amskInfo = releaseValues[0];
+                    var startRelease = releaseValues[0];
 
                     if (releaseValues != null)
                     {
-                        fx1 = amskInfo.Fx;
-                        fy1 = amskInfo.Fy;
-                        fz1 = amskInfo.Fz;
-                        mx1 = amskInfo.Mx;
-                        my1 = amskInfo.My;
-                        mz1 = amskInfo.Mz;
+                        fx1 = startRelease.Fx;
+                        fy1 = startRelease.Fy;
+                        fz1 = startRelease.Fz;
+                        mx1 = startRelease.Mx;
+                        my1 = startRelease.My;
+                        mz1 = startRelease.Mz;
                     }
 
                     if (releaseValues.Count > 1)
                     {
-                        var amskInfo_ = releaseValues[1];
+                        var endRelease = releaseValues[1];
 
-                        fx2 = amskInfo_.Fx;
-                        fy2 = amskInfo_.Fy;
-                        fz2 = amskInfo_.Fz;
-                        mx2 = amskInfo_.Mx;
-                        my2 = amskInfo_.My;
-                        mz2 = amskInfo_.Mz;
+                        fx2 = endRelease.Fx;
+                        fy2 = endRelease.Fy;
+                        fz2 = endRelease.Fz;
+                        mx2 = endRelease.Mx;
+                        my2 = endRelease.My;
+                        mz2 = endRelease.Mz;
                     }
                 }
                 //........Use Startpoint and Endpoint of the Analytical Member
@@ -1387,14 +1371,14 @@ namespace ElleTro.Extensions
                             if (memberParamInt != 0)
                             {
                                 //Exisiting index needs to be changed
-                                var existingMemberIndex = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
+                                var existingMember = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
 
-                                if (existingMemberIndex != null)
+                                if (existingMember != null)
                                 {
-                                    if (!existingMemberIndex.Equals(match))
+                                    if (!existingMember.Equals(match))
                                     {
                                         //Reindex Old Member
-                                        existingMemberIndex.Index = members.Max(x => x.Index) + 1;
+                                        existingMember.Index = members.Max(x => x.Index) + 1;
                                     }
                                 }
 
@@ -1422,12 +1406,12 @@ namespace ElleTro.Extensions
                                 if (memberParamInt != 0)
                                 {
                                     //Exisiting index needs to be changed
-                                    var existingMemberIndex = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
+                                    var existingMember = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
 
-                                    if (existingMemberIndex != null)
+                                    if (existingMember != null)
                                     {
                                         //Reindex Old Member
-                                        existingMemberIndex.Index = members.Max(x => x.Index) + 1;
+                                        existingMember.Index = members.Max(x => x.Index) + 1;
                                     }
 
                                     //Update member index from Revit
