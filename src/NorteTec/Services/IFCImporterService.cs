@@ -104,7 +104,7 @@ namespace NorteTec.Services
         ElementId CreateDirectShapeLine(Document doc, Curve longestEdge, BuiltInCategory cat)
         {
             DirectShape ds = DirectShape.CreateElement(doc, new ElementId(cat));
-            ds.SetShape(new List<GeometryObject>() { (GeometryObject)longestEdge });
+            ds.SetShape(new List<GeometryObject>() { longestEdge });
             return ds.Id;
         }
 

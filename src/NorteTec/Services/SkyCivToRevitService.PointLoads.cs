@@ -48,7 +48,7 @@ namespace NorteTec.Services
                     // pos is a percentage along the member, so it is divided by 100. For a member
                     // from (0,0,0) to (8,0,0), pos 25 gives (2,0,0).
                     var norm_node_mem_ratio = mem_len.Multiply(node / 100);
-                    xyz = start_pos.Add((XYZ)norm_node_mem_ratio);
+                    xyz = start_pos.Add(norm_node_mem_ratio);
                     // The level is fetched once, as the first Level in the document, and reused
                     // for every later load.
                     if (level == null)

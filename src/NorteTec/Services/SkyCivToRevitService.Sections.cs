@@ -330,7 +330,7 @@ namespace NorteTec.Services
 
 
                                     var sectionUtils = new SectionUtil();
-                                    StructuralSection creationSS_analysis = sectionUtils.CreateStructuralSection(sectionIndex, (string)skyciv_unit_system);
+                                    StructuralSection creationSS_analysis = sectionUtils.CreateStructuralSection(sectionIndex, skyciv_unit_system);
                                     FamilyInstance fi = null;
 
 
@@ -356,7 +356,7 @@ namespace NorteTec.Services
 
 
                                         // only do the offsets
-                                        OffsetUtil.ApplyOffsets(offsetDoc, structure_obj["settings"], (double)section_length_conv_factor,
+                                        OffsetUtil.ApplyOffsets(offsetDoc, structure_obj["settings"], section_length_conv_factor,
                                             fi, sectionIndex, structuralType, memberOffsets);
                                     }
 
@@ -395,7 +395,7 @@ namespace NorteTec.Services
                                         fi.Symbol.SetStructuralSection(creationSS_analysis);
                                         fi.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM).Set(mat_final.Id);
 
-                                        OffsetUtil.ApplyOffsets(doc, structure_obj["settings"], (double)section_length_conv_factor,
+                                        OffsetUtil.ApplyOffsets(doc, structure_obj["settings"], section_length_conv_factor,
                                             fi, sectionIndex, structuralType, memberOffsets);
 
                                         // The rotation angle is read straight from the member

@@ -63,13 +63,13 @@ namespace NorteTec.Services
 
                 // When no member matched, member_number stays 0, so the support is skipped unless
                 // member_ids holds a key 0.
-                if (!member_ids.ContainsKey(Convert.ToInt32(member_number)))
+                if (!member_ids.ContainsKey(member_number))
                     continue;
 
                 Curve curve = null;
                 ElementId member_id = null;
 
-                member_ids.TryGetValue(Convert.ToInt32(member_number), out member_id);
+                member_ids.TryGetValue(member_number, out member_id);
 
                 FamilyInstance memberFI = doc.GetElement(member_id) as FamilyInstance;
                 AnalyticalElement AM = BaseUtil.GetAnalyticalModel(doc, memberFI);

@@ -31,14 +31,14 @@ namespace NorteTec.Services
             bool flag = false;
             // FirstOrDefault gives null when the document has no 3D view family type, so
             // viewFamilyType.Id assumes such a type exists.
-            ViewFamilyType viewFamilyType = ((IEnumerable<Autodesk.Revit.DB.ViewFamilyType>)((IEnumerable)new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.ViewFamilyType)).ToElements()).Cast<Autodesk.Revit.DB.ViewFamilyType>()).FirstOrDefault<Autodesk.Revit.DB.ViewFamilyType>((Func<Autodesk.Revit.DB.ViewFamilyType, bool>)(vft => vft.ViewFamily == ViewFamily.ThreeDimensional));
+            ViewFamilyType viewFamilyType = new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.ViewFamilyType)).ToElements().Cast<Autodesk.Revit.DB.ViewFamilyType>().FirstOrDefault<Autodesk.Revit.DB.ViewFamilyType>(vft => vft.ViewFamily == ViewFamily.ThreeDimensional);
             using (Autodesk.Revit.DB.Transaction transaction = new Autodesk.Revit.DB.Transaction(doc, "create 3D view"))
             {
                 transaction.Start();
                 View3D view3D = View3D.CreateIsometric(doc, viewFamilyType.Id);
                 if (view3D != null)
                 {
-                    ((Autodesk.Revit.DB.Element)view3D).Name = "SkyCiv-3D";
+                    view3D.Name = "SkyCiv-3D";
                     flag = true;
                 }
                 transaction.Commit();
@@ -48,19 +48,19 @@ namespace NorteTec.Services
 
         private static void CreateRotatedCroppedView(Autodesk.Revit.DB.Document doc)
         {
-            List<View3D> list = ((IEnumerable)((FilteredElementCollector)new FilteredElementCollector(doc).OfClass(typeof(View3D))).ToList<Autodesk.Revit.DB.Element>()).Cast<View3D>().ToList<View3D>();
+            List<View3D> list = new FilteredElementCollector(doc).OfClass(typeof(View3D)).ToList<Autodesk.Revit.DB.Element>().Cast<View3D>().ToList<View3D>();
             
             // This takes the first 3D view the collector returns, so it assumes the document holds
             // at least one 3D view.
-            View view = (View)list[0];
-            View v = (View)null;
+            View view = list[0];
+            View v = null;
             using (Autodesk.Revit.DB.Transaction transaction = new Autodesk.Revit.DB.Transaction(doc))
             {
                 transaction.Start("3D View");
                 v = view;
                 transaction.Commit();
             }
-            Autodesk.Revit.DB.Element e = (Autodesk.Revit.DB.Element)null;
+            Autodesk.Revit.DB.Element e = null;
             using (TransactionGroup transactionGroup = new TransactionGroup(doc))
             {
                 // The crop box element cannot be fetched directly, so it is found by difference.
@@ -97,7 +97,7 @@ namespace NorteTec.Services
                 // Revit measures angles in radians, so 1.5707963267948966 is pi/2: the crop box
                 // element turns a quarter turn about the vertical axis through the crop box
                 // centre.
-                ElementTransformUtils.RotateElement(doc, e.Id, (Autodesk.Revit.DB.Line)line, 1.5707963267948966);
+                ElementTransformUtils.RotateElement(doc, e.Id, line, 1.5707963267948966);
                 transaction.Commit();
             }
         }
