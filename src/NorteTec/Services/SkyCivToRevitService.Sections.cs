@@ -84,28 +84,28 @@ namespace NorteTec.Services
 
                             // Section ids are compared as strings against the section property
                             // names, so "1" and "01" do not match.
-                            var sectionKey = sections.Where(sec => ((JProperty)sec.section).Name == member["section_id"].Value.ToString()).ToList();
+                            var matchingSections = sections.Where(sec => ((JProperty)sec.section).Name == member["section_id"].Value.ToString()).ToList();
 
                             // Node keys are the string forms of node_A and node_B. The start node
-                            // t is also the insertion point for columns. If both nodes give the
+                            // startPoint is also the insertion point for columns. If both nodes give the
                             // same point, Line.CreateBound throws.
-                            XYZ t = SeldeZaNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_A"].Value)], vertical_axis);
+                            XYZ startPoint = SeldeZaNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_A"].Value)], vertical_axis);
 
-                            XYZ x = SeldeZaNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_B"].Value)], vertical_axis);
+                            XYZ endPoint = SeldeZaNodeHandler.ConvertNode(nodes[System.Convert.ToString(member["node_B"].Value)], vertical_axis);
 
-                            Line geomline = Line.CreateBound(t, x);
-                            var g = sectionKey.Distinct();
+                            Line geomline = Line.CreateBound(startPoint, endPoint);
+                            var distinctSections = matchingSections.Distinct();
                             // A member is skipped unless exactly one section matches. No match and
                             // duplicate matches are both dropped without any message.
-                            if (g.Count() == 1)
+                            if (distinctSections.Count() == 1)
                             {   
                                 // Created hte line, now slot in section
-                                JToken sectionIndex = ((JProperty)g.SingleOrDefault().section).First;
+                                JToken memberSection = ((JProperty)distinctSections.SingleOrDefault().section).First;
 
                                 int memberId = int.Parse(item.Name);
                                 String sk_roleType = BaseUtil.GetStructuralRole(memberId, columnMembers);
 
-                                int vv = int.Parse(sectionIndex["material_id"].ToString()); // material id
+                                int materialId = int.Parse(memberSection["material_id"].ToString()); // material id
 
                                 IEnumerable<dynamic> allMaterials = structure_obj["materials"];
                                 // The material search runs again for every member. If no material
@@ -116,7 +116,7 @@ namespace NorteTec.Services
                                 foreach (var material in materials)
                                 {
                                     if (material == null) continue;
-                                    if (int.Parse(material.matIter.Name) == vv)
+                                    if (int.Parse(material.matIter.Name) == materialId)
                                     {
                                         selected_material = material.matIter.Value;
                                         break;
@@ -173,11 +173,11 @@ namespace NorteTec.Services
                                     // With "Y" up, a node at (0, 3, 0) has height 3.
                                     if (vertical_axis == "Y")
                                     {
-                                        point2 = x.Y;
+                                        point2 = endPoint.Y;
                                     }
                                     else
                                     {
-                                        point2 = x.Z;
+                                        point2 = endPoint.Z;
                                     }
 
 
@@ -189,15 +189,15 @@ namespace NorteTec.Services
 
                                     if (vertical_axis == "Y")
                                     {
-                                        point1 = t.Y;
-                                        point2 = x.Y;
+                                        point1 = startPoint.Y;
+                                        point2 = endPoint.Y;
                                     }
                                     else
                                     {
-                                        point1 = t.Z;
-                                        point2 = x.Z;
+                                        point1 = startPoint.Z;
+                                        point2 = endPoint.Z;
                                     }
-                                    dist = NodeUtil.GetDist2points(t, x);
+                                    dist = NodeUtil.GetDist2points(startPoint, endPoint);
 
                                     if (elementLevelDict.Count > 0)
                                     {
@@ -254,7 +254,7 @@ namespace NorteTec.Services
                                     familyCreationModel.UnitSystem = "imperial";
                                 }
 
-                                familyCreationModel.Section = sectionIndex;
+                                familyCreationModel.Section = memberSection;
                                 // The building model side is always treated as imperial, whatever
                                 // the JSON units are.
                                 revit_unit_system = "IMPERIAL";
@@ -262,7 +262,7 @@ namespace NorteTec.Services
 
                                 // do logic to create family
 
-                                familyCreationModel.FamilyName = sectionIndex["name"]?.ToString() + "_" + (familyCreationModel.StructuralType).ToString();
+                                familyCreationModel.FamilyName = memberSection["name"]?.ToString() + "_" + (familyCreationModel.StructuralType).ToString();
 
                                  Transaction t1 = null;
                                 // Transaction instansiating members
@@ -330,7 +330,7 @@ namespace NorteTec.Services
 
 
                                     var sectionUtils = new SectionUtil();
-                                    StructuralSection creationSS_analysis = sectionUtils.CreateStructuralSection(sectionIndex, skyciv_unit_system);
+                                    StructuralSection creationSS_analysis = sectionUtils.CreateStructuralSection(memberSection, skyciv_unit_system);
                                     FamilyInstance fi = null;
 
 
@@ -339,7 +339,7 @@ namespace NorteTec.Services
                                     // levels.
                                     if (structuralType == StructuralType.Column)
                                     {
-                                        fi = doc.Create.NewFamilyInstance(t, fs, wLevel, structuralType);
+                                        fi = doc.Create.NewFamilyInstance(startPoint, fs, wLevel, structuralType);
                                         fi.Category.Material = mat_final;
 
                                         var locationLevel = fi.get_Parameter(BuiltInParameter.FAMILY_LEVEL_PARAM);
@@ -357,7 +357,7 @@ namespace NorteTec.Services
 
                                         // only do the offsets
                                         OffsetUtil.ApplyOffsets(offsetDoc, structure_obj["settings"], section_length_conv_factor,
-                                            fi, sectionIndex, structuralType, memberOffsets);
+                                            fi, memberSection, structuralType, memberOffsets);
                                     }
 
 
@@ -396,7 +396,7 @@ namespace NorteTec.Services
                                         fi.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM).Set(mat_final.Id);
 
                                         OffsetUtil.ApplyOffsets(doc, structure_obj["settings"], section_length_conv_factor,
-                                            fi, sectionIndex, structuralType, memberOffsets);
+                                            fi, memberSection, structuralType, memberOffsets);
 
                                         // The rotation angle is read straight from the member
                                         // JSON, so the key must be present.
