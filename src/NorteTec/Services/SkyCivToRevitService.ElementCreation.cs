@@ -152,21 +152,21 @@ namespace NorteTec.Services
         public static void CreateWall(Document doc, List<XYZ> base_list, Level level, double thickness)
         {
             // Starts high so that the first point's Z replaces it. After the loop it holds the
-            // lowest Z, despite its name, and is later used as the base offset.
-            double max_height = 100000000;
+            // lowest Z and is later used as the base offset.
+            double lowest_height = 100000000;
 
             foreach (XYZ pt in base_list)
             {
-                if (pt.Z < max_height)
+                if (pt.Z < lowest_height)
                 {
-                    max_height = pt.Z;
+                    lowest_height = pt.Z;
                 }
             }
 
             List<XYZ> base_edge_list = new List<XYZ>();
             foreach (var pt in base_list)
             {
-                if (Math.Abs(max_height - pt.Z) <= tol)
+                if (Math.Abs(lowest_height - pt.Z) <= tol)
                 {
                     // Keeps only the first two points found at the lowest Z, in list order. These
                     // two points become the wall's base line.
@@ -198,28 +198,28 @@ namespace NorteTec.Services
                 t1.Start();
                 ElementId walltypeid = doc.GetDefaultElementTypeId(ElementTypeGroup.WallType);
                 // The lowest Z is passed as the base offset from the level.
-                Wall w = Wall.Create(doc, line, walltypeid, level.Id, height, max_height, false, true);
+                Wall w = Wall.Create(doc, line, walltypeid, level.Id, height, lowest_height, false, true);
 
                 //Changing wall thickness
                 CompoundStructure cs = w.WallType.GetCompoundStructure();
-                int CoreNo = 0;
+                int layerIndex = 0;
 
                 IList<CompoundStructureLayer> layers = cs.GetLayers();
 
-                int num = layers.Count;
+                int layerCount = layers.Count;
 
                 // The thickness is converted by section_length_conv_factor and split evenly over
                 // the layers. For example, 0.3 converted on a type with 3 layers gives each layer
                 // a third.
                 var thickness_ft = section_length_conv_factor * thickness;
 
-                var width = thickness_ft / num;
+                var width = thickness_ft / layerCount;
 
                 // Widths are written from the first layer onward, one index per layer.
                 foreach (var layer in layers)
                 {
-                    cs.SetLayerWidth(CoreNo, width);
-                    CoreNo++;
+                    cs.SetLayerWidth(layerIndex, width);
+                    layerIndex++;
                 }
 
                 // This changes the wall type, so every wall of this type takes the new thickness.
@@ -275,8 +275,8 @@ namespace NorteTec.Services
                 {
                     point2 = new XYZ(base_list[i + 1].X, base_list[i + 1].Y, base_list[i + 1].Z);
                 }
-                Curve wallCurve = Line.CreateBound(point, point2);
-                curveloop.Append(wallCurve);
+                Curve edge = Line.CreateBound(point, point2);
+                curveloop.Append(edge);
             }
 
 
@@ -320,20 +320,20 @@ namespace NorteTec.Services
 
                 //Changing floors thickness
                 CompoundStructure cs = floor.FloorType.GetCompoundStructure();
-                int CoreNo = 0;
+                int layerIndex = 0;
 
                 IList<CompoundStructureLayer> layers = cs.GetLayers();
 
-                int num = layers.Count;
+                int layerCount = layers.Count;
 
                 var thickness_ft = section_length_conv_factor * thickness;
 
-                var width = thickness_ft / num;
+                var width = thickness_ft / layerCount;
 
                 foreach (var layer in layers)
                 {
-                    cs.SetLayerWidth(CoreNo, width);
-                    CoreNo++;
+                    cs.SetLayerWidth(layerIndex, width);
+                    layerIndex++;
                 }
 
                 // This changes the floor type, so every floor of this type takes the new
@@ -413,16 +413,16 @@ namespace NorteTec.Services
                 slopeAllowance = Math.Abs(slope_xz);
             }
 
-            Line line2 = null;
+            Line slopeArrow = null;
             // The slope arrow runs from the lowest towards the highest point along the plan axis
             // on which they lie farther apart.
             if (Math.Abs(highest.Subtract(lowest).X) >= Math.Abs(highest.Subtract(lowest).Y))
             {
-                line2 = Line.CreateBound(new XYZ(lowest.X, 0, base_level), new XYZ(highest.X, 0, base_level));
+                slopeArrow = Line.CreateBound(new XYZ(lowest.X, 0, base_level), new XYZ(highest.X, 0, base_level));
             }
             else
             {
-                line2 = Line.CreateBound(new XYZ(0, lowest.Y, base_level), new XYZ(0, highest.Y, base_level));
+                slopeArrow = Line.CreateBound(new XYZ(0, lowest.Y, base_level), new XYZ(0, highest.Y, base_level));
             }
 
             CurveLoop curveloop = new CurveLoop();           
@@ -430,7 +430,7 @@ namespace NorteTec.Services
             for (int i = 0; i <= length; i++)
             {
                 // Every boundary point is dropped to base_level, so the floor's slope comes only
-                // from line2 and slopeAllowance.
+                // from slopeArrow and slopeAllowance.
                 XYZ point = new XYZ(base_list[i].X, base_list[i].Y, base_level);
                 XYZ point2;
                 if (i == length)
@@ -441,8 +441,8 @@ namespace NorteTec.Services
                 {
                     point2 = new XYZ(base_list[i + 1].X, base_list[i + 1].Y, base_level);
                 }
-                Curve wallCurve = Line.CreateBound(point, point2);
-                curveloop.Append(wallCurve);
+                Curve edge = Line.CreateBound(point, point2);
+                curveloop.Append(edge);
             }
 
             Transaction t1 = new Transaction(doc, "Create Slabs");
@@ -465,7 +465,7 @@ namespace NorteTec.Services
                 {
 
                     ElementId floorTypeId = Floor.GetDefaultFloorType(doc, false);                    
-                    floor = Autodesk.Revit.DB.Floor.Create(doc, new List<CurveLoop> { curveloop }, floorTypeId, level2.Id, true, line2, slopeAllowance);
+                    floor = Autodesk.Revit.DB.Floor.Create(doc, new List<CurveLoop> { curveloop }, floorTypeId, level2.Id, true, slopeArrow, slopeAllowance);
                     var analyticalPanel = AnalyticalPanel.Create(doc, curveloop);
                     AnalyticalToPhysicalAssociationManager manager = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc);
                     manager.AddAssociation(analyticalPanel.Id, floor.Id);
@@ -478,20 +478,20 @@ namespace NorteTec.Services
                 // This changes the floor type, so every floor of this type takes the new
                 // thickness.
                 CompoundStructure cs = floor.FloorType.GetCompoundStructure();
-                int CoreNo = 0;
+                int layerIndex = 0;
 
                 IList<CompoundStructureLayer> layers = cs.GetLayers();
 
-                int num = layers.Count;
+                int layerCount = layers.Count;
 
                 var thickness_ft = section_length_conv_factor * thickness;
 
-                var width = thickness_ft / num;
+                var width = thickness_ft / layerCount;
 
                 foreach (var layer in layers)
                 {
-                    cs.SetLayerWidth(CoreNo, width);
-                    CoreNo++;
+                    cs.SetLayerWidth(layerIndex, width);
+                    layerIndex++;
                 }
 
                 floor.FloorType.SetCompoundStructure(cs);
