@@ -65,14 +65,14 @@ namespace NorteTec.Services
                     // The node index counts null entries too, so it matches the node's position in
                     // nodes_obj. It stays -1, which matches no member, if no node compares equal.
                     int node_iterator = 0;
-                    int is_node = -1;
+                    int start_node_index = -1;
 
                     foreach (dynamic node in nodes_obj) {
                         if (node != null) {
                             if (GetNodeValue(spNode, 0) == GetNodeValue(node, 0) &&
                                 GetNodeValue(spNode, 1) == GetNodeValue(node, 1) &&
                                 GetNodeValue(spNode, 2) == GetNodeValue(node, 2)) {
-                                is_node = node_iterator;
+                                start_node_index = node_iterator;
                                 break;
                             }
                         }
@@ -97,14 +97,14 @@ namespace NorteTec.Services
                     }
 
                     node_iterator = 0;
-                    int ie_node = -1;
+                    int end_node_index = -1;
 
                     foreach (dynamic node in nodes_obj) {
                         if (node != null) {
                             if (GetNodeValue(epNode, 0) == GetNodeValue(node, 0) &&
                                 GetNodeValue(epNode, 1) == GetNodeValue(node, 1) &&
                                 GetNodeValue(epNode, 2) == GetNodeValue(node, 2)) {
-                                ie_node = node_iterator;
+                                end_node_index = node_iterator;
                                 break;
                             }
                         }
@@ -113,29 +113,29 @@ namespace NorteTec.Services
 
                     // Members are read by string key "0", "1", …, matching this counter. The key
                     // must equal the member's enumeration position.
-                    int iterator_move_story = 0;
+                    int member_index = 0;
                     int members_count = (members as JObject).Count;
 
                     // Iterate over the array of member connections
                     foreach (dynamic member in members) {
 
-                        if (member != null && members[iterator_move_story.ToString()] != null) {
+                        if (member != null && members[member_index.ToString()] != null) {
 
                             // Get Member A Connection number.
-                            if (members[iterator_move_story.ToString()]["node_A"].Value == is_node &&
-                                members[iterator_move_story.ToString()]["node_B"].Value == ie_node) {
+                            if (members[member_index.ToString()]["node_A"].Value == start_node_index &&
+                                members[member_index.ToString()]["node_B"].Value == end_node_index) {
                                 Parameter param_num = eAM.LookupParameter("Member Number");
                                 // If the element has no "Member Number" parameter, nothing is
                                 // written, but the search still stops at the first match.
                                 if (param_num != null) {
                                     // The member's number is its key, which equals the position.
-                                    param_num.Set(iterator_move_story.ToString());
+                                    param_num.Set(member_index.ToString());
                                 }
                                 break;
                             }
                         }
 
-                        iterator_move_story++;
+                        member_index++;
                     }
 
                     k++;

@@ -28,7 +28,7 @@ namespace NorteTec.Services
         private static bool create3DView(
       Autodesk.Revit.DB.Document doc)
         {
-            bool flag = false;
+            bool created = false;
             // FirstOrDefault gives null when the document has no 3D view family type, so
             // viewFamilyType.Id assumes such a type exists.
             ViewFamilyType viewFamilyType = new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.ViewFamilyType)).ToElements().Cast<Autodesk.Revit.DB.ViewFamilyType>().FirstOrDefault<Autodesk.Revit.DB.ViewFamilyType>(vft => vft.ViewFamily == ViewFamily.ThreeDimensional);
@@ -39,11 +39,11 @@ namespace NorteTec.Services
                 if (view3D != null)
                 {
                     view3D.Name = "SkyCiv-3D";
-                    flag = true;
+                    created = true;
                 }
                 transaction.Commit();
             }
-            return flag;
+            return created;
         }
 
         private static void CreateRotatedCroppedView(Autodesk.Revit.DB.Document doc)
@@ -72,14 +72,14 @@ namespace NorteTec.Services
                     transaction.Start();
                     v.CropBoxVisible = false;
                     transaction.Commit();
-                    FilteredElementCollector source1 = new FilteredElementCollector(doc, v.Id);
-                    ICollection<ElementId> source2 = source1.ToElementIds();
+                    FilteredElementCollector viewCollector = new FilteredElementCollector(doc, v.Id);
+                    ICollection<ElementId> idsWithoutCropBox = viewCollector.ToElementIds();
                     transaction.Start();
                     v.CropBoxVisible = true;
                     transaction.Commit();
-                    source1 = new FilteredElementCollector(doc, v.Id);
-                    source1.Excluding(source2);
-                    e = source1.FirstElement();
+                    viewCollector = new FilteredElementCollector(doc, v.Id);
+                    viewCollector.Excluding(idsWithoutCropBox);
+                    e = viewCollector.FirstElement();
                 }
                 // Rolling back the group undoes both visibility toggles, but the element found in
                 // between keeps its id, so it can still be rotated afterwards.
