@@ -23,17 +23,15 @@ namespace NorteTec.Services
         public void ConvertIFC(Document doc, ElementSet elementsSelected)
         {
             // The count of created shapes is tallied but never returned.
-            int k = 0;
+            int createdCount = 0;
             string nameSubString = doc.Title;
             // Bounds are appended rather than overwritten, so repeated runs on the document add to
             // one file beside it.
-            string jsonPath = Path.Combine(Path.GetDirectoryName(doc.PathName), nameSubString + ".txt");
-            string folder = jsonPath;
-            string fullJsonFileName = folder;
+            string logPath = Path.Combine(Path.GetDirectoryName(doc.PathName), nameSubString + ".txt");
             foreach (Element element in elementsSelected)
             {
-                ElementId id2 = CreateLineForElement(doc, element, fullJsonFileName);
-                if (null != id2) k++;
+                ElementId shapeId = CreateLineForElement(doc, element, logPath);
+                if (null != shapeId) createdCount++;
             }
         }
 
@@ -41,7 +39,7 @@ namespace NorteTec.Services
         /// <summary>
         /// Convert the element into a line placed at its centre
         /// </summary>
-        ElementId CreateLineForElement(Document doc, Element element, string fullJsonFileName)
+        ElementId CreateLineForElement(Document doc, Element element, string logPath)
         {
             ElementId id = null;
             Autodesk.Revit.DB.GeometryElement geometry = GetElementGeometry(element);
@@ -71,7 +69,7 @@ namespace NorteTec.Services
                 minPointsStr = minPointsStr + ("Max " + bbmax.X + ","
                                             + bbmax.Y + "," + bbmax.Z + Environment.NewLine);
 
-                System.IO.File.AppendAllText(fullJsonFileName, minPointsStr);
+                System.IO.File.AppendAllText(logPath, minPointsStr);
             }
 
             return id;
@@ -192,17 +190,17 @@ namespace NorteTec.Services
         /// </summary>
         public static List<Edge> GetAllEdges(GeometryElement geometry)
         {
-            List<Edge> connectLocationPointList = new List<Edge>();
+            List<Edge> edges = new List<Edge>();
             foreach (GeometryObject gObj in geometry)
             {
                 Solid solid = gObj as Solid;
                 if (null != solid && solid.Edges.Size > 0)
                 {
                     foreach (Edge oneEdge in solid.Edges)
-                        connectLocationPointList.Add(oneEdge);
+                        edges.Add(oneEdge);
                 }
             }
-            return connectLocationPointList;
+            return edges;
         }
 
         /// <summary>
