@@ -44,19 +44,19 @@ namespace NorteTec.Services
             
             // The JSON and the .rvt file are both looked up in this directory, not inside
             // extractPath itself.
-            var fName = Path.GetDirectoryName(extractPath);
+            var bundleFolder = Path.GetDirectoryName(extractPath);
             extractPathInst = extractPath;
             m_revit = commandData.Application;
             revitApp = commandData.Application.Application;
 
-            dynamic skyciv_obj = StructureObject.Parse(fName + "\\" + jsonFileName);
+            dynamic skyciv_obj = StructureObject.Parse(bundleFolder + "\\" + jsonFileName);
             if (skyciv_obj == null) return false;
             Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject:Non null structure object  ");
 
             var uiapp = commandData.Application;
             var app = uiapp.Application;
             Units units = null;
-            String file_Name = fName + revitFileName;
+            String file_Name = bundleFolder + revitFileName;
             var saveOptions = new SaveAsOptions();
             saveOptions.OverwriteExistingFile = true;
 
@@ -66,7 +66,7 @@ namespace NorteTec.Services
             // <folder>\<folder name>.rvt before any units are set.
             if (revitFileName == null || revitFileName == "")
             {
-                 file_Name = Path.GetFullPath(fName) + "\\" +  Path.GetFileName(fName) + ".rvt";
+                 file_Name = Path.GetFullPath(bundleFolder) + "\\" +  Path.GetFileName(bundleFolder) + ".rvt";
                  uidoc = uiapp.OpenAndActivateDocument(ElleTro.RevitApp.REVIT_FILE_TEMPLATE);
                  doc = uidoc.Document;
                  //Create variable transaction for setting the units
@@ -147,8 +147,8 @@ namespace NorteTec.Services
                 // The bundled .rvt is moved to <folder>\<folder name>.rvt, so later saves always
                 // write to the same name in both branches. A file that an earlier merge left there
                 // is replaced; a bundled .rvt already of that name stays where it is.
-                file_Name = Path.GetFullPath(fName) + "\\" + revitFileName;
-               string  newLocFileName =  Path.GetFullPath(fName) + "\\" + Path.GetFileName(fName) + ".rvt";
+                file_Name = Path.GetFullPath(bundleFolder) + "\\" + revitFileName;
+               string  newLocFileName =  Path.GetFullPath(bundleFolder) + "\\" + Path.GetFileName(bundleFolder) + ".rvt";
                if (file_Name != newLocFileName)
                {
                    File.Copy(file_Name,newLocFileName,true);
