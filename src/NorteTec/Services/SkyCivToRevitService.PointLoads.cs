@@ -43,11 +43,11 @@ namespace NorteTec.Services
                     var node_ids = members[Convert.ToString(member)];
                     XYZ start_pos = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(node_ids["node_A"].Value)], vertical_axis);
                     XYZ end_pos = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(node_ids["node_B"].Value)], vertical_axis);
-                    double node = load["pos"].Value;
+                    double position = load["pos"].Value;
                     var mem_len = end_pos.Subtract(start_pos);
                     // pos is a percentage along the member, so it is divided by 100. For a member
                     // from (0,0,0) to (8,0,0), pos 25 gives (2,0,0).
-                    var norm_node_mem_ratio = mem_len.Multiply(node / 100);
+                    var norm_node_mem_ratio = mem_len.Multiply(position / 100);
                     xyz = start_pos.Add(norm_node_mem_ratio);
                     // The level is fetched once, as the first Level in the document, and reused
                     // for every later load.
@@ -65,7 +65,7 @@ namespace NorteTec.Services
                     {
                         tr.Start();
 
-                        var m = SketchPlane.Create(doc, level.Id);
+                        SketchPlane.Create(doc, level.Id);
 
                         ElementId member_id = null;
                         member_ids.TryGetValue(Convert.ToInt32(member), out member_id);
@@ -103,7 +103,7 @@ namespace NorteTec.Services
                     {
                         tr.Start();
 
-                        var m = SketchPlane.Create(doc, level.Id);
+                        SketchPlane.Create(doc, level.Id);
 
                         ElementId member_id = null;
                         // The load is hosted on the first member that starts or ends at the node. If
