@@ -284,8 +284,8 @@ namespace NorteTec.Services
 
                     XYZ position = text.Coord;
 
-                    var valueExists = nodePointList.Any(posiValu => posiValu.X == position.X &&
-                             posiValu.Y == position.Y && posiValu.Z == position.Z);
+                    var valueExists = nodePointList.Any(point => point.X == position.X &&
+                             point.Y == position.Y && point.Z == position.Z);
 
                     if (valueExists)
                     {
@@ -405,8 +405,8 @@ namespace NorteTec.Services
                     {
                         XYZ position = text.Coord;
 
-                        var valueExists = pointList.Any(posiValu => posiValu.X == position.X &&
-                                 posiValu.Y == position.Y && posiValu.Z == position.Z);
+                        var valueExists = pointList.Any(point => point.X == position.X &&
+                                 point.Y == position.Y && point.Z == position.Z);
 
                         if (valueExists)
                         {
