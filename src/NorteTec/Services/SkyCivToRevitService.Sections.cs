@@ -309,8 +309,7 @@ namespace NorteTec.Services
                                     {
                                         foreach (ElementId id in fam_exists.GetFamilySymbolIds())
                                         {
-                                            Object q = doc.GetElement(id);
-                                            fs = (FamilySymbol)q;
+                                            fs = (FamilySymbol)doc.GetElement(id);
                                             if (fs == null) { continue; }
                                             if (fs.Category == null) continue;
                                             var nameCat = fs.Category.Name;
