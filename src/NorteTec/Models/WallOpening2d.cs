@@ -22,9 +22,7 @@ namespace NorteTec.Models
         /// </summary>
         public override string ToString()
         {
-            var ret = "(" + NodeUtil.PointString(Start) + "-" + NodeUtil.PointString(End) + ")";
-
-            return ret;
+            return "(" + NodeUtil.PointString(Start) + "-" + NodeUtil.PointString(End) + ")";
         }
     }
 }

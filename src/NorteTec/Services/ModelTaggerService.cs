@@ -294,8 +294,7 @@ namespace NorteTec.Services
                 }
                 transaction.Commit();
             }
-            string message = "Success";
-            return message;
+            return "Success";
         }
         /// <summary>
         /// Returns the first sketch plane whose normal almost equals the given one, or null if the
@@ -417,8 +416,7 @@ namespace NorteTec.Services
                 transaction.Commit();
             }
 
-            string message = "Success";
-            return message;
+            return "Success";
 
         }
 
@@ -445,8 +443,7 @@ namespace NorteTec.Services
                 transaction.Commit();
             }
 
-            string message = "Success";
-            return message;
+            return "Success";
 
         }
     }
