@@ -284,8 +284,8 @@ namespace NorteTec.Services
 
                     XYZ position = text.Coord;
 
-                    var valueExists = nodePointList.Any(posiValu => posiValu.X == position.X &&
-                             posiValu.Y == position.Y && posiValu.Z == position.Z);
+                    var valueExists = nodePointList.Any(point => point.X == position.X &&
+                             point.Y == position.Y && point.Z == position.Z);
 
                     if (valueExists)
                     {
@@ -294,8 +294,7 @@ namespace NorteTec.Services
                 }
                 transaction.Commit();
             }
-            string message = "Success";
-            return message;
+            return "Success";
         }
         /// <summary>
         /// Returns the first sketch plane whose normal almost equals the given one, or null if the
@@ -405,8 +404,8 @@ namespace NorteTec.Services
                     {
                         XYZ position = text.Coord;
 
-                        var valueExists = pointList.Any(posiValu => posiValu.X == position.X &&
-                                 posiValu.Y == position.Y && posiValu.Z == position.Z);
+                        var valueExists = pointList.Any(point => point.X == position.X &&
+                                 point.Y == position.Y && point.Z == position.Z);
 
                         if (valueExists)
                         {
@@ -417,8 +416,7 @@ namespace NorteTec.Services
                 transaction.Commit();
             }
 
-            string message = "Success";
-            return message;
+            return "Success";
 
         }
 
@@ -445,8 +443,7 @@ namespace NorteTec.Services
                 transaction.Commit();
             }
 
-            string message = "Success";
-            return message;
+            return "Success";
 
         }
     }
