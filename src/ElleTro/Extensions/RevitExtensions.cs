@@ -715,8 +715,6 @@ namespace ElleTro.Extensions
 
             if (RevitCommandExport.unit_system == "METRIC")
             {
-                // Note the naming here: unit_conv scales forces and unit_conv_length scales
-                // coordinates.
                 unit_conv = BaseUtil.GetConversionUnit("KilonewtonsPerMeter", "from");
                 unit_conv_length = BaseUtil.GetConversionUnit("Meters", "from");
             }
