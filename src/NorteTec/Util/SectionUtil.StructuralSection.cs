@@ -53,8 +53,8 @@ namespace NorteTec.Util
 
 		private double GetConvertedValue(string unit, string unit_system, double value)
 		{
-			double num = 1.0;
-			double num2 = value;
+			double factor = 1.0;
+			double result = value;
 
 			// Only a unit system of "metric" (any letter case) is scaled; any other system returns
 			// the value unchanged. A null unit_system throws here.
@@ -62,22 +62,22 @@ namespace NorteTec.Util
 			{
 				if (unit == "section_length")
 				{
-					num = BaseUtil.GetConversionUnit(Models.UnitsEnum.MILLIMETERS, "to");
+					factor = BaseUtil.GetConversionUnit(Models.UnitsEnum.MILLIMETERS, "to");
 				}
 				else if (unit == "area")
 				{
-					num = BaseUtil.GetConversionUnit(Models.UnitsEnum.SQUAREMILLIMETERS, "to");
+					factor = BaseUtil.GetConversionUnit(Models.UnitsEnum.SQUAREMILLIMETERS, "to");
 				}
 				else if (unit == "moment_of_inertia")
 				{
-					num = BaseUtil.GetConversionUnit(Models.UnitsEnum.MILLIMETERSTOTHEFOURTHPOWER, "to");
+					factor = BaseUtil.GetConversionUnit(Models.UnitsEnum.MILLIMETERSTOTHEFOURTHPOWER, "to");
 				}
 
-				// An unrecognised unit keeps num at 1.0, so the value passes through unscaled.
-				num2 = value * num;
+				// An unrecognised unit keeps factor at 1.0, so the value passes through unscaled.
+				result = value * factor;
 			}
 
-			return num2;
+			return result;
 		}
 
 		public double GetSectionValue(dynamic section_obj)
