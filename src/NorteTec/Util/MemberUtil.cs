@@ -32,8 +32,8 @@ namespace NorteTec.Util
             }
             foreach (var member in members)
             {
-                int startSkyCivNodeID = (int)member.NodeA;
-                int endSkyCivNodeID = (int)member.NodeB;
+                int startSkyCivNodeID = member.NodeA;
+                int endSkyCivNodeID = member.NodeB;
                 var startSkyCivNode = nodes.Where(n => n.Index == startSkyCivNodeID).FirstOrDefault();
                 var endSkyCivNode = nodes.Where(n => n.Index == endSkyCivNodeID).FirstOrDefault();
                 if (startSkyCivNode != null && endSkyCivNode != null)
@@ -50,11 +50,11 @@ namespace NorteTec.Util
                         new XYZ(endPoint.X * unit_factor, endPoint.Y * unit_factor, endPoint.Z * unit_factor));
                         if (pointIsOnLine)
                         {
-                            memberID = (int)member.Index;
+                            memberID = member.Index;
                         }
                     } else
                     {
-                        memberID = (int)member.Index;
+                        memberID = member.Index;
                     }
                 }
                 // Stops at the first match, so later members holding the same point are never

@@ -174,11 +174,11 @@ namespace NorteTec.Util
             // return 6.
             foreach (JProperty propertyEntity in jProperty.Values())
             {
-              JToken valNode = ((JProperty)propertyEntity).Value["0.0"];
+              JToken valNode = propertyEntity.Value["0.0"];
               memberDispl2D[firstDCounter, secondDCounter] = valNode == null ? "0" : GetStringFormattedValue(valNode);
               firstDCounter++;
                         
-              JToken otherVal= ((JProperty)propertyEntity).Value["100.0"];
+              JToken otherVal= propertyEntity.Value["100.0"];
 
               memberDispl2D[firstDCounter, secondDCounter] = otherVal == null ? "0" : GetStringFormattedValue(otherVal);
               firstDCounter++;
@@ -348,13 +348,13 @@ namespace NorteTec.Util
       // "members" is an object keyed by member name. Node names are joined with "####", e.g.
       // node_A "3" and node_B "7" give "3####7". The split in GetVisualResults relies on that
       // separator.
-      List<JToken> memberList = ((JObject)inputJsonObject)["members"].ToList<JToken>();
+      List<JToken> memberList = inputJsonObject["members"].ToList<JToken>();
 
       foreach (JToken memberToken in memberList)
       {
         string memberName = memberToken.ToObject<JProperty>().Name;
-        string strNodeA = ((JToken)memberToken.ToObject<JProperty>().Value)["node_A"].ToString();
-        string strNodeB = ((JToken)memberToken.ToObject<JProperty>().Value)["node_B"].ToString();
+        string strNodeA = memberToken.ToObject<JProperty>().Value["node_A"].ToString();
+        string strNodeB = memberToken.ToObject<JProperty>().Value["node_B"].ToString();
         memberEndpoints.Add(memberName, strNodeA + "####" + strNodeB);
       }
 

@@ -33,7 +33,7 @@ namespace NorteTec.Util
             }
             else
             {
-                (contents, family) = MakeFamily(familyCreationModel.RevitDoc, familyCreationModel.FamilyDoc, familyCreationModel.Section, (string)familyCreationModel.StructuralType.ToString());
+                (contents, family) = MakeFamily(familyCreationModel.RevitDoc, familyCreationModel.FamilyDoc, familyCreationModel.Section, familyCreationModel.StructuralType.ToString());
             }
 
             if (contents != null && contents == "Success")
