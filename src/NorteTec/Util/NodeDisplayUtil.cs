@@ -17,7 +17,7 @@ namespace NorteTec.Util
             // Initializing List
             List<string[]> datalist = new List<string[]>();
 
-            string[] displaymembers = new string[]
+            string[] columnNames = new string[]
             {
                 "Load Case", "Member Number", "Node Number","Displacement X (mm)", "Displacement Y (mm)",
                 "Displacement Z (mm)", "Rotation X (rad)", "Rotation Y (rad)",  "Rotation Z (rad)",
@@ -34,13 +34,13 @@ namespace NorteTec.Util
             // Each member produces two rows (its A and B ends) per load case. This sizing assumes
             // every result member appears in memberNodeDict; extra members would overflow the
             // array.
-            string[,] dataList1 = new string[memberNodeDict.Count * 2 * analysisJsonValues.Length, displaymembers.Length];
+            string[,] nodalDisplacements = new string[memberNodeDict.Count * 2 * analysisJsonValues.Length, columnNames.Length];
             int iCounter = 0;
-            int iCounter1 = 0;
-            int iCounter2 = 0;
-            int iCounter3 = 0;
-            int iCounter4 = 0;
-            int iCounter5 = 0;
+            int yDispCounter = 0;
+            int zDispCounter = 0;
+            int xRotCounter = 0;
+            int yRotCounter = 0;
+            int zRotCounter = 0;
 
             // Null until a mapped member is met, so rows of unmapped members leave the node cells
             // empty.
@@ -52,7 +52,7 @@ namespace NorteTec.Util
             for (var j = 0; j < analysisJsonValues.Length; j++)
             {
                 string loadCase = (string)analysisJsonValues[j]["name"];
-                string analysisName = (string)analysisJsonValues[j]["type"];
+                string loadCaseType = (string)analysisJsonValues[j]["type"];
 
                 var member_nodal_displace = analysisJsonValues[j]["member_displacements"].ToList();
                 foreach (var item in member_nodal_displace)
@@ -68,8 +68,8 @@ namespace NorteTec.Util
                             //  Gets all the node id values 
 
                             string memberName = nodeValue.ToObject<JProperty>().Name;
-                            dataList1[iCounter, 0] = loadCase;
-                            dataList1[iCounter, 1] = memberName;
+                            nodalDisplacements[iCounter, 0] = loadCase;
+                            nodalDisplacements[iCounter, 1] = memberName;
                             if (memberNodeDict.ContainsKey(memberName))
                             {
                                 // nodeString keeps the previous member's value when a later
@@ -82,36 +82,35 @@ namespace NorteTec.Util
                                 nodeNumber = nodeString.Split(new string[] { "####" }, StringSplitOptions.RemoveEmptyEntries)[0];
                             }
 
-                            dataList1[iCounter, 2] = nodeNumber;
+                            nodalDisplacements[iCounter, 2] = nodeNumber;
                             //here is your x value.
-                            dataList1[iCounter, 3] = GetStringFormattedValue(nodeValue.Value["0.0"]);
+                            nodalDisplacements[iCounter, 3] = GetStringFormattedValue(nodeValue.Value["0.0"]);
                             // Start node at station "0.0" goes on this row and end node at "100.0"
                             // on the next, so rows alternate between ends A and B.
                             iCounter++;
-                            dataList1[iCounter, 0] = loadCase;
-                            dataList1[iCounter, 1] = memberName;
+                            nodalDisplacements[iCounter, 0] = loadCase;
+                            nodalDisplacements[iCounter, 1] = memberName;
 
                             if (!(nodeString is null))
                             {
                                 nodeNumber2 = nodeString.Split(new string[] { "####" }, StringSplitOptions.RemoveEmptyEntries)[1];
                             }
-                            dataList1[iCounter, 2] = nodeNumber2;
-                            dataList1[iCounter, 3] = GetStringFormattedValue(nodeValue.Value["100.0"]);
+                            nodalDisplacements[iCounter, 2] = nodeNumber2;
+                            nodalDisplacements[iCounter, 3] = GetStringFormattedValue(nodeValue.Value["100.0"]);
                             iCounter++;
 
                         }
                     }
-                    iCounter1 = GetPropertyValues(dataList1, iCounter1, nodalDisplace, "displacement_y", 4);
-                    iCounter2 = GetPropertyValues(dataList1, iCounter2, nodalDisplace, "displacement_z", 5);
-                    iCounter3 = GetPropertyValues(dataList1, iCounter3, nodalDisplace, "rotation_x", 6);
-                    iCounter4 = GetPropertyValues(dataList1, iCounter4, nodalDisplace, "rotation_y", 7);
-                    iCounter5 = GetPropertyValues(dataList1, iCounter5, nodalDisplace, "rotation_z", 8);
+                    yDispCounter = GetPropertyValues(nodalDisplacements, yDispCounter, nodalDisplace, "displacement_y", 4);
+                    zDispCounter = GetPropertyValues(nodalDisplacements, zDispCounter, nodalDisplace, "displacement_z", 5);
+                    xRotCounter = GetPropertyValues(nodalDisplacements, xRotCounter, nodalDisplace, "rotation_x", 6);
+                    yRotCounter = GetPropertyValues(nodalDisplacements, yRotCounter, nodalDisplace, "rotation_y", 7);
+                    zRotCounter = GetPropertyValues(nodalDisplacements, zRotCounter, nodalDisplace, "rotation_z", 8);
                 }
             }
             // Rows never filled stay null when the real member count is smaller than the
             // dictionary.
-            var qq = ConvertToList(dataList1, displaymembers.Length);
-            dataView = ConvertListToDataTable(qq, displaymembers, columnTypeDict);
+            dataView = ConvertListToDataTable(ConvertToList(nodalDisplacements, columnNames.Length), columnNames, columnTypeDict);
             return dataView;
         }
     }
