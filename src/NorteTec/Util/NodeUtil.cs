@@ -368,10 +368,10 @@ namespace NorteTec.Util
             // When the two ends are within 0.01 on an axis, the start value is kept instead of
             // averaged, so near-equal ends snap to A. For example, 1.000 and 1.008 give 1.000.
             centerX = IsEqual(startX, endX) ? startX : ((startX + endX) / 2);
-            y = IsEqual(startY, endY) ? startY : ((startY + endY) / 2);
+            centerY = IsEqual(startY, endY) ? startY : ((startY + endY) / 2);
             centerZ = IsEqual(startZ, endZ) ? startZ : ((startZ + endZ) / 2);
 
-            centerPt = new XYZ(centerX, y, centerZ);
+            centerPt = new XYZ(centerX, centerY, centerZ);
 
             return centerPt;
         }
@@ -394,10 +394,10 @@ namespace NorteTec.Util
 
             // Linear interpolation from A: for example, 2 to 6 at 75 percent gives 2 + 4*0.75 = 5.
             centerX = IsEqual(startX, endX) ? startX : (startX + (endX - startX) * percentage / 100.0);
-            y = IsEqual(startY, endY) ? startY : (startY + (endY - startY) * percentage / 100.0);
+            centerY = IsEqual(startY, endY) ? startY : (startY + (endY - startY) * percentage / 100.0);
             centerZ = IsEqual(startZ, endZ) ? startZ : (startZ + (endZ - startZ) * percentage / 100.0);
 
-            centerPt = new XYZ(centerX, y, centerZ);
+            centerPt = new XYZ(centerX, centerY, centerZ);
 
             return centerPt;
         }
@@ -417,8 +417,8 @@ namespace NorteTec.Util
             string checkString = "";
             string nodeNumber = "";
             string nodeNumber2 = "";
-            XYZ xYZ;
-            XYZ xYZ2 = null;
+            XYZ startNodeXYZ;
+            XYZ endNodeXYZ = null;
 
             Dictionary<string, string> analysisTypeMapping = new Dictionary<string, string>()
             {
@@ -462,21 +462,21 @@ namespace NorteTec.Util
                                 // at "100.0".
                                 nodeNumber = checkString.Split(new string[] { "####" }, StringSplitOptions.RemoveEmptyEntries)[0];
                             }
-                            modelNodes.TryGetValue(nodeNumber, out xYZ);
+                            modelNodes.TryGetValue(nodeNumber, out startNodeXYZ);
                             // The first value recorded for a shared node wins, across members and
-                            // across load cases. A null xYZ here would throw.
-                            if (!(resultXYZMapping.ContainsKey(xYZ)))
+                            // across load cases. A null startNodeXYZ here would throw.
+                            if (!(resultXYZMapping.ContainsKey(startNodeXYZ)))
                             {
-                                resultXYZMapping.Add(xYZ, S3DResultDisplayUtil.GetDoubleFormattedValue(xDisplace_block_jProp.Value["0.0"]));
+                                resultXYZMapping.Add(startNodeXYZ, S3DResultDisplayUtil.GetDoubleFormattedValue(xDisplace_block_jProp.Value["0.0"]));
                             }
                             if (!(checkString is null))
                             {
                                 nodeNumber2 = checkString.Split(new string[] { "####" }, StringSplitOptions.RemoveEmptyEntries)[1];
                             }
-                            modelNodes.TryGetValue(nodeNumber2, out xYZ2);
-                            if (!(resultXYZMapping.ContainsKey(xYZ2)))
+                            modelNodes.TryGetValue(nodeNumber2, out endNodeXYZ);
+                            if (!(resultXYZMapping.ContainsKey(endNodeXYZ)))
                             {
-                                resultXYZMapping.Add(xYZ2, S3DResultDisplayUtil.GetDoubleFormattedValue(xDisplace_block_jProp.Value["100.0"]));
+                                resultXYZMapping.Add(endNodeXYZ, S3DResultDisplayUtil.GetDoubleFormattedValue(xDisplace_block_jProp.Value["100.0"]));
                             }
                         }
                     }
