@@ -52,8 +52,8 @@ namespace NorteTec.Util
                 SeldeZaMaterial = new SkyCivAPI.Models.Material(materialIndex, materialNameCheck);
 
                 var propElem = doc.GetElement(material.StructuralAssetId) as PropertySetElement;
-                var materialName = GetMaterialClass(material.MaterialClass, material.Name);
-                SeldeZaMaterial.Class = materialName;
+                var materialClass = GetMaterialClass(material.MaterialClass, material.Name);
+                SeldeZaMaterial.Class = materialClass;
 
                 if (propElem != null)
                 {
