@@ -141,12 +141,12 @@ namespace NorteTec.Util
                     var mbrz = Math.Abs(vec[2].Value<Double>() - mbrvec.Item3);
 
 
-                    var vec_and_mbrvec_are_parallel = AngleBetween(vec, new double[3] { mbrvec.Item1, mbrvec.Item2, mbrvec.Item3 }, true );
+                    var vec_and_mbrvec_angle = AngleBetween(vec, new double[3] { mbrvec.Item1, mbrvec.Item2, mbrvec.Item3 }, true );
 
                     // Angles above 90 are folded, so an opposite direction counts as aligned; 178
                     // becomes 2.
-                    if (vec_and_mbrvec_are_parallel > 90.0 ) {
-                        vec_and_mbrvec_are_parallel = Math.Abs(vec_and_mbrvec_are_parallel - 180.0);
+                    if (vec_and_mbrvec_angle > 90.0 ) {
+                        vec_and_mbrvec_angle = Math.Abs(vec_and_mbrvec_angle - 180.0);
                     }
 
                     // A member is kept if any one test passes: per-axis closeness, the parallel
@@ -155,7 +155,7 @@ namespace NorteTec.Util
                         && mbry <= vy 
                         && mbrz <= vz )
                         ||  areTwoVectorsParallel(vec, new double[3] { mbrvec.Item1, mbrvec.Item2, mbrvec.Item3 }, paralleltol) 
-                        || Math.Abs( vec_and_mbrvec_are_parallel ) <= paralleltol 
+                        || Math.Abs( vec_and_mbrvec_angle ) <= paralleltol 
                         ) {
 
                         membersids.Add(allmembersids[i]);
