@@ -227,8 +227,8 @@ namespace NorteTec.Util
             }
           }
 
-          Autodesk.Revit.DB.Parameter paramz = element.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.STRUCTURAL_ANALYTICAL_MODEL_JUSTIFICATION_X);
-          Autodesk.Revit.DB.Parameter paramz2 = element.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.STRUCTURAL_ANALYTICAL_MODEL_JUSTIFICATION_Y);
+          Autodesk.Revit.DB.Parameter anchorHorizontalParam = element.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.STRUCTURAL_ANALYTICAL_MODEL_JUSTIFICATION_X);
+          Autodesk.Revit.DB.Parameter anchorVerticalParam = element.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.STRUCTURAL_ANALYTICAL_MODEL_JUSTIFICATION_Y);
           double cl_x = 0.0;
           double cl_y = 0.0;
 
@@ -257,18 +257,18 @@ namespace NorteTec.Util
             }
           }
           
-          if (paramz != null)
+          if (anchorHorizontalParam != null)
           {
-              cl_x = paramz.AsDouble();
+              cl_x = anchorHorizontalParam.AsDouble();
               cl_x *= unit_factor_distance;
               // Adds back the half width removed when applying, e.g. justification 0.2 with width
               // 0.2 gives Ax 0.3 in analysis units.
               cl_x = cl_x + (0.5 * distance_x);
               offset_Ax = cl_x;
           }
-          if (paramz2 != null)
+          if (anchorVerticalParam != null)
           {
-              cl_y = paramz2.AsDouble();
+              cl_y = anchorVerticalParam.AsDouble();
               // ApplyOffsets writes -(Bx - half width), so the scaled value is negated and the half
               // width added back.
               cl_y = 0.5 * distance_x - cl_y * unit_factor_distance;
