@@ -48,8 +48,8 @@ namespace NorteTec.Util
         if (sameY.Count==0)
         {
           // calculate 
-          IEnumerable<IGrouping<(double X, double Z), XYZ>> group2 = openingPoints.GroupBy(x => (x.X, x.Z));
-          foreach (IGrouping<(double X, double Z), XYZ> xZ in group2)
+          IEnumerable<IGrouping<(double X, double Z), XYZ>> pointGroups = openingPoints.GroupBy(x => (x.X, x.Z));
+          foreach (IGrouping<(double X, double Z), XYZ> xZ in pointGroups)
           {
             centeredPoints.Add(new XYZ(xZ.Key.X, wall_points[0].Y, xZ.Key.Z));
           }
@@ -65,10 +65,10 @@ namespace NorteTec.Util
         if (sameX.Count == 0)
         {
           // calculate 
-          IEnumerable<IGrouping<(double Y, double Z), XYZ>> group2 = openingPoints.GroupBy(x => (x.Y, x.Z));
-          foreach (IGrouping<(double Y, double Z), XYZ> y in group2)
+          IEnumerable<IGrouping<(double Y, double Z), XYZ>> pointGroups = openingPoints.GroupBy(x => (x.Y, x.Z));
+          foreach (IGrouping<(double Y, double Z), XYZ> yZ in pointGroups)
           {
-            centeredPoints.Add(new XYZ(wall_points[0].X, y.Key.Y, y.Key.Z));
+            centeredPoints.Add(new XYZ(wall_points[0].X, yZ.Key.Y, yZ.Key.Z));
           }
         }
         else
@@ -83,8 +83,8 @@ namespace NorteTec.Util
         if (sameZ.Count == 0)
         {
           // calculate 
-          IEnumerable<IGrouping<(double X, double Y), XYZ>> group2 = openingPoints.GroupBy(x => (x.X, x.Y));
-          foreach (IGrouping<(double X, double Y), XYZ> xy in group2)
+          IEnumerable<IGrouping<(double X, double Y), XYZ>> pointGroups = openingPoints.GroupBy(x => (x.X, x.Y));
+          foreach (IGrouping<(double X, double Y), XYZ> xy in pointGroups)
           {
             centeredPoints.Add(new XYZ(xy.Key.X, xy.Key.Y, wall_points[0].Z));
           }
