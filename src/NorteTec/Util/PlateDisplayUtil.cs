@@ -64,9 +64,9 @@ namespace NorteTec.Util
             // Each result column keeps its own write cursor, so several properties can fill the
             // same Min/Max rows side by side. All the cursors start at the same row for each load
             // case.
-            int stressXXTopCounter = 0, stressXXBtmCounter = 0;
-            int stressYYTopCounter = 0, stressYYBtmCounter = 0;
-            int stressXYTopCounter = 0, stressXYBtmCounter = 0;
+            int majorTopCounter = 0, majorBtmCounter = 0;
+            int minorTopCounter = 0, minorBtmCounter = 0;
+            int vonMisesTopCounter = 0, vonMisesBtmCounter = 0;
             bool containsValues = false;
             for (int i = 0; i < plateJTokens.Length; i++)
             {
@@ -79,14 +79,14 @@ namespace NorteTec.Util
                 // cursors only line up with it because every one of them is bumped once here. If
                 // one property has a different set of parent plates, its cursor drifts away from
                 // the others.
-                var currRunningCounter = stressXXTopCounter;
+                var currRunningCounter = majorTopCounter;
                 plateBenShearMinMax2D[currRunningCounter, 0] = loadCase;
-                stressXXTopCounter++;
-                stressXXBtmCounter++;
-                stressYYTopCounter++;
-                stressYYBtmCounter++;
-                stressXYTopCounter++;
-                stressXYBtmCounter++;
+                majorTopCounter++;
+                majorBtmCounter++;
+                minorTopCounter++;
+                minorBtmCounter++;
+                vonMisesTopCounter++;
+                vonMisesBtmCounter++;
                 // The header row carries the load case name in column 0 only. Every result column
                 // of that row stays empty.
                 for (int j = 2; j < headers.Length; j++)
@@ -115,24 +115,24 @@ namespace NorteTec.Util
                         foreach (var key in minDict.Keys)
                         {
                             containsValues = true;
-                            plateBenShearMinMax2D[stressXXTopCounter, 0] = "Min";
-                            plateBenShearMinMax2D[stressXXTopCounter, 1] = key;
-                            plateBenShearMinMax2D[stressXXTopCounter, 2] = GetStringFormattedValue(minDict[key]);
-                            stressXXTopCounter++;
+                            plateBenShearMinMax2D[majorTopCounter, 0] = "Min";
+                            plateBenShearMinMax2D[majorTopCounter, 1] = key;
+                            plateBenShearMinMax2D[majorTopCounter, 2] = GetStringFormattedValue(minDict[key]);
+                            majorTopCounter++;
 
-                            plateBenShearMinMax2D[stressXXTopCounter, 0] = "Max";
-                            plateBenShearMinMax2D[stressXXTopCounter, 1] = key;
-                            plateBenShearMinMax2D[stressXXTopCounter, 2] = GetStringFormattedValue(maxDict[key]);
-                            stressXXTopCounter++;
+                            plateBenShearMinMax2D[majorTopCounter, 0] = "Max";
+                            plateBenShearMinMax2D[majorTopCounter, 1] = key;
+                            plateBenShearMinMax2D[majorTopCounter, 2] = GetStringFormattedValue(maxDict[key]);
+                            majorTopCounter++;
                         }
                     }
                     // Each call writes its column only when the current property name matches, and
                     // it returns the cursor moved on by two rows per parent plate.
-                    stressXXBtmCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_major_principal_btm", stressXXBtmCounter, jMinProperty, jMaxProperty, 3, parentChildPltDict);
-                    stressYYTopCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_minor_principal_top", stressYYTopCounter, jMinProperty, jMaxProperty, 4, parentChildPltDict);
-                    stressYYBtmCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_minor_principal_btm", stressYYBtmCounter, jMinProperty, jMaxProperty, 5, parentChildPltDict);
-                    stressXYTopCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_von_mises_top", stressXYTopCounter, jMinProperty, jMaxProperty, 6, parentChildPltDict);
-                    stressXYBtmCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_von_mises_btm", stressXYBtmCounter, jMinProperty, jMaxProperty, 7, parentChildPltDict);
+                    majorBtmCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_major_principal_btm", majorBtmCounter, jMinProperty, jMaxProperty, 3, parentChildPltDict);
+                    minorTopCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_minor_principal_top", minorTopCounter, jMinProperty, jMaxProperty, 4, parentChildPltDict);
+                    minorBtmCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_minor_principal_btm", minorBtmCounter, jMinProperty, jMaxProperty, 5, parentChildPltDict);
+                    vonMisesTopCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_von_mises_top", vonMisesTopCounter, jMinProperty, jMaxProperty, 6, parentChildPltDict);
+                    vonMisesBtmCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "stress_von_mises_btm", vonMisesBtmCounter, jMinProperty, jMaxProperty, 7, parentChildPltDict);
                 }
             }
             // A null table, rather than an empty one, tells the caller that this load set had no
@@ -242,25 +242,25 @@ namespace NorteTec.Util
                 parentChildPltDict.TryGetValue(plateID, out parentPlateId);
                 if (parentPlateId != null)
                 {
-                    Double testDouble = 0d;
+                    Double storedValue = 0d;
                     // The first value seen for a parent seeds the entry, so a parent with only
                     // negative values still gets a correct maximum instead of being compared
                     // against 0.
                     if (minMaxDict.ContainsKey(parentPlateId))
                     {
-                        minMaxDict.TryGetValue(parentPlateId, out testDouble);
+                        minMaxDict.TryGetValue(parentPlateId, out storedValue);
                         // Any operator string other than "Min" or "Max" keeps only the first value
                         // seen for each parent.
                         if("Min".Equals(minMaxOperator))
                         {
-                            if (testDouble > propertyVlaue)
+                            if (storedValue > propertyVlaue)
                             {
                                 minMaxDict[parentPlateId] = propertyVlaue;
                             }
                         }
                         if ("Max".Equals(minMaxOperator))
                         {
-                            if (testDouble < propertyVlaue)
+                            if (storedValue < propertyVlaue)
                             {
                                 minMaxDict[parentPlateId] = propertyVlaue;
                             }
@@ -381,9 +381,9 @@ namespace NorteTec.Util
             var plateJTokens = (analysisResuObject.Values()).ToArray();
             // Capacity is (7 + 2) rows per parent plate per load case.
             string[,] plateBenShearMinMax2D = new string[(headers.Length+2) * parentChildPltDict.Values.Distinct().Count() * plateJTokens.Length, headers.Length];
-            int stressXTopCounter = 0, stressXBtmCounter = 0;
-            int stressYTopCounter = 0, stressYBtmCounter = 0;
-            int stressXYTopCounter = 0;
+            int forceXCounter = 0, forceYCounter = 0;
+            int forceXZCounter = 0, forceYZCounter = 0;
+            int forceXYCounter = 0;
             bool containsValues = false;
             for (int i = 0; i < plateJTokens.Length; i++)
             {
@@ -392,13 +392,13 @@ namespace NorteTec.Util
 
                 List<JToken> jsonMinArray = plateJTokens[i]["plate_minimums"].ToList();
                 List<JToken> jsonMaxArray = plateJTokens[i]["plate_maximums"].ToList();
-                var currRunningCounter = stressXTopCounter;
+                var currRunningCounter = forceXCounter;
                 plateBenShearMinMax2D[currRunningCounter, 0] = loadCase;
-                stressXTopCounter++;
-                stressXBtmCounter++;
-                stressYTopCounter++;
-                stressYBtmCounter++;
-                stressXYTopCounter++;
+                forceXCounter++;
+                forceYCounter++;
+                forceXZCounter++;
+                forceYZCounter++;
+                forceXYCounter++;
                 for (int j = 2; j < headers.Length; j++)
                 {
                     plateBenShearMinMax2D[currRunningCounter, j] = null;
@@ -417,23 +417,21 @@ namespace NorteTec.Util
                         foreach (var key in minDict.Keys)
                         {
                             containsValues = true;
-                            plateBenShearMinMax2D[stressXTopCounter, 0] = "Min";
-                            plateBenShearMinMax2D[stressXTopCounter, 1] = key;
-                            plateBenShearMinMax2D[stressXTopCounter, 2] = GetStringFormattedValue(minDict[key]);
-                            stressXTopCounter++;
+                            plateBenShearMinMax2D[forceXCounter, 0] = "Min";
+                            plateBenShearMinMax2D[forceXCounter, 1] = key;
+                            plateBenShearMinMax2D[forceXCounter, 2] = GetStringFormattedValue(minDict[key]);
+                            forceXCounter++;
 
-                            plateBenShearMinMax2D[stressXTopCounter, 0] = "Max";
-                            plateBenShearMinMax2D[stressXTopCounter, 1] = key;
-                            plateBenShearMinMax2D[stressXTopCounter, 2] = GetStringFormattedValue(maxDict[key]);
-                            stressXTopCounter++;
+                            plateBenShearMinMax2D[forceXCounter, 0] = "Max";
+                            plateBenShearMinMax2D[forceXCounter, 1] = key;
+                            plateBenShearMinMax2D[forceXCounter, 2] = GetStringFormattedValue(maxDict[key]);
+                            forceXCounter++;
                         }
                     }
-                    // The cursor names do not match the columns. Follow the property string and
-                    // the column index, not the variable name.
-                    stressXBtmCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "force_y", stressXBtmCounter, jMinProperty, jMaxProperty, 3, parentChildPltDict);
-                    stressXYTopCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "force_xy", stressXYTopCounter, jMinProperty, jMaxProperty, 4, parentChildPltDict);
-                    stressYTopCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "force_xz", stressYTopCounter, jMinProperty, jMaxProperty, 5, parentChildPltDict);
-                    stressYBtmCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "force_yz", stressYBtmCounter, jMinProperty, jMaxProperty, 6, parentChildPltDict);
+                    forceYCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "force_y", forceYCounter, jMinProperty, jMaxProperty, 3, parentChildPltDict);
+                    forceXYCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "force_xy", forceXYCounter, jMinProperty, jMaxProperty, 4, parentChildPltDict);
+                    forceXZCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "force_xz", forceXZCounter, jMinProperty, jMaxProperty, 5, parentChildPltDict);
+                    forceYZCounter = GetPlateMinMaxCombined(plateBenShearMinMax2D, "force_yz", forceYZCounter, jMinProperty, jMaxProperty, 6, parentChildPltDict);
                 }
             }
             if (containsValues)
@@ -806,7 +804,7 @@ namespace NorteTec.Util
             List<JToken> jsonPlateArray = inputJsonModelObj["plates"].ToList();
             string plateNodeA, plateNodeB, plateNodeC;
             string plateNodeD = "";
-            int highestPlateID = 0;
+            int facePlateID = 0;
 
             foreach (var plateJToken in jsonPlateArray)
             {
@@ -840,11 +838,11 @@ namespace NorteTec.Util
                 if (isPlateSame)
                 {
                     // Plate IDs must be integers here, and int.Parse throws otherwise.
-                    highestPlateID = int.Parse(plateJToken.ToObject<JProperty>().Name.ToString());
+                    facePlateID = int.Parse(plateJToken.ToObject<JProperty>().Name.ToString());
                 }
                 // Stops at the first matching plate, so only one parent plate per face is shown.
-                // If none match, highestPlateID stays 0.
-                if (highestPlateID > 0)
+                // If none match, facePlateID stays 0.
+                if (facePlateID > 0)
                 {
                     break;
                 }
@@ -863,7 +861,7 @@ namespace NorteTec.Util
                 {
                     parentPlateID = int.Parse(parentPlateIdStr);
                 }
-                if (face == null || parentPlateID == highestPlateID)
+                if (face == null || parentPlateID == facePlateID)
                 {
                     List<XYZ> xyzList = new List<XYZ>(4);
                     string id = meshedPlateJtoken.ToObject<JProperty>().Name;
