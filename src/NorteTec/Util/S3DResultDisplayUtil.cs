@@ -384,12 +384,12 @@ namespace NorteTec.Util
 
       string strEpointEndB = "";
 
-      XYZ eData;
+      XYZ ePointA;
 
-      XYZ eExtremeEnd = null;
+      XYZ ePointB = null;
 
       double dblEPointAData;
-      double dblEPointExEndAData;
+      double dblEPointBData;
 
       // Maps the display label to the result key inside the load case, e.g. "Von Mises Stress"
       // reads "stress_von_mises_top".
@@ -469,7 +469,7 @@ namespace NorteTec.Util
 
                 dblEPointAData = GetDoubleFormattedValue(propertyEntity.Value["0.0"]);
 
-                dblEPointExEndAData = GetDoubleFormattedValue(propertyEntity.Value["100.0"]);
+                dblEPointBData = GetDoubleFormattedValue(propertyEntity.Value["100.0"]);
 
 
                 // A member with no mapping entry has no end nodes to take its values.
@@ -484,28 +484,28 @@ namespace NorteTec.Util
                   strEpointA = strMemberEndpoints.Split(new string[] { "####" }, StringSplitOptions.RemoveEmptyEntries)[0];
                 }
 
-                modifiedNodes.TryGetValue(strEpointA, out eData);
+                modifiedNodes.TryGetValue(strEpointA, out ePointA);
 
                 if (strMemberEndpoints != null)
                 {
                   strEpointEndB = strMemberEndpoints.Split(new string[] { "####" }, StringSplitOptions.RemoveEmptyEntries)[1];
                 }
 
-                modifiedNodes.TryGetValue(strEpointEndB, out eExtremeEnd);
+                modifiedNodes.TryGetValue(strEpointEndB, out ePointB);
 
                 // Node points come from modifiedNodes, so a node shared by several members maps to
                 // the same key. It keeps the first value written, from whichever member reaches it
                 // first.
-                if (!visualResultDict.ContainsKey(eData))
+                if (!visualResultDict.ContainsKey(ePointA))
                 {
                   // The member's "0.0" value goes to its node_A point, and the "100.0" value goes
                   // to node_B.
-                  visualResultDict.Add(eData, dblEPointAData);
+                  visualResultDict.Add(ePointA, dblEPointAData);
                 }
 
-                if (!visualResultDict.ContainsKey(eExtremeEnd))
+                if (!visualResultDict.ContainsKey(ePointB))
                 {
-                  visualResultDict.Add(eExtremeEnd, dblEPointExEndAData);
+                  visualResultDict.Add(ePointB, dblEPointBData);
                 }
               }
             }
