@@ -71,15 +71,15 @@ namespace NorteTec.Util
                     {
                        routeShape(fdoc,   section.aux );
                     }
-                    Family mgr = fdoc.OwnerFamily;
+                    Family ownerFamily = fdoc.OwnerFamily;
 
                     if (structuralType == StructuralType.Column.ToString().ToLower())
                     {
-                        mgr.FamilyCategory = Category.GetCategory(fdoc, new ElementId((int)BuiltInCategory.OST_StructuralColumns));
+                        ownerFamily.FamilyCategory = Category.GetCategory(fdoc, new ElementId((int)BuiltInCategory.OST_StructuralColumns));
                     }
                     else
                     {
-                        mgr.FamilyCategory = Category.GetCategory(fdoc, new ElementId((int)BuiltInCategory.OST_StructuralFraming));
+                        ownerFamily.FamilyCategory = Category.GetCategory(fdoc, new ElementId((int)BuiltInCategory.OST_StructuralFraming));
                     }
 
                     transaction.Commit();
@@ -103,19 +103,19 @@ namespace NorteTec.Util
         public static Sweep routeShape(Document doc, dynamic section_points)
         {
             dynamic section_data = section_points["polygons"];
-            string express = SkyCivToRevitService.unit_system;
+            string model_unit_system = SkyCivToRevitService.unit_system;
             double conv_factor = 0.0;
-            if (express.ToLower() == "metric")
+            if (model_unit_system.ToLower() == "metric")
             {
                 
                 conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS, "to");
-                unit_system = express;
+                unit_system = model_unit_system;
                 
             }
-            else if (express.ToLower() == "imperial")
+            else if (model_unit_system.ToLower() == "imperial")
             {
                 conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.INCHES, "to");
-                unit_system = express;
+                unit_system = model_unit_system;
             }
 
             dynamic shape_type = section_data[0]["shape"];
@@ -245,7 +245,7 @@ namespace NorteTec.Util
 
             foreach (var polygon in section_points["polygons"])
             {
-                List<XYZ> orfop = new List<XYZ>();
+                List<XYZ> polygon_points = new List<XYZ>();
 
                 dynamic points = polygon["points_centroid_shifted"];
 
@@ -253,10 +253,10 @@ namespace NorteTec.Util
                 {
                     if (p[2] == "regular" || p[2] == "filletStartEnd")
                     {
-                        orfop.Add(new XYZ(conv_factor * p[0].Value, conv_factor * p[1].Value, 0));
+                        polygon_points.Add(new XYZ(conv_factor * p[0].Value, conv_factor * p[1].Value, 0));
                     }
                 }
-                formed_points.Add(orfop);
+                formed_points.Add(polygon_points);
             }
             return formed_points;
         
