@@ -109,9 +109,9 @@ namespace NorteTec.Forms
         {
             if (sender is ComboBox)
             {
-                ComboBox analysisComboBox = (ComboBox)sender;
-                string analysisType = analysisComboBox.Text;
-                designContext.DesignCode = analysisType;
+                ComboBox designCodeComboBox = (ComboBox)sender;
+                string designCode = designCodeComboBox.Text;
+                designContext.DesignCode = designCode;
             }
         }
 
