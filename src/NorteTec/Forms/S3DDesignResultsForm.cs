@@ -261,11 +261,11 @@ namespace NorteTec.Forms
         /// </summary>
         private void selectAllClicked(object sender, EventArgs e)
         {
-            bool flag = selectAllDownloads.Checked;
+            bool selectAll = selectAllDownloads.Checked;
             foreach (Control control in downloadsTabPage.Controls)
             {
                 if (control.GetType() == typeof(CheckBox))
-                    ((CheckBox)control).Checked = flag;
+                    ((CheckBox)control).Checked = selectAll;
             }
         }
 
