@@ -21,7 +21,7 @@ namespace NorteTec.Util
             var memberNodeMapping = GetMemberNodeMapping(inputJsonModelObj);
             // The top-level values are read by position, so this depends on the order of
             // properties in the design result JSON.
-            var prinalObjectItems = designResultObject.Values().ToArray();
+            var designResultItems = designResultObject.Values().ToArray();
             var displayDict = new Dictionary<XYZ, double>();
 
             string nodeString = "";
@@ -30,7 +30,7 @@ namespace NorteTec.Util
             XYZ startNode;
             XYZ endNode = null;
             Dictionary<string, double> memberMaxPropertyDict = new Dictionary<string, double>();
-            var resultList = prinalObjectItems[1].ToList();
+            var resultList = designResultItems[1].ToList();
 
 
             List<string[]> propertyValues = null;
@@ -111,12 +111,12 @@ namespace NorteTec.Util
             maxPropertyDict = new Dictionary<string, double>();
             list = new List<string[]>();
 
-            var prinalObjectItems = designResuObject.Values().ToArray();
+            var designResultItems = designResuObject.Values().ToArray();
             // This takes the same positional item as GetVisualResults. Each child is a JProperty
             // named after a design check; they are taken in the order the row cells are filled
             // below, whatever their order in the JSON.
             string[] fillOrder = { "axial", "axial_tension", "axial_compression", "moment_z", "moment_y", "shear_z", "shear_y", "combined", "slender", "displacement" };
-            var resultList = prinalObjectItems[1].OrderBy(check => System.Array.IndexOf(fillOrder, ((JProperty)check).Name)).ToList();
+            var resultList = designResultItems[1].OrderBy(check => System.Array.IndexOf(fillOrder, ((JProperty)check).Name)).ToList();
             List<JToken> axialList = null;
             List<JToken> axialTensionList = null;
             List<JToken> axialCompressionList = null;
@@ -198,7 +198,7 @@ namespace NorteTec.Util
             double[] limitValueArray = new double[columnNameList.Count];
             // Positional item 5 holds one property per member. Each value carries a
             // "pdf_download_link". A duplicate member name throws in ToDictionary.
-            var requestReportObjectItems = prinalObjectItems[5].ToList();
+            var requestReportObjectItems = designResultItems[5].ToList();
             var requestReportDict = requestReportObjectItems.Select(v => v as JProperty).ToDictionary(k => k.Name, v => v.Value);
             foreach (var entry in requestReportDict)
             {
