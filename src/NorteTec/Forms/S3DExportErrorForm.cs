@@ -107,12 +107,12 @@ namespace NorteTec.Forms
                     linkLab = linkLabContain.Groups[1].Value;
                 }
 
-                string toolMatch = "href='(.*)'>";
-                Match toolContain = Regex.Match(message, toolMatch);
+                string hrefMatch = "href='(.*)'>";
+                Match hrefContain = Regex.Match(message, hrefMatch);
 
-                if (toolContain.Success)
+                if (hrefContain.Success)
                 {
-                    linkUrl = toolContain.Groups[1].Value;
+                    linkUrl = hrefContain.Groups[1].Value;
                     errorLink = "https://platform.example" + linkUrl;
                 }
 
