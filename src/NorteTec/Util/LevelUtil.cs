@@ -159,10 +159,10 @@ namespace NorteTec.Util
                                                     // The grid's scope box parameter is set to the new
                                                     // level's id; the parameter may be absent, in which
                                                     // case it is skipped.
-                                                    Parameter ownerViewParam = grid_to_create.get_Parameter(BuiltInParameter.DATUM_VOLUME_OF_INTEREST);
-                                                    if (ownerViewParam != null)
+                                                    Parameter scopeBoxParam = grid_to_create.get_Parameter(BuiltInParameter.DATUM_VOLUME_OF_INTEREST);
+                                                    if (scopeBoxParam != null)
                                                     {
-                                                        ownerViewParam.Set(inserted_level.Id);
+                                                        scopeBoxParam.Set(inserted_level.Id);
                                                     }
                                                 }
                                             }                                       
