@@ -207,27 +207,27 @@ namespace NorteTec.Util
 
             foreach (var fc in resultList)
             {
-                JProperty pto = fc.ToObject<JProperty>();
+                JProperty checkProperty = fc.ToObject<JProperty>();
                 string memberReport = "";
                 string value = "";
-                if (pto.Name.Equals("axial") || pto.Name.Equals("axial_tension"))
+                if (checkProperty.Name.Equals("axial") || checkProperty.Name.Equals("axial_tension"))
                 {
-                    var axialTensionValues = pto.Values();
+                    var axialTensionValues = checkProperty.Values();
                     // Every other check list is indexed with this member ID. A member missing from
                     // a present check gives a null token there, and its ToString throws.
                     foreach (JProperty tension in axialTensionValues)
                     {
                         string[] eachRow = new string[columnNameList.Count];
-                        // fix is the row cell index, and cell 0 is the member ID. fixLimit is the
-                        // ratio slot. The three axial checks share slot 0, so the last one present
-                        // overwrites it. Each later check moves to the next slot.
-                        int fix = 0;
-                        int fixLimit = 0;
+                        // Cell 0 is the member ID, and ratioIndex is the ratio slot. The three axial
+                        // checks share slot 0, so the last one present overwrites it. Each later
+                        // check moves to the next slot.
+                        int cellIndex = 0;
+                        int ratioIndex = 0;
                         memberReport = tension.Name;
                         // This value is not written into the row.
                         value = tension.Value == null ? "0" : GetStringFormattedValue(tension.Value);
-                        string markAsGreen = "Pass";
-                        eachRow[fix] = memberReport;
+                        string status = "Pass";
+                        eachRow[cellIndex] = memberReport;
                         if (axialList != null && axialList.Count > 0)
                         {
                             // A ratio strictly above 1 fails, so exactly 1.0 passes. "Not
@@ -237,106 +237,106 @@ namespace NorteTec.Util
                             // user's locale.
                             if (!axialList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)axialList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            limitValueArray[fixLimit] = GetDoubleFormattedValue(axialList[0][memberReport]);
-                            eachRow[++fix] = GetStringFormattedValue((string)axialList[0][memberReport]);
+                            limitValueArray[ratioIndex] = GetDoubleFormattedValue(axialList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)axialList[0][memberReport]);
                         }
 
                         if (axialTensionList != null && axialTensionList.Count > 0)
                         {
                             if (!axialTensionList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)axialTensionList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            limitValueArray[fixLimit] = GetDoubleFormattedValue(axialTensionList[0][memberReport]);
-                            eachRow[++fix] = GetStringFormattedValue((string)axialTensionList[0][memberReport]);
+                            limitValueArray[ratioIndex] = GetDoubleFormattedValue(axialTensionList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)axialTensionList[0][memberReport]);
                         }
 
                         if (axialCompressionList != null && axialCompressionList.Count > 0)
                         {
                             if (!axialCompressionList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)axialCompressionList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            limitValueArray[fixLimit] = GetDoubleFormattedValue(axialCompressionList[0][memberReport]);
-                            eachRow[++fix] = GetStringFormattedValue((string)axialCompressionList[0][memberReport]);
+                            limitValueArray[ratioIndex] = GetDoubleFormattedValue(axialCompressionList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)axialCompressionList[0][memberReport]);
                         }
 
                         if (momentZList != null && momentZList.Count > 0)
                         {
                             if (!momentZList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)momentZList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
                             // From here on the cell is written before the ratio slot, and both
                             // indices advance together.
-                            eachRow[++fix] = GetStringFormattedValue((string)momentZList[0][memberReport]);
-                            limitValueArray[++fixLimit] = GetDoubleFormattedValue(momentZList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)momentZList[0][memberReport]);
+                            limitValueArray[++ratioIndex] = GetDoubleFormattedValue(momentZList[0][memberReport]);
                         }
                         if (momentYList != null && momentYList.Count > 0)
                         {
                             if (!momentYList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)momentYList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue((string)momentYList[0][memberReport]);
-                            limitValueArray[++fixLimit] = GetDoubleFormattedValue(momentYList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)momentYList[0][memberReport]);
+                            limitValueArray[++ratioIndex] = GetDoubleFormattedValue(momentYList[0][memberReport]);
                         }
                         if (shearZList != null && shearZList.Count > 0)
                         {
                             if (!shearZList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)shearZList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue((string)shearZList[0][memberReport]);
-                            limitValueArray[++fixLimit] = GetDoubleFormattedValue(shearZList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)shearZList[0][memberReport]);
+                            limitValueArray[++ratioIndex] = GetDoubleFormattedValue(shearZList[0][memberReport]);
                         }
                         if (shearYList != null && shearYList.Count > 0)
                         {
                             if (!shearYList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)shearYList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue((string)shearYList[0][memberReport]);
-                            limitValueArray[++fixLimit] = GetDoubleFormattedValue(shearYList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)shearYList[0][memberReport]);
+                            limitValueArray[++ratioIndex] = GetDoubleFormattedValue(shearYList[0][memberReport]);
                         }
                         if (combinedList != null && combinedList.Count > 0)
                         {
                             if (!combinedList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)combinedList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue((string)combinedList[0][memberReport]);
-                            limitValueArray[++fixLimit] = GetDoubleFormattedValue(combinedList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)combinedList[0][memberReport]);
+                            limitValueArray[++ratioIndex] = GetDoubleFormattedValue(combinedList[0][memberReport]);
                         }
                         if (slendernessList != null && slendernessList.Count > 0)
                         {
                             if (!slendernessList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)slendernessList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue((string)slendernessList[0][memberReport]);
-                            limitValueArray[++fixLimit] = GetDoubleFormattedValue(slendernessList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)slendernessList[0][memberReport]);
+                            limitValueArray[++ratioIndex] = GetDoubleFormattedValue(slendernessList[0][memberReport]);
                         }
 
                         if (displacementList != null && displacementList.Count > 0)
                         {
                             if (!displacementList[0][memberReport].ToString().Equals("Not Required") && double.Parse((string)displacementList[0][memberReport], CultureInfo.InvariantCulture) > 1)
                             {
-                                markAsGreen = "Fail";
+                                status = "Fail";
                             }
-                            eachRow[++fix] = GetStringFormattedValue((string)displacementList[0][memberReport]);
-                            limitValueArray[++fixLimit] = GetDoubleFormattedValue(displacementList[0][memberReport]);
+                            eachRow[++cellIndex] = GetStringFormattedValue((string)displacementList[0][memberReport]);
+                            limitValueArray[++ratioIndex] = GetDoubleFormattedValue(displacementList[0][memberReport]);
                         }
                         // Status goes after the last present check. It is "Fail" if any check
                         // ratio is above 1.
-                        eachRow[++fix] = markAsGreen;
+                        eachRow[++cellIndex] = status;
                         // Add throws if the same member ID appears twice in the driving check.
                         maxPropertyDict.Add(memberReport, limitValueArray.Max());
                         // The report cell holds only a "Download-" label with the member ID. The
                         // link itself is looked up through reportDict by member ID.
-                        eachRow[++fix] = "Download-" + memberReport;
+                        eachRow[++cellIndex] = "Download-" + memberReport;
                         list.Add(eachRow);
                     }
                     break;
