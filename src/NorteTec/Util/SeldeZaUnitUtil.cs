@@ -8,7 +8,7 @@ namespace NorteTec.Util
 {
     class SeldeZaUnitUtil
     {
-        public delegate double D1(string s);
+        public delegate double UnitFactorDelegate(string s);
         public static void Main(string[] args)
         {
             GetUnitFactor();
@@ -16,8 +16,8 @@ namespace NorteTec.Util
 
 
         /// <summary>
-        /// Compiles a small class at run time against RevitAPI.dll and calls it through the D1
-        /// delegate. The units argument is ignored, so the result is always the
+        /// Compiles a small class at run time against RevitAPI.dll and calls it through
+        /// UnitFactorDelegate. The units argument is ignored, so the result is always the
         /// meters-per-internal-unit factor. A failed compile throws when the compiled assembly is
         /// accessed.
         /// </summary>
@@ -50,12 +50,12 @@ namespace NorteTec.Util
 
 
             CompilerResults cresults = codeProvider.CompileAssemblyFromSource(parameters, new string[] { code });
-            Type binaryFunction = cresults.CompiledAssembly.GetType("SeldeZa.DynamicUnitUtil");
-            MethodInfo mi = binaryFunction.GetMethod("GetUnitFactor");
+            Type unitUtilType = cresults.CompiledAssembly.GetType("SeldeZa.DynamicUnitUtil");
+            MethodInfo mi = unitUtilType.GetMethod("GetUnitFactor");
             // Binding with a null target works only because the compiled method is static and its
-            // signature matches D1.
-            var test = (D1)Delegate.CreateDelegate(typeof(D1), null, mi);
-            double res = test("Meters");
+            // signature matches UnitFactorDelegate.
+            var unitFactor = (UnitFactorDelegate)Delegate.CreateDelegate(typeof(UnitFactorDelegate), null, mi);
+            double res = unitFactor("Meters");
             Console.WriteLine(res);
             return res;
         }
