@@ -166,8 +166,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
 		    // 157.4803 is 4000 mm expressed in inches, so both unit systems give the same 4 m
 		    // extrusion.
 		    double extrusionLength = ConvertValue( this.UnitSystem == "metric" ? 4000 : 157.4803);
-		    bool direction = true;
-		    Extrusion extrusion = this._fDoc.FamilyCreate.NewExtrusion(direction, profile, sketchPlane, extrusionLength);
+		    bool isSolid = true;
+		    Extrusion extrusion = this._fDoc.FamilyCreate.NewExtrusion(isSolid, profile, sketchPlane, extrusionLength);
 		    ElementId viewId = extrusion.OwnerViewId;
 		    View view = (View)this._fDoc.GetElement(viewId);
 		    // The bounding box is read in the extrusion's owner view, and its minimum Y sets the

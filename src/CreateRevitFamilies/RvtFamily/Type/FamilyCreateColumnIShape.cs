@@ -196,8 +196,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // The extrusion depth is 4000 in metric or 157.4803 otherwise. 4000 / 25.4 = 157.48,
             // so both describe the same length.
             double height = ConvertValue(UnitSystem == "metric" ? 4000 : 157.4803, 0);
-            bool op = true;
-            Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(op, profile, sp, height);
+            bool isSolid = true;
+            Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(isSolid, profile, sp, height);
 
             ReferencePlane refB = findElement(typeof(ReferencePlane), "Back") as ReferencePlane;
             double yMin = pts.Select(p => p.Y).Min();

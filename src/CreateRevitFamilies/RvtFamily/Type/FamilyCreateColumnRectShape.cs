@@ -188,8 +188,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // Both values give the same length: 4000 mm / 25.4 = 157.4803 in. The result is the
             // extrusion depth in internal units.
             double height = ConvertValue(UnitSystem == "metric" ? 4000 : 157.4803, 0);
-            bool solidOk = true;
-            Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(solidOk, curveArrArray, pSketch, height);
+            bool isSolid = true;
+            Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(isSolid, curveArrArray, pSketch, height);
 
             //MoveElement
             var viewId = pBox.OwnerViewId;

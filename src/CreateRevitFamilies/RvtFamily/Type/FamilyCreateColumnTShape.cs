@@ -253,11 +253,9 @@ namespace CreateRevitFamilies.RvtFamily.Type
             // inches is about 4000 mm. The value then goes through ConvertValue to reach internal
             // units.
             double height = ConvertValue(UnitSystem == "metric" ? 4000 : 157.4803, 0);
-            bool blProfilePlaneIsSketchMidplane = true;
-            // The first argument is true, which means the profile plane is the midplane of the
-            // sketch. The extrusion is therefore centred on the sketch plane and not started from
-            // it.
-            Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(blProfilePlaneIsSketchMidplane, CurveArr, sketchPlane, height);
+            // The first argument of NewExtrusion chooses solid over void, and true makes a solid.
+            bool isSolid = true;
+            Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(isSolid, CurveArr, sketchPlane, height);
 
             ElementId id = pBox.OwnerViewId;
             View view = (View)_fDoc.GetElement(id);
