@@ -24,7 +24,7 @@ namespace ElleTro
         public string filepath = "/Revit/";
 
         //Other
-        public int timeOut = 7;//Seconds
+        public int timeOut = 7;//Minutes
 
     }
 }
